@@ -1,0 +1,29 @@
+using System;
+using Microsoft.Xna.Framework;
+using VelroRa.HitTest;
+
+namespace VelroRa.Character.Creature.Run
+{
+    public class AccelPanel : GimmickPanel
+    {
+        public AccelPanel()
+        {
+            SetupVoxelObjectFromAsset(VoxelId.AccelPanel, "accelPanel.txt");
+            Initialize();
+            SetAngle((float)Math.PI);
+            HitGroup = (int)(Utils.RangeID.ITEM);
+            HitMask = (int)(Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2);
+        }
+
+        public override bool HitCallBack(CreatureBase cb, HitTestChain tgt1, HitTestChain tgt2)
+        {
+            if (!this.Pause && !this.activate)
+            {
+                DoAnimation();
+                cb.Notify(SIGNAL.APPLY_FORCE, Vector3.UnitY);
+                activate = true;
+            }
+            return true;
+        }
+    }
+}

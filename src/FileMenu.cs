@@ -160,7 +160,7 @@ namespace VelroRa
 		}
 
 		int shopPhase;
-		public void Initialize(MODE saveLoadMode, int conectedToDefault, bool smallsize = false, bool enCloseBtn = true, bool enSaveLoadBtn = true, bool confirmBtn = false, int gSeries = 0, bool nothumbnail = false)
+		public void Initialize(MODE saveLoadMode, int conectedToDefault = 0, bool smallsize = false, bool enCloseBtn = true, bool enSaveLoadBtn = true, bool confirmBtn = false, int gSeries = 0, bool nothumbnail = false)
 		{
 			bool savemode = (saveLoadMode == MODE.SAVE) || (saveLoadMode == MODE.NET_SAVE);
 			menuEnabled = true;
@@ -269,7 +269,7 @@ namespace VelroRa
 			closeBtn = new MenuObject("Cancel", null);
 			saveLoadBtn = new MenuObject("SaveLoad", null);
 
-			closeBtn.Initialize(MenuObject.EnumPosition.TopRight, MenuObject.EnumDirection.Left,
+			closeBtn.Initialize(EnumPosition.TopRight, EnumDirection.Left,
 				widthMarginDP, heightMarginDP + addY, MenuObject.EnumMenuAnimation.NoAnimation, MenuObject.EnumMenuAnimation.NoAnimation,
 				MenuObject.EnumMenuItems.ButtonClose);
 			closeBtn.SetModal(false);
@@ -285,7 +285,7 @@ namespace VelroRa
 				case MODE.NET_LOAD: saveLoadType = MenuObject.EnumMenuItems.ButtonLoadNet; break;
 				case MODE.SHOP_LOAD: saveLoadType = MenuObject.EnumMenuItems.ButtonShopLoad; break;
 			}
-			saveLoadBtn.Initialize(MenuObject.EnumPosition.BottomCenter, MenuObject.EnumDirection.Left,
+			saveLoadBtn.Initialize(EnumPosition.BottomCenter, EnumDirection.Left,
 				0, heightMarginDP,
 				MenuObject.EnumMenuAnimation.NoAnimation, MenuObject.EnumMenuAnimation.NoAnimation,
 				saveLoadType);

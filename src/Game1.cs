@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using Android.App;
 using Android.OS;
-using VelroRa.pathfind;
 using Android.Hardware.Camera2;
 
 
@@ -873,7 +872,7 @@ namespace VelroRa
             }
 
         }
-        public void DrawSpriteStringPXWithShadow(SpriteBatch s, Vector2 pos, String str, float sizePX, Color color, Color shadow, int size, bool halfsize = false)
+        public void DrawSpriteStringPXWithShadow(SpriteBatch s, Vector2 pos, String str, float sizePX, Color color, Color shadow, int size = 2, bool halfsize = false)
         {
 
             Vector2 pos2 = pos;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Text;
 using System.Collections.Generic;
 
-using Android.God.Utils;
 
 namespace VelroRa
 {

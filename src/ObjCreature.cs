@@ -6,7 +6,6 @@ using Java.Lang.Annotation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 using System.Linq;
 
 namespace VelroRa

@@ -131,7 +131,7 @@ namespace VelroRa
 				switch(menu.selectedItem){
 				case MenuObject.EnumMenuItems.ButtonExit:
 					if(isEdit){
-						Game1.instance.SetMDialog(new ConfirmDialog(R.String.escapeGaredn, R.String.message, R.String.comYES, R.String.comNO,
+						Game1.instance.SetMDialog(new ConfirmDialog(Resource.String.escapeGaredn, Resource.String.message, Resource.String.comYES, Resource.String.comNO,
 							()=>{Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToStageGarden;},
 							()=>{}));
 					}else{

@@ -131,7 +131,7 @@ namespace VelroRa
 			int id = loadCount;
 			int asset = loadingData.assetNo[id];
 
-			var c = new Creature.GardenCreature(asset.ToString(), loadingData.asset[asset]);
+			var c = new Character.Creature.GardenCreature(asset.ToString(), loadingData.asset[asset]);
 			c.SetPosition(loadingData.positions[id]);
 			c.SetAngle(loadingData.angles[id]);
 			c.Stay = loadingData.stays[id];

@@ -3189,10 +3189,10 @@ namespace VelroRa
 
 			if(RgSaveData.Save(savedata))
 			{
-				Utils.Toast(RttiResource.String.Saved, false);
+				Utils.Toast(Resource.String.Saved, false);
 				return true;
 			}
-			Utils.Toast(RttiResource.String.SaveMissed, false);
+			Utils.Toast(Resource.String.SaveMissed, false);
 			return false;
 		}
 

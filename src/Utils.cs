@@ -20,6 +20,7 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Diagnostics;
 using Android.Annotation;
+using Activity = Android.App.Activity;
 
 namespace VelroRa
 {
@@ -1272,7 +1273,7 @@ namespace VelroRa
         ///   それ以外:経過秒を返す
         /// </summary>
         /// <param name="startstop"></param>
-        public static float StopWatch(int startstop)
+        public static float StopWatch(int startstop, string log = null)
         {
             float ret = 0;
             if (startstop == 0)
@@ -1289,6 +1290,7 @@ namespace VelroRa
             {
                 ret = (float)((double)stopWatch.ElapsedTicks / (double)System.Diagnostics.Stopwatch.Frequency);
             }
+            if (log != null) Log.Debug("VelroRa", log);
             return ret;
         }
         /// <summary>

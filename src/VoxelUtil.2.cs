@@ -9,7 +9,6 @@ namespace VelroRa
 {
 	partial class VoxelUtil
 	{
-		public const int PALETTE_BLUE = 27;
 
 		public static bool CreateVoxelModelTest(GraphicsDevice g,VectorInt3 width, byte[] vdat, Color[] pal, out VertexBuffer vertexBuffer, out IndexBuffer indexBuffer,HitTestBound hb=null,float offsetX = 0,float offsetY = 0,float offsetZ = 0,float zoom = 1,List<VertexPositionNormalTexture2> ovBuf = null,List<ushort> oiBuf = null)
 		{//ブロック描画(optオリジナル)

@@ -7,8 +7,6 @@ namespace VelroRa
 {
 partial class VoxelUtil
 {
-public const int PALETTE_RED=11;
-private static int cm3OffsX,cm3OffsY,cm3OffsZ;
 
 /// <summary>
 /// Creates the voxel model 3.

@@ -14,8 +14,6 @@ namespace VelroRa
 		/// <summary>
 		/// 地面の厚み
 		/// </summary>
-		public const float FLOOR_HEIGHT = 0.2f;
-		const float cornerR = 0.05f;
 
 		/// <summary>
 		/// グリッドのモデルを生成する

@@ -7,8 +7,6 @@ namespace VelroRa
 {
     partial class VoxelUtil
 	{
-		public const int PALETTE_RED=11;
-		const float cornerR = 0.05f;
 
 		public static ushort addSurface4Sub(int fc, int kd, int mbb1, int mbb2, int mba1, int mba2, int sf0, int sf2, int darkpoint, int rot,
 			int pal, ushort no, int surface, List<VertexPositionNormalTexture> vBuf, List<ushort> iBuf,

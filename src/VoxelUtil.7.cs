@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace VelroRa
 {
-	class VoxelUtil
+	partial class VoxelUtil
 	{
 		public enum EnumSurface
 		{

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 //Used for creating and connecting to Google Api Client.
-using Android.Gms.Common.Data;
 using Android.Gms.Common.Apis;
 using Android.Gms.Common;
 using Microsoft.Xna.Framework;

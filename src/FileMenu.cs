@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Android.App;
-using Android.Bluetooth;
 using Android.Content;
 using Android.Content.Res;
 using Android.OS;

@@ -49,6 +49,8 @@ namespace VelroRa
 
         public const int FLOOR_ZOOM = 20;
         public const int SAVEDATA_VERSION = 1;
+        public const string URL_FILE_SAVE = "app_file_save.php";
+        public const string URL_FILE_LOAD = "app_file_load.php";
 
 		public Texture2D GetFontTexture(int t = 0)
 		{
@@ -542,7 +544,7 @@ namespace VelroRa
                                     break;
                                 case EnumGameStateSignal.ChangeToStageGardenView:
                                     {
-                                        stage = new StageGardenView();
+                                        stage = new StageGardenMulti();
 
                                     }
                                     break;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Java.Lang;
-using Java.Lang.Reflect;
-using Java.Lang.Annotation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;

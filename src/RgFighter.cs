@@ -105,6 +105,7 @@ namespace VelroRa
         public const int KILLED_BY_HYPOTHERMIA=1;
         public const int KILLED_BY_STARVATION=2;
         public const int KILLED_BY_POISON_DART=3;
+        public const int STRENGTH_MIN = 3;
 
         public RgObj weapon;        // what a knight is weilding
         public RgObj missile;       // to hit   : projectile worn
@@ -157,7 +158,7 @@ namespace VelroRa
 
         public void Setup()
         {
-            SetupVoxelObjectFromAsset(VoxelId.ModelCreature, "rg/grave.txt", 1.0f);
+            SetupVoxelObjectFromAsset(VoxelId.ModelCreature, "rg/grave.txt", 1);
             Setup(0);   //　０はダミー。ほんとは形を形作るのだが、このばあいはRGの戦士なので
         }
 

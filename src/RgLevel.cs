@@ -369,7 +369,7 @@ namespace VelroRa
             } while (percent(4));
 
             room1.setDoorOth(dir1 / 2, rn2, row2, col2);
-            room2.setDoorOth(((dir1 + 4) % 8) / 2, rn1, row2, col1);
+            room2.setDoorOth(((dir1 + 4) % 8) / 2, rn1, row1, col1);
 
             return true;
         }

@@ -8,8 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Android.OS;
 using Android.Runtime;
-using Android.Views.InputMethods;
-using Java.Util.Functions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

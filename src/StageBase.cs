@@ -74,7 +74,8 @@ namespace VelroRa
 			StoneWall,
 			SandRoad,
 			Black,
-			MAX
+			MAX,
+			GOAL
 		}
 		#endregion
 #region ゲーム制御

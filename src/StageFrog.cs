@@ -342,7 +342,7 @@ namespace VelroRa
         {
             switch (signal)
             {
-                case SIGNAL.GAMEOVER:
+                case SIGNAL.GAME_END:
                     if (this.scene != SCENE.OVER)
                     {
                         Game1.instance.preference.SaveData();

@@ -20,6 +20,10 @@ namespace VelroRa
 		const int MAX_ARMOR = 99;
 		const int MAX_HP = 800;
 		const int MAX_STRENGTH = 99;
+		const int FLOOR_ROW_MIN = RgLevel.MIN_ROW;
+		const int FLOOR_ROW_MAX = RgLevel.DROWS - 2;
+		const int FLOOR_COL_MIN = 0;
+		const int FLOOR_COL_MAX = RgLevel.DCOLS - 1;
 		GameState state;
 		float stateCounter;
 
@@ -1026,7 +1030,7 @@ namespace VelroRa
 
 					}else{
 						if(rogue.Unwield(obj)){
-							if(obj.what_is == RgObj.ARMOR){
+							if(obj.what_is == RgObj.T_ARMOR){
 								string buf = string.Format(Game.Activity.GetString(Resource.String.rg_message23), obj.GetName());
 								Game1.instance.util.Message(buf);
 
@@ -1616,7 +1620,7 @@ namespace VelroRa
 		public void getObj(RgObj obj){
 			bool getThis = false;
 
-			if(obj.what_is == RgObj.GOLD){
+			if(obj.what_is == RgObj.T_GOLD){
 				rogue.AddGold(obj.quantity);
 				getThis = true;
 			}else{
@@ -1632,16 +1636,16 @@ namespace VelroRa
 
 				if(rogue.cur_level == 0){
 					switch(obj.what_is){
-					case RgObj.WEAPON:
+					case RgObj.T_WEAPON:
 						Game1.instance.util.Message(Resource.String.rg_objectdef15);
 						break;
-					case RgObj.ARMOR:
+					case RgObj.T_ARMOR:
 						Game1.instance.util.Message(Resource.String.rg_objectdef16);
 						break;
-					case RgObj.SCROLL:
+					case RgObj.T_SCROL:
 						Game1.instance.util.Message(Resource.String.rg_objectdef18);
 						break;
-					case RgObj.FOOD:
+					case RgObj.T_FOOD:
 						Game1.instance.util.Message(Resource.String.rg_objectdef17);
 						break;
 					}
@@ -1658,22 +1662,22 @@ namespace VelroRa
 			RgObj backup = null;
 
 			switch(obj.what_is){
-			case RgObj.FOOD:
+			case RgObj.T_FOOD:
 
 				if(eat(obj)){
 					pack.Remove(obj);
 				}
 				break;
 
-			case RgObj.POTION:
+			case RgObj.T_POTION:
 
 				if(quaff(obj)){
 					pack.Remove(obj);
 				}
 				break;
 
-			case RgObj.WEAPON:
-			case RgObj.MISSILE:
+			case RgObj.T_WEAPON:
+			case RgObj.T_WAND:
 
 				if(rogue.Wield(obj, ref backup)){
 					string buf = string.Format(Game.Activity.GetString(Resource.String.rg_message25), obj.GetName());
@@ -1683,7 +1687,7 @@ namespace VelroRa
 				}
 				break;
 
-			case RgObj.ARMOR:
+			case RgObj.T_ARMOR:
 
 				if(rogue.Wear(obj, ref backup)){
 
@@ -1700,7 +1704,7 @@ namespace VelroRa
 				}
 
 				break;
-			case RgObj.RING:
+			case RgObj.T_RING:
 				rogue.PutOnRing(obj);
 
 				string buf3 = string.Format(Game.Activity.GetString(Resource.String.rg_message21), obj.GetName());
@@ -1709,10 +1713,10 @@ namespace VelroRa
 				break;
 
 
-			case RgObj.SCROLL:
+			case RgObj.T_SCROL:
 
 				readScroll(obj);
-				if(obj.which_kind == RgObj.S_ID_SCROLL){
+				if(obj.which_kind == RgObj.K_IDENTIFY){
 					selectItemObj = obj;
 					rtn = true;
 				}else{
@@ -1806,7 +1810,7 @@ namespace VelroRa
 
 		public void PlantGold(int row, int col, bool is_maze){
 			RgObj newGold = new RgObj();
-			newGold.Setup(RgObj.GOLD, 0, rogue.cur_level);
+			newGold.Setup(RgObj.T_GOLD, 0, rogue.cur_level);
 
 			if (is_maze){
 				newGold.quantity += newGold.quantity / 2;
@@ -1818,7 +1822,7 @@ namespace VelroRa
 		//*********************************************************************************
 		//ポーション
 		bool quaff(RgObj obj){
-			if(obj.what_is != RgObj.POTION){
+			if(obj.what_is != RgObj.T_POTION){
 				return false;
 			}
 
@@ -2015,7 +2019,7 @@ namespace VelroRa
 		//食べ物
 
 		bool eat(RgObj obj){
-			if(obj.what_is != RgObj.FOOD){
+			if(obj.what_is != RgObj.T_FOOD){
 				return false;
 			}
 
@@ -2346,7 +2350,7 @@ namespace VelroRa
 					if(m.disappeared){
 						done = true;
 					}
-				}else if(m.IsFlags(Rg.HASTED)){
+				}else if(m.IsFlags(RgUnit.SLOWED)){
 					m.slowed_toggle = !m.slowed_toggle;
 					if(m.slowed_toggle){
 						done = true;
@@ -2646,7 +2650,7 @@ namespace VelroRa
 			RgObj obj = isObj(row, col);
 
 			if(obj != null){
-				if(obj.what_is == RgObj.SCROLL && obj.which_kind == (int)RgObj.S_SCARE){
+				if(obj.what_is == RgObj.T_SCROL && obj.which_kind == (int)RgObj.K_SCARE_MONSTER){
 					return false;
 				}
 			}
@@ -2879,7 +2883,7 @@ namespace VelroRa
 				return false;
 			}
 
-			if(weapon.what_is == RgObj.MISSILE &&
+			if(weapon.what_is == RgObj.T_WAND &&
 				percent(PARTY_WAKE_PERCENT)){
 				zapMonster(mon, weapon.which_kind);
 			}else{
@@ -2982,7 +2986,7 @@ namespace VelroRa
 			for(int r = room.top_row+1; r < room.bottom_row; r++){
 				for(int c = room.left_col+1; c < room.right_col; c++){
 					RgObj obj = isObj(r, c);
-					if(obj != null && obj.what_is == RgObj.GOLD &&
+					if(obj != null && obj.what_is == RgObj.T_GOLD &&
 					   isMons(r, c) == null){
 
 						mon.SetFlags(Rg.CAN_FLIT);
@@ -3071,7 +3075,7 @@ namespace VelroRa
 		void trapPlayer(int row, int col){
 			int trap;
 
-			if((trap = rglevel.TrapAt(row, col)) == RgLevel.T_NONE){
+			if((trap = rglevel.TrapAt(row, col)) == RgLevel.NO_TRAP){
 				return;
 			}
 
@@ -3090,19 +3094,19 @@ namespace VelroRa
 			//5:さび
 
 			switch(trap){
-			case RgLevel.T_DOOR:
+			case RgLevel.TRAP_DOOR:
 				rogue.udat.trap_door = true;
 				Game1.instance.util.Message(Resource.String.rg_message69);
 				break;
-			case RgLevel.T_BEAR:
+			case RgLevel.BEAR_TRAP:
 				Game1.instance.util.Message(Resource.String.rg_message71);
 				rogue.udat.bear_trap = getRand(4,7);
 				break;
-			case RgLevel.T_TELE:
+			case RgLevel.TELE_TRAP:
 				Game1.instance.util.Message(Resource.String.rg_message73);
 				tele();
 				break;
-			case RgLevel.T_DART:
+			case RgLevel.DART_TRAP:
 				Game1.instance.util.Message(Resource.String.rg_message75);
 				rogue.hp -= RgUnit.GetDamage("1d6");
 				if(rogue.hp <= 0){
@@ -3114,11 +3118,11 @@ namespace VelroRa
 					rogue.udat.str_current--;
 				}
 				break;
-			case RgLevel.T_SLEEP:
+			case RgLevel.SLEEPING_GAS_TRAP:
 				Game1.instance.util.Message(Resource.String.rg_message77);
 				rogue.TakeANap();
 				break;
-			case RgLevel.T_RUST:
+			case RgLevel.RUST_TRAP:
 				Game1.instance.util.Message(Resource.String.rg_message79);
 				rogue.Rust(null);
 				break;
@@ -3150,7 +3154,7 @@ namespace VelroRa
 			for(int i = 0; i < 2; i++){
 				//左右
 				if((obj = rogue.rings[i]) != null){
-					if(obj.which_kind == RgObj.R_ADDSTR && !obj.is_cursed){
+					if(obj.which_kind == RgObj.K_ADD_STRENGTH && !obj.is_cursed){
 						rogue.Unwield(obj);
 						break;
 					}
@@ -3222,9 +3226,9 @@ namespace VelroRa
 						if(newObj.is_used){
 							RgObj backup = null;
 
-							if(newObj.what_is == RgObj.ARMOR){
+							if(newObj.what_is == RgObj.T_ARMOR){
 								rogue.Wear(newObj, ref backup);
-							}else if(newObj.what_is == RgObj.RING){
+							}else if(newObj.what_is == RgObj.T_RING){
 								rogue.PutOnRing(newObj);
 							}else{
 								rogue.Wield(newObj, ref backup);

@@ -43,7 +43,7 @@ namespace VelroRa
 
             public PointCreature Create() {
                 PointCreature creature;
-                if (this.shoot == ShootType.NONE)
+                if (this.shoot == ShootType.NEVER)
                 {
                     creature = new PointCreature(id, data, score, move, speed, true);
                 }
@@ -168,11 +168,11 @@ namespace VelroRa
             this.fmap.floorOffsetHeight = 0;
             this.fmap.levelData = new sbyte[FLOOR_WIDTH];
             this.fmap.surfaceData = new byte[] {
-                (byte)SURFACE.GRASS,
-                (byte)SURFACE.GRASS,
-                (byte)SURFACE.GRASS,
-                (byte)SURFACE.GRASS,
-                (byte)SURFACE.GRASS
+                (byte)SURFACE.Grass,
+                (byte)SURFACE.Grass,
+                (byte)SURFACE.Grass,
+                (byte)SURFACE.Grass,
+                (byte)SURFACE.Grass
             };
             this.fmap.objectData = new byte[FLOOR_WIDTH];
             this.floorRange.X = -this.fmap.floorOffsetWidth * World.CUBE_UNIT - World.CUBE_UNIT / 2;
@@ -626,7 +626,7 @@ namespace VelroRa
         /// </summary>
         public override void Notify(SIGNAL signal)
         {
-            if (signal == SIGNAL.PLAYER_DESTROYED)
+            if (signal == SIGNAL.GAME_END)
             {
                 if (this.scene != SCENE.OVER)
                 {

@@ -19,7 +19,6 @@ using Java.Util;
 using System.Text;
 using System.Security.Cryptography;
 using System.Diagnostics;
-using Android.Annotation;
 using Activity = Android.App.Activity;
 
 namespace VelroRa
@@ -108,6 +107,12 @@ namespace VelroRa
         //Garden
         public const string GardenSaveURL = "http://www.game-api.example/api/app_garden_save.php";
         public const string GardenLoadURL = "http://www.game-api.example/api/app_garden_load.php";
+        //Hit group
+        public static class RangeID
+        {
+            public const int CREATURE1 = 0x0400, CREATURE2 = 0x0800, CREATURE3 = 0x0200, ITEM = 0x2000;
+        }
+        public static string secretKey = "VelroRa";
         private static Stopwatch stopWatch = new Stopwatch();
 
         public Utils()

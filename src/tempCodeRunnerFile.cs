@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Util;
 using Android.Views;
-using Android.Webkit;
 using Android.Widget;
 using Microsoft.Xna.Framework;
 using VelroRa.Menu;

@@ -21,6 +21,28 @@ using Java.Util;
 
 namespace VelroRa.Device
 {
+	//QRコード読み取りのActivity（QRCamFragmentを載せる）
+	[Activity(Label = "QRCamActivity", ScreenOrientation = ScreenOrientation.Portrait)]
+	public class QRCamActivity : FragmentActivity
+	{
+		//読み取り結果（QRCodeUtil.Scanが設定）
+		public static QRCodeScanResult ScanCompletedHandler;
+		//Activity終了通知（QRCodeUtil.Scanが設定）
+		public static Action ActivityFinishedHandler;
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			SupportFragmentManager.BeginTransaction().Replace(Android.Resource.Id.Content, new QRCamFragment()).Commit();
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			ActivityFinishedHandler?.Invoke();
+		}
+	}
+
 	internal class QRCamFragment : Android.Support.V4.App.Fragment, View.IOnClickListener
 	{
 		private class ShowToastRunnable : Java.Lang.Object, Java.Lang.IRunnable

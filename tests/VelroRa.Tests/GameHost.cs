@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Android.App;
+using Xunit;
+
+namespace VelroRa.Tests
+{
+	// The game as the start program joins it: the host stand-in launches Activity1, whose OnCreate makes Game1.
+	// The host cuts Game.Run short after its first frame, and the tests step the frames themselves
+	// (Game.RunOneFrame). MonoGame and its GL context belong to one thread, so everything that touches the game
+	// runs on the game's own thread through Do. The game keeps its files in a scratch HOME.
+	public class GameHost : IDisposable
+	{
+		readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+		readonly Thread thread;
+		Activity1 activity;
+
+		public string Personal { get; }
+
+		public GameHost()
+		{
+			string home = Path.Combine(Path.GetTempPath(), "velrora-test-" + Guid.NewGuid().ToString("N"));
+			Personal = Path.Combine(home, "Documents");
+			Directory.CreateDirectory(Personal);
+			Environment.SetEnvironmentVariable("HOME", home);
+
+			thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
+			thread.Start();
+			Do(() =>
+			{
+				ActivityHost.GameViewAdded = game => game.Exit();
+				activity = ActivityHost.Launch<Activity1>();
+			});
+		}
+
+		// Runs the action on the game's thread and waits for it; an exception thrown there is thrown here.
+		public void Do(Action action)
+		{
+			Exception error = null;
+			using (var done = new ManualResetEventSlim())
+			{
+				work.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
+				done.Wait();
+			}
+			if (error != null)
+				throw new Exception("on the game's thread: " + error.Message, error);
+		}
+
+		public T Do<T>(Func<T> func)
+		{
+			T result = default(T);
+			Do(() => { result = func(); });
+			return result;
+		}
+
+		// Steps the game loop until the condition holds (checked after each frame) or the frames run out.
+		public bool RunUntil(Func<bool> condition, int maxFrames = 600)
+		{
+			return Do(() =>
+			{
+				for (int i = 0; i < maxFrames; i++)
+				{
+					Game1.instance.RunOneFrame();
+					if (condition())
+						return true;
+				}
+				return false;
+			});
+		}
+
+		// Goes to a stage the way the stages do it (the signal Game1.Update acts on) and waits until it runs.
+		public T Enter<T>(EnumGameStateSignal signal) where T : StageBase
+		{
+			RunUntil(() => Game1.instance.stage is StageTitle);
+			Do(() => { Game1.instance.gameStateSignal = signal; });
+			Assert.True(RunUntil(() => Game1.instance.stage is T), "stage " + typeof(T).Name + " not reached");
+			return (T)Game1.instance.stage;
+		}
+
+		public void Dispose()
+		{
+			Do(() => ActivityHost.Close(activity));
+			work.CompleteAdding();
+			thread.Join();
+		}
+	}
+
+	[CollectionDefinition("Game")]
+	public class GameCollection : ICollectionFixture<GameHost>
+	{
+	}
+}

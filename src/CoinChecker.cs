@@ -22,7 +22,6 @@ namespace VelroRa
 		{
 			if( coinThread != null && coinThread.ThreadState == System.Threading.ThreadState.Stopped)
 			{
-				coinThread.Abort();
 				coinThread = null;
 			}
 

@@ -547,7 +547,6 @@ namespace VelroRa
 				// 途中でキャンセルしたりするとスレッドが残り続ける
 				if (thumbnailThread.ThreadState == System.Threading.ThreadState.Stopped)
 				{
-					thumbnailThread.Abort();
 					thumbnailThread = null;
 					flags = null;
 				}

@@ -44,7 +44,6 @@ namespace VelroRa
             {
                 if(shopThread.ThreadState == System.Threading.ThreadState.Stopped)
                 {
-                    shopThread.Abort();
                     shopThread = null;
                 }
                 else
@@ -68,7 +67,6 @@ namespace VelroRa
                 {
                     if (shopThread.ThreadState == System.Threading.ThreadState.Stopped)
                     {
-                        shopThread.Abort();
                         shopThread = null;
                     }
                 }
@@ -106,7 +104,6 @@ namespace VelroRa
             {
                 if (shopThread.ThreadState == System.Threading.ThreadState.Stopped)
                 {
-                    shopThread.Abort();
                     shopThread = null;
                 }
             }

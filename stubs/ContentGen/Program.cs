@@ -80,7 +80,12 @@ namespace ContentGen
 			// StageRun.stageSet button_tex
 			"run/stage1", "run/stage2", "run/stage3", "run/stage4", "run/stage5", "run/stage6", "run/stage7", "run/stage8",
 			// FileMenu: Shop.GetShopIcon(i) + "_s" for the offline shop list (bnr1..bnr4)
-			"bnr/bnr1_s", "bnr/bnr2_s", "bnr/bnr3_s", "bnr/bnr4_s",
+			"bnr/bnr1", "bnr/bnr2", "bnr/bnr3", "bnr/bnr4", "bnr/bnr1_s", "bnr/bnr2_s", "bnr/bnr3_s", "bnr/bnr4_s",
+			// RgPack.getTex: the item models of RgObj.obj_tab_org without ".txt"
+			"rg/gold", "rg/ration", "rg/fruit", "rg/armor", "rg/weapon", "rg/arrow", "rg/scroll", "rg/potion", "rg/wand",
+			"rg/ring", "rg/amulet",
+			// StageBattleField: FieldSet button_tex
+			"bf/field1", "bf/field2",
 		};
 
 		static string outDir;

@@ -10,6 +10,8 @@ namespace VelroRa.Start
 	{
 		static void Main()
 		{
+			// Android gives the app its own files folder (Personal); .NET finds it as $HOME/Documents only once it exists.
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Documents"));
 			ActivityHost.GameViewAdded = game =>
 			{
 				TouchPanel.EnableMouseTouchPoint = true;

@@ -187,6 +187,16 @@ namespace Android.App
 
 		internal static void OnGameViewAdded()
 		{
+			// The phone's screen is the game's window (a full screen game fills it), and it stands upright:
+			// a game that supports portrait only gets a portrait surface.
+			var graphics = (Microsoft.Xna.Framework.GraphicsDeviceManager)RunningGame().Services.GetService(typeof(Microsoft.Xna.Framework.IGraphicsDeviceManager));
+			graphics.IsFullScreen = false;
+			if (graphics.SupportedOrientations == Microsoft.Xna.Framework.DisplayOrientation.Portrait && graphics.PreferredBackBufferWidth > graphics.PreferredBackBufferHeight)
+			{
+				int width = graphics.PreferredBackBufferWidth;
+				graphics.PreferredBackBufferWidth = graphics.PreferredBackBufferHeight;
+				graphics.PreferredBackBufferHeight = width;
+			}
 			if (GameViewAdded != null)
 				GameViewAdded(RunningGame());
 		}

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Android.App;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
 namespace VelroRa.Tests
@@ -69,6 +72,24 @@ namespace VelroRa.Tests
 				return false;
 			});
 		}
+
+		// A finger on the touch screen: MonoGame's touch panel takes the event as the phone's view hands it on.
+		public void Touch(TouchLocationState state, Vector2 position)
+		{
+			Do(() => addTouch.Invoke(null, new object[] { 1, state, position }));
+		}
+
+		// A tap: the finger goes down and up within a frame or two, and the frames after it let the game see it.
+		public void Tap(Vector2 position)
+		{
+			Touch(TouchLocationState.Pressed, position);
+			RunUntil(() => false, 1);
+			Touch(TouchLocationState.Released, position);
+			RunUntil(() => false, 2);
+		}
+
+		static readonly MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
+			new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) });
 
 		// Goes to a stage the way the stages do it (the signal Game1.Update acts on) and waits until it runs.
 		public T Enter<T>(EnumGameStateSignal signal) where T : StageBase

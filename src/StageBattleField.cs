@@ -246,7 +246,7 @@ namespace VelroRa
 
             if (camera.Target == null || !Standing(camera.Target))
             {
-                camera.Target = (Left(0) > 0) ? FirstStanding(0) : FirstStanding(1);
+                camera.Target = (FirstStanding(0) != null) ? FirstStanding(0) : FirstStanding(1);
             }
         }
 
@@ -268,21 +268,6 @@ namespace VelroRa
                 }
             }
             return null;
-        }
-
-        //---------------------------------------------------------------------------------------------
-        // 残っているユニットの数
-        private int Left(int team)
-        {
-            int n = 0;
-            for (int i = 0; i < units[team].Count; i++)
-            {
-                if (!downed.Contains(units[team][i]))
-                {
-                    n++;
-                }
-            }
-            return n;
         }
 
         //---------------------------------------------------------------------------------------------
@@ -364,13 +349,7 @@ namespace VelroRa
                     }
                     break;
                 case SCENE.BATTLE:
-                    CheckUnits();
-                    winner = Judge(new int[] { Left(0), Left(1) }, score, this.timer <= 0);
-                    if (winner >= 0)
-                    {
-                        this.ChangeScene(SCENE.OVER);
-                    }
-                    else if (back)
+                    if (back)
                     {
                         this.ChangeScene(SCENE.EXIT);
                     }
@@ -384,6 +363,17 @@ namespace VelroRa
             }
 
             base.Update(gameTime);
+
+            if (this.scene == SCENE.BATTLE)
+            {
+                // ユニットが動いた後で、倒れて再配置されたものを退場させて勝敗を見る
+                CheckUnits();
+                winner = Judge(new int[] { units[0].Count, units[1].Count }, score, this.timer <= 0);
+                if (winner >= 0)
+                {
+                    this.ChangeScene(SCENE.OVER);
+                }
+            }
 
             if (camera != null)
             {
@@ -439,7 +429,7 @@ namespace VelroRa
                 string team = Game.Activity.GetString(Resource.String.str_team);
                 for (int t = 0; t < 2; t++)
                 {
-                    string text = team + " " + (t + 1) + ":" + Left(t);
+                    string text = team + " " + (t + 1) + ":" + units[t].Count;
                     Game1.instance.DrawSpriteStringPXWithShadow(sb, pos, text, size, t == 0 ? Color.White : Color.Orange, Color.Black);
                     pos.Y += size + util.marginPX;
                 }

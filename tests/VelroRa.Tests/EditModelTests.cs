@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using VelroRa;
+using Xunit;
+
+namespace VelroRa.Tests
+{
+	// The creature editor's rules (J2, J3), on StageEditModel as the title's Create button opens it: undo puts
+	// the voxel data back; the saved text (§5.1) passes Utils.CheckLoadData, builds a creature as the Garden
+	// builds one, and loads back into the editor as it was saved.
+	[Collection("Game")]
+	public class EditModelTests
+	{
+		const int E = StageEditModel.EDIT_BLOCKS;
+		const int C = E / 2;	// the core block
+
+		readonly GameHost host;
+
+		public EditModelTests(GameHost host)
+		{
+			this.host = host;
+		}
+
+		static int At(int x, int y, int z)
+		{
+			return (z * E + y) * E + x;
+		}
+
+		StageEditModel Enter()
+		{
+			host.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
+			return host.Enter<StageEditModel>(EnumGameStateSignal.ChangeToStageEditModel);
+		}
+
+		// A body block on the core, a function block on top of it, and an arm block on the function block.
+		static void Build(StageEditModel stage)
+		{
+			Assert.True(stage.PutBlock(At(C + 1, C, C), 129, 1, false));
+			Assert.True(stage.PutBlock(At(C + 1, C, C + 1), 130, 1, true));
+			Assert.True(stage.PutBlock(At(C + 1, C, C + 2), 131, 2, false));
+		}
+
+		[Fact]
+		public void UndoRestoresTheVoxelData()
+		{
+			StageEditModel stage = Enter();
+			host.Do(() =>
+			{
+				Build(stage);
+				string before = stage.MakeSaveString();
+
+				Assert.True(stage.PaintBlock(At(C + 1, C, C), 0, 132));
+				Assert.True(stage.SawBlock(At(C + 1, C, C + 2), 0));
+				Assert.True(stage.SawBlock(At(C + 1, C, C + 2), 3));
+				Assert.True(stage.EraseBlock(At(C + 1, C, C + 1)));	// the function block: its arm goes to the core
+				stage.DataRotationZ(1, true);
+				Assert.True(stage.PutBlock(At(C - 1, C, C), 133, 1, false));
+				Assert.NotEqual(before, stage.MakeSaveString());
+
+				for (int i = 0; i < 6; i++) stage.Undo();
+				Assert.Equal(before, stage.MakeSaveString());
+
+				Assert.False(stage.EraseBlock(At(C, C, C)));	// the core stays
+			});
+		}
+
+		[Fact]
+		public void SavedCreaturePassesCheckLoadDataAndLoadsBackEqual()
+		{
+			StageEditModel stage = Enter();
+			host.Do(() =>
+			{
+				Build(stage);
+				Assert.True(stage.SawBlock(At(C + 1, C, C), 0));
+				string saved = stage.MakeSaveString();
+
+				VoxelCharacterData dchr;
+				Assert.True(Utils.CheckLoadData(saved, out dchr));
+				Assert.Equal(StageEditModel.MODEL_BLOCKS * StageEditModel.MODEL_BLOCKS * StageEditModel.MODEL_BLOCKS, dchr.Data1.Length);
+				Assert.Equal(4, dchr.Data1.Count(b => b != 0));
+				Assert.Equal(new[] { 1, 2 }, dchr.fb.Select(f => f.no).OrderBy(n => n).ToArray());
+				Assert.Equal(12, dchr.Data3.Length);
+
+				// the Garden builds it: the core part with the function block's part as its child
+				ObjCreature garden = new ObjCreature();
+				garden.InitializeFromSaveData(VoxelId.ModelCreature, dchr);
+				Assert.Single(garden.childList);
+
+				Assert.True(stage.PutBlock(At(C, C + 1, C), 140, 1, false));
+				Assert.True(stage.LoadString(saved));
+				Assert.Equal(saved, stage.MakeSaveString());
+			});
+		}
+	}
+}

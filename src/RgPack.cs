@@ -37,13 +37,14 @@ namespace VelroRa
 			selectMode = tf;
 			selected = -1;
 			if(btnClose == null){
-				btnClose = Game1.instance.controllerFactory.Button(ControllerFactory.ButtonType.CLOSE, new Rectangle(), true);
+				Rectangle rc = new Rectangle(0, 0, (int)Game1.instance.util.iconPX, (int)Game1.instance.util.iconPX);
+				btnClose = Game1.instance.controllerFactory.Button(ControllerFactory.ButtonType.CLOSE, rc, true);
 				btnUse = new ButtonObject();
-				btnUse.Initialize(Utils.ContentLoad<Texture2D>("ui/gm_select"), new Rectangle(), true);
+				btnUse.Initialize(Utils.ContentLoad<Texture2D>("ui/gm_select"), rc, true);
 				btnDrop = new ButtonObject();
-				btnDrop.Initialize(Utils.ContentLoad<Texture2D>("ui/btn_down"), new Rectangle(), true);
+				btnDrop.Initialize(Utils.ContentLoad<Texture2D>("ui/btn_down"), rc, true);
 				btnTakeOff = new ButtonObject();
-				btnTakeOff.Initialize(Utils.ContentLoad<Texture2D>("ui/btn_up"), new Rectangle(), true);
+				btnTakeOff.Initialize(Utils.ContentLoad<Texture2D>("ui/btn_up"), rc, true);
 			}
 			layout();
 		}

@@ -158,6 +158,8 @@ namespace Android.Support.V4.App
 			var results = new Permission[permissions.Length];
 			for (int i = 0; i < results.Length; i++)
 				results[i] = Permission.Granted;
+			lock (Content.ContextCompat.granted)
+				Content.ContextCompat.granted.UnionWith(permissions);
 			activity.OnRequestPermissionsResult(requestCode, permissions, results);
 		}
 	}
@@ -167,10 +169,13 @@ namespace Android.Support.V4.Content
 {
 	public static class ContextCompat
 	{
-		// Every permission the app declares has been allowed.
+		// As on a fresh install: a permission is allowed once the app has asked for it (ActivityCompat).
+		internal static readonly HashSet<string> granted = new HashSet<string>();
+
 		public static Permission CheckSelfPermission(Android.Content.Context context, string permission)
 		{
-			return Permission.Granted;
+			lock (granted)
+				return granted.Contains(permission) ? Permission.Granted : Permission.Denied;
 		}
 	}
 }

@@ -1,0 +1,118 @@
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+using VelroRa;
+using Xunit;
+
+namespace VelroRa.Tests
+{
+	// The Rogue job (J13) as a player plays it: the title's Rogue button, the rogue title's start button, a flick
+	// and steps over the first floor down its stairs, the pack opened and closed, the play menu's Save
+	// (Personal/rogue_save.txt), then start again: the saved game goes on at its floor with its pack.
+	[Collection("Game")]
+	public class RogueJobTests
+	{
+		readonly GameHost game;
+
+		public RogueJobTests(GameHost game)
+		{
+			this.game = game;
+		}
+
+		static string State(StageRogue stage)
+		{
+			return Screen.Field(stage, "state").ToString();
+		}
+
+		[Fact]
+		public void GoDownTheStairsSaveAndResume()
+		{
+			StageRogue stage = Screen.FromTitle<StageRogue>(game, "RogueButton");
+			string save = Path.Combine(game.Personal, "rogue_save.txt");
+			File.Delete(save);
+
+			game.Tap(game.Do(() => Screen.Center(Screen.Field(stage, "btnStart"))));
+			Assert.True(game.RunUntil(() => State(stage) == "PLAY", 60));
+			RgFighter rogue = (RgFighter)game.Do(() => Screen.Field(stage, "rogue"));
+			Assert.Equal((0, 24, 27), game.Do(() => (rogue.cur_level, rogue.Row, rogue.Col)));
+
+			// flick to the right: the hero faces the stairs of the first floor (24,33); each tap is a step
+			Vector2 floor = game.Do(() => new Vector2(Game1.instance.util.screenWidthPX / 2, Game1.instance.util.screenHeightPX / 2));
+			game.Touch(TouchLocationState.Pressed, floor);
+			game.RunUntil(() => false, 1);
+			game.Touch(TouchLocationState.Moved, floor + new Vector2(150, 0));
+			game.RunUntil(() => false, 1);
+			game.Touch(TouchLocationState.Released, floor + new Vector2(150, 0));
+			game.RunUntil(() => false, 2);
+			Assert.Equal(2, game.Do(() => rogue.dir));
+			for (int i = 0; i < 12 && game.Do(() => rogue.cur_level) == 0; i++)
+			{
+				game.Tap(floor);
+				game.RunUntil(() => State(stage) == "PLAY" || rogue.cur_level > 0, 120);
+			}
+			Assert.Equal(1, game.Do(() => rogue.cur_level));
+			game.RunUntil(() => State(stage) == "PLAY", 120);
+			RgObjPack[] pack = game.Do(() => ((RgPack)Screen.Field(stage, "pack")).GetSavePack());
+
+			// the pack opens with its button and closes with its own
+			game.Tap(game.Do(() => Screen.Center(Screen.Field(stage, "btnPack"))));
+			Assert.True(game.RunUntil(() => State(stage) == "PACK", 10));
+			game.Tap(game.Do(() => Screen.Center(Screen.Field(Screen.Field(stage, "pack"), "btnClose"))));
+			Assert.True(game.RunUntil(() => State(stage) == "PLAY", 10));
+
+			// the play menu: its button, then Save
+			MenuObject menu = game.Do(() => (MenuObject)Screen.Field(stage, "mainMenu"));
+			game.Tap(Screen.MenuItem(game, menu, 0));
+			game.Tap(Screen.MenuItem(game, game.Do(() => menu.GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu)), 0));
+			Assert.True(game.RunUntil(() => State(stage) == "TITLE", 10));
+			Assert.True(File.Exists(save));
+
+			// start again: the saved game goes on at its floor
+			game.Tap(game.Do(() => Screen.Center(Screen.Field(stage, "btnStart"))));
+			Assert.True(game.RunUntil(() => State(stage) == "PLAY", 60));
+			Assert.Equal(1, game.Do(() => ((RgFighter)Screen.Field(stage, "rogue")).cur_level));
+			Assert.Equal(pack, game.Do(() => ((RgPack)Screen.Field(stage, "pack")).GetSavePack()));
+			Assert.False(File.Exists(save));
+		}
+	}
+
+	// Where a player touches: the game's buttons and menu items (their fields are the game's own)
+	static class Screen
+	{
+		public static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
+		}
+
+		public static Vector2 Center(object button)
+		{
+			ButtonObject b = (ButtonObject)button;
+			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
+		}
+
+		// back to the title, and a tap on its button: the stage it opens
+		public static T FromTitle<T>(GameHost game, string button) where T : StageBase
+		{
+			game.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
+			game.RunUntil(() => Game1.instance.stage is StageTitle);
+			game.RunUntil(() => false, 30);
+			game.Tap(game.Do(() => Center(Field(Game1.instance.stage, button))));
+			Assert.True(game.RunUntil(() => Game1.instance.stage is T), typeof(T).Name + " not reached");
+			return (T)game.Do(() => Game1.instance.stage);
+		}
+
+		// the middle of item n of an open menu, laid out (in DP) as MenuObject lays it out
+		public static Vector2 MenuItem(GameHost game, MenuObject menu, int n)
+		{
+			return game.Do(() =>
+			{
+				Vector2 p = (Vector2)Field(menu, "menuPosReal"), wh = (Vector2)Field(menu, "itemWH");
+				EnumDirection dir = (EnumDirection)Field(menu, "itemDir");
+				int k = (dir == EnumDirection.Left || dir == EnumDirection.Up) ? ((System.Collections.IList)Field(menu, "items")).Count - 1 - n : n;
+				Vector2 at = p + wh / 2 + ((dir == EnumDirection.Down || dir == EnumDirection.Up) ? new Vector2(0, wh.Y * k) : new Vector2(wh.X * k, 0));
+				return new Vector2(Game1.instance.util.DPtoPix(at.X), Game1.instance.util.DPtoPix(at.Y));
+			});
+		}
+	}
+}

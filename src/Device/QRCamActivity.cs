@@ -572,7 +572,7 @@ namespace VelroRa.Device
 				if (result.data != null)
 				{
 					QRCamActivity.ScanCompletedHandler?.Invoke(result.data, 0);
-					owner.Activity.Finish();
+					owner.Activity?.Finish();
 				}
 			}
 		}

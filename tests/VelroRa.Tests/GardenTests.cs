@@ -1,0 +1,336 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using VelroRa;
+using VelroRa.Character.Creature;
+using VelroRa.Menu;
+using Xunit;
+
+namespace VelroRa.Tests
+{
+	// The Garden (J8), its map editor (J9) and screen recording (J10) as a player uses them, from the title's
+	// Garden button: taps on the stage menu, the file menu, the icon panes and the floor; then the rules they
+	// rest on (a creature from the same file follows the first, at most 15, Clear; the level pen's holes and
+	// limits; leaving the editor with unsaved edits; a stage change ends a recording).
+	[Collection("Game")]
+	public class GardenTests
+	{
+		readonly GameHost game;
+
+		public GardenTests(GameHost game)
+		{
+			this.game = game;
+		}
+
+		static object Field(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (f != null) return f.GetValue(o);
+			}
+			throw new MissingFieldException(name);
+		}
+
+		T Get<T>(object o, string name)
+		{
+			return game.Do(() => (T)Field(o, name));
+		}
+
+		static Vector2 Center(ButtonObject b)
+		{
+			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
+		}
+
+		void TapIcon(object pane, int n)
+		{
+			game.Tap(game.Do(() => Center(((List<ActionIcon>)Field(pane, "iconList"))[n])));
+		}
+
+		// the middle of item n of an open menu, laid out (in DP) as MenuObject lays it out
+		Vector2 MenuItem(MenuObject menu, int n)
+		{
+			return game.Do(() =>
+			{
+				Vector2 p = (Vector2)Field(menu, "menuPosReal"), wh = (Vector2)Field(menu, "itemWH");
+				EnumDirection dir = (EnumDirection)Field(menu, "itemDir");
+				int count = ((IList)Field(menu, "items")).Count;
+				if (dir == EnumDirection.Up || dir == EnumDirection.Left) n = count - 1 - n;
+				Vector2 at = p + wh / 2 + ((dir == EnumDirection.Down || dir == EnumDirection.Up) ? new Vector2(0, wh.Y * n) : new Vector2(wh.X * n, 0));
+				Utils util = Game1.instance.util;
+				return new Vector2(util.DPtoPix(at.X), util.DPtoPix(at.Y));
+			});
+		}
+
+		// the stage menu's button, then item n of its sub menu
+		void Choose(MenuObject root, int n)
+		{
+			game.Tap(MenuItem(root, 0));
+			game.Tap(MenuItem(game.Do(() => root.GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu)), n));
+		}
+
+		// The stage menu keeps the finger it was chosen with until it sees one lift (MenuObject.controlTouch):
+		// the first tap after a choice goes to it.
+		void Lift()
+		{
+			game.Tap(new Vector2(10, 300));
+		}
+
+		StageGarden EnterGarden()
+		{
+			game.RunUntil(() => Game1.instance.stage != null, 1);
+			if (!game.Do(() => Game1.instance.stage is StageTitle))
+				game.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
+			game.RunUntil(() => Game1.instance.stage is StageTitle);
+			game.Tap(game.Do(() => Center((ButtonObject)Field(Game1.instance.stage, "GardenButton"))));
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGarden && !(bool)Field(Game1.instance.stage, "loading")));
+			return (StageGarden)game.Do(() => Game1.instance.stage);
+		}
+
+		StageGardenEdit EnterEditor()
+		{
+			Choose(Get<MenuObject>(EnterGarden(), "mainMenu"), 3);	// Edit
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGardenEdit));
+			return (StageGardenEdit)game.Do(() => Game1.instance.stage);
+		}
+
+		// slot n of the open file menu, where its camera shows it
+		Vector2 Slot(FileMenu menu, int n)
+		{
+			return game.Do(() =>
+			{
+				Camera cam = (Camera)Field(menu, "cam1");
+				Rectangle r = (Rectangle)Field(menu, "vpRect");
+				Viewport vp = Game1.instance.GraphicsDevice.Viewport;
+				vp.X = r.X; vp.Y = r.Y; vp.Width = r.Width; vp.Height = r.Height;
+				Vector3 s = vp.Project(new Vector3((n % 3) * 40, (n / 3) * -40, 0), cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
+				return new Vector2(s.X, s.Y);
+			});
+		}
+
+		// the middle of the top of map cell c, where the game's camera shows it
+		Vector2 Cell(FloorMapData map, int c)
+		{
+			return game.Do(() =>
+			{
+				Camera cam = Game1.instance.camera;
+				Vector3 pos = new Vector3((c % map.floorWidth - map.floorOffsetWidth) * 20, (c / map.floorWidth - map.floorOffsetHeight) * 20, map.levelData[c] * 4);
+				Vector3 s = Game1.instance.GraphicsDevice.Viewport.Project(pos, cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
+				return new Vector2(s.X, s.Y);
+			});
+		}
+
+		// Load from the stage menu: tap the slot in the file menu, then its Load button
+		void Load(StageGarden stage, int slot)
+		{
+			Choose(Get<MenuObject>(stage, "mainMenu"), 0);
+			FileMenu menu = Get<FileMenu>(stage, "fileMenu");
+			game.RunUntil(() => (float)Field(menu, "animCount") <= 0, 60);
+			game.Tap(Slot(menu, slot));
+			Assert.True(game.RunUntil(() => menu.GetSelectedThumbNail() == slot, 60));
+			game.Tap(MenuItem(Get<MenuObject>(menu, "saveLoadBtn"), 0));
+			Assert.True(game.RunUntil(() => Field(stage, "fileMenu") == null, 60));
+		}
+
+		static string SaveFile(GameHost game, int n)
+		{
+			return Path.Combine(game.Personal, "savefile" + n + ".txt");
+		}
+
+		[Fact]
+		public void LoadTwoCreaturesPauseOneCycleSaveAndFindThemAgain()
+		{
+			string data = Path.Combine(game.Personal, "gardendata.txt");
+			File.Delete(data);
+			File.WriteAllText(SaveFile(game, 1), game.Do(() => Utils.GetContentFromAsset("an/cat.txt")));	// an earlier save
+			game.Do(() => Game1.instance.preference.SetFilePageSave(0));	// the file menu opens on the first page
+			StageGarden stage = EnterGarden();
+			Load(stage, 0);
+			Load(stage, 1);
+			var units = Get<List<CreatureBase>>(stage, "units");
+			Assert.Equal(new[] { SaveFile(game, 0), SaveFile(game, 1) }, game.Do(() => units.Select(u => u.Name).ToArray()));
+
+			object icons = Get<object>(stage, "icons");
+			Lift();
+			TapIcon(icons, 0);	// target: the first
+			Assert.Same(game.Do(() => units[0]), Get<CreatureBase>(stage, "focus"));
+			Assert.True(game.Do(() => units[0].Stay));	// creatures come in standing
+			TapIcon(icons, 1);	// play: it walks
+			TapIcon(icons, 0);	// target: the second, which stays paused
+			Assert.Same(game.Do(() => units[1]), Get<CreatureBase>(stage, "focus"));
+			Assert.Equal(new[] { false, true }, game.Do(() => units.Select(u => u.Stay).ToArray()));
+
+			Choose(Get<MenuObject>(stage, "mainMenu"), 1);	// Save
+			var saved = JsonClass.FromJson<GardenSaveData>(System.Text.Encoding.ASCII.GetBytes(File.ReadAllText(data)));	// as the Garden reads it
+			Assert.Equal(new[] { 0, 1 }, saved.fileno);
+			Assert.Equal(new[] { false, true }, saved.stays);
+			// the server upload that follows the save (no Limit check) stops at "no network": no thread, no call
+			HttpPost post = Get<HttpPost>(stage, "httpPost");
+			Assert.Equal(HttpPost.PostStatus.Error, game.Do(() => post.GetStatus()));
+			Assert.Null(Get<object>(post, "httpThread"));
+
+			Choose(Get<MenuObject>(stage, "mainMenu"), 4);	// Exit
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle));
+			stage = EnterGarden();
+			units = Get<List<CreatureBase>>(stage, "units");
+			Assert.Equal(new[] { SaveFile(game, 0), SaveFile(game, 1) }, game.Do(() => units.Select(u => u.Name).ToArray()));
+			Assert.Equal(new[] { false, true }, game.Do(() => units.Select(u => u.Stay).ToArray()));
+		}
+
+		[Fact]
+		public void PaintPlaceRaiseSaveAndSeeItInTheGarden()
+		{
+			File.Delete(Path.Combine(game.Personal, "garden.map"));
+			StageGardenEdit stage = EnterEditor();
+			var map = Get<FloorMapData>(stage, "mapData");
+			object tabs = Get<object>(stage, "functions");
+			var pens = Get<IList>(tabs, "menuList");
+			int sand = 6 * 16 + 7, tree = 8 * 16 + 9, hill = 9 * 16 + 6;
+
+			TapIcon(tabs, 0);	// surface pen
+			TapIcon(pens[0], (int)StageBase.SURFACE.Sand - 2);
+			game.Tap(Cell(map, sand));
+			TapIcon(tabs, 1);	// object pen
+			TapIcon(pens[1], (int)MapObjectBase.TYPE.TREE);
+			game.Tap(Cell(map, tree));
+			TapIcon(tabs, 2);	// level pen
+			TapIcon(pens[2], 1);	// up
+			game.Tap(Cell(map, hill));
+			Assert.Equal((byte)StageBase.SURFACE.Sand, game.Do(() => map.surfaceData[sand]));
+			Assert.Equal((byte)MapObjectBase.TYPE.TREE, game.Do(() => map.objectData[tree]));
+			Assert.Equal(1, game.Do(() => map.levelData[hill]));
+
+			MenuObject menu = Get<MenuObject>(stage, "stageMenu");
+			Choose(menu, 1);	// Save
+			Choose(menu, 3);	// Exit
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGarden));
+			var garden = (StageGarden)game.Do(() => Game1.instance.stage);
+			var seen = JsonClass.FromJson<FloorMapData>(JsonClass.UnzipData(Get<byte[]>(garden, "mapData")));
+			Assert.Equal((byte)StageBase.SURFACE.Sand, seen.surfaceData[sand]);
+			Assert.Equal(1, Get<int>(garden, "mapObjectNum"));
+			Assert.Equal(new Vector3(20, 0, 0), game.Do(() => ((MapObjectBase[])Field(garden, "mapObjectList"))[0].GetPosition()));
+			Assert.Equal(4.01f, game.Do(() => garden.GetFloorHeight(new Vector3(-40, 20, 50))));
+			Assert.Equal(0f, game.Do(() => garden.GetFloorHeight(new Vector3(-20, 20, 50))));
+		}
+
+		[Fact]
+		public void RecordAndStopLeavesAMovie()
+		{
+			string movies = Path.Combine(game.Personal, "Movies", "VelroRa");
+			if (Directory.Exists(movies)) Directory.Delete(movies, true);
+			StageGarden stage = EnterGarden();
+			object icons = Get<object>(stage, "icons");
+
+			TapIcon(icons, 2);	// rec
+			Assert.True(game.Do(() => Game1.instance.IsRecording()));
+			game.RunUntil(() => false, 30);
+			Assert.True(game.Do(() => Game1.instance.RecordingTime()) > 0.9f);
+			TapIcon(icons, 2);	// stop
+			Assert.False(game.Do(() => Game1.instance.IsRecording()));
+
+			string movie = Assert.Single(Directory.GetFiles(movies, "*.mp4"));
+			Assert.Matches(@"^\d{4}_\d\d_\d\d_\d\d_\d\d_\d\d\.mp4$", Path.GetFileName(movie));
+			Assert.StartsWith("Mpeg4 H264", File.ReadAllText(movie));	// what the stand-in's MediaRecorder writes on Stop
+		}
+
+		// Rules
+
+		[Fact]
+		public void CreaturesOfOneFileFollowTheFirstLoadStopsAtFifteenAndClearEmptiesTheGarden()
+		{
+			string data = Path.Combine(game.Personal, "gardendata.txt");
+			var layout = new GardenSaveData { fileno = Enumerable.Repeat(0, 15).ToList(), positions = Enumerable.Repeat(Vector3.Zero, 15).ToList(), angles = Enumerable.Repeat(0f, 15).ToList(), stays = Enumerable.Repeat(true, 15).ToList() };
+			File.WriteAllBytes(data, JsonClass.ToJson(layout));
+			StageGarden stage = EnterGarden();
+			var units = Get<List<CreatureBase>>(stage, "units");
+			MenuObject sub = game.Do(() => ((MenuObject)Field(stage, "mainMenu")).GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu));
+			Func<MenuObjParam.EnumDisplayStatus> load = () => game.Do(() => ((MenuObjParam)((IList)Field(sub, "itemsParam"))[0]).displayStatus);
+
+			Assert.Equal(15, game.Do(() => units.Count));
+			Assert.Null(game.Do(() => ((GardenCreature)units[0]).Leader));
+			Assert.All(game.Do(() => units.Skip(1).Select(u => ((GardenCreature)u).Leader).ToList()), l => Assert.Same(game.Do(() => units[0]), l));
+			Assert.Equal(MenuObjParam.EnumDisplayStatus.Disable, load());
+
+			byte[] before = File.ReadAllBytes(data);
+			Choose(Get<MenuObject>(stage, "mainMenu"), 2);	// Clear
+			Assert.Empty(game.Do(() => units.ToList()));
+			Assert.Equal(MenuObjParam.EnumDisplayStatus.Enable, load());
+			Assert.Equal(before, File.ReadAllBytes(data));	// nothing written
+			File.Delete(data);
+		}
+
+		[Fact]
+		public void LevelPenDigsAHoleThatTakesNoPaintAndRaisesToTenAtMost()
+		{
+			File.Delete(Path.Combine(game.Personal, "garden.map"));
+			StageGardenEdit stage = EnterEditor();
+			var map = Get<FloorMapData>(stage, "mapData");
+			object tabs = Get<object>(stage, "functions");
+			var pens = Get<IList>(tabs, "menuList");
+			int hole = 7 * 16 + 8, top = 9 * 16 + 9;
+
+			TapIcon(tabs, 1);	// object pen: a tree where the hole will be
+			TapIcon(pens[1], (int)MapObjectBase.TYPE.TREE);
+			game.Tap(Cell(map, hole));
+			TapIcon(tabs, 2);	// level pen, down
+			TapIcon(pens[2], 0);
+			game.Tap(Cell(map, hole));
+			Assert.Equal(-1, game.Do(() => map.levelData[hole]));
+			Assert.Equal(1, game.Do(() => map.surfaceData[hole]));
+			Assert.Equal(0, game.Do(() => map.objectData[hole]));
+			Assert.Null(game.Do(() => ((MapObjectBase[])Field(stage, "objMap"))[hole]));
+
+			TapIcon(tabs, 0);	// surface pen: a hole takes no paint
+			TapIcon(pens[0], (int)StageBase.SURFACE.Rock - 2);
+			game.Tap(Cell(map, hole));
+			Assert.Equal(1, game.Do(() => map.surfaceData[hole]));
+
+			TapIcon(tabs, 2);	// level pen, up
+			TapIcon(pens[2], 1);
+			for (int i = 0; i < 11; i++) game.Tap(Cell(map, top));
+			Assert.Equal(10, game.Do(() => map.levelData[top]));
+		}
+
+		[Fact]
+		public void LeavingTheEditorWithUnsavedEditsAsksAndYesLeavesThemUnsaved()
+		{
+			string file = Path.Combine(game.Personal, "garden.map");
+			File.Delete(file);
+			StageGardenEdit stage = EnterEditor();
+			var map = Get<FloorMapData>(stage, "mapData");
+			object tabs = Get<object>(stage, "functions");
+			TapIcon(tabs, 0);
+			TapIcon(Get<IList>(tabs, "menuList")[0], (int)StageBase.SURFACE.Water - 2);
+			game.Tap(Cell(map, 8 * 16 + 8));
+			MenuObject menu = Get<MenuObject>(stage, "stageMenu");
+
+			Choose(menu, 3);	// Exit
+			game.Do(() => Android.App.ActivityHost.ClickDialogButton(2));	// No
+			Assert.False(game.RunUntil(() => !(Game1.instance.stage is StageGardenEdit), 30));
+			Choose(menu, 3);
+			game.Do(() => Android.App.ActivityHost.ClickDialogButton(1));	// Yes
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGarden));
+			Assert.False(File.Exists(file));
+		}
+
+		[Fact]
+		public void LeavingTheGardenEndsTheRecording()
+		{
+			string movies = Path.Combine(game.Personal, "Movies", "VelroRa");
+			if (Directory.Exists(movies)) Directory.Delete(movies, true);
+			StageGarden stage = EnterGarden();
+			TapIcon(Get<object>(stage, "icons"), 2);
+			Assert.True(game.Do(() => Game1.instance.IsRecording()));
+
+			Choose(Get<MenuObject>(stage, "mainMenu"), 4);	// Exit
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle));
+			Assert.False(game.Do(() => Game1.instance.IsRecording()));
+			Assert.StartsWith("Mpeg4 H264", File.ReadAllText(Assert.Single(Directory.GetFiles(movies, "*.mp4"))));
+		}
+	}
+}

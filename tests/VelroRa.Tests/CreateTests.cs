@@ -29,17 +29,7 @@ namespace VelroRa.Tests
 
 		static T Get<T>(object o, string name)
 		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (f != null) return (T)f.GetValue(o);
-			}
-			throw new MissingFieldException(o.GetType().Name, name);
-		}
-
-		static Vector2 Center(ButtonObject b)
-		{
-			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
+			return (T)Screen.Field(o, name);
 		}
 
 		// Taps a menu's item where the menu lays it out (MenuObject.GetTouchItem, in DP).
@@ -128,7 +118,7 @@ namespace VelroRa.Tests
 			host.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
 			Assert.True(host.RunUntil(() => Game1.instance.stage is StageTitle));
 			host.RunUntil(() => false, 10);
-			host.Tap(host.Do(() => Center(Get<ButtonObject>(Game1.instance.stage, "CreateButton"))));
+			host.Tap(host.Do(() => Screen.Center(Get<ButtonObject>(Game1.instance.stage, "CreateButton"))));
 			Assert.True(host.RunUntil(() => Game1.instance.stage is StageEditModel));
 			var stage = (StageEditModel)Game1.instance.stage;
 			host.RunUntil(() => false, 10);
@@ -246,7 +236,7 @@ namespace VelroRa.Tests
 			{
 				files.Add(SavePng(pages[i], Path.Combine(host.Personal, "qr" + i + ".png")));
 				var view = host.Do(() => Get<VelroRa.Menu.BitmapView>(stage, "bitmapView"));
-				host.Tap(host.Do(() => Center(Get<ButtonObject>(view, "closeButton"))));	// next page
+				host.Tap(host.Do(() => Screen.Center(Get<ButtonObject>(view, "closeButton"))));	// next page
 			}
 			Assert.Null(host.Do(() => Get<VelroRa.Menu.BitmapView>(stage, "bitmapView")));
 

@@ -23,49 +23,28 @@ namespace VelroRa.Tests
 			this.game = game;
 		}
 
-		static object Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (f != null) return f.GetValue(o);
-			}
-			throw new MissingFieldException(name);
-		}
-
 		static string Scene(StageBase stage)
 		{
-			return Field(stage, "scene").ToString();
-		}
-
-		T FromTitle<T>(string button) where T : StageBase
-		{
-			game.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
-			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle));
-			game.RunUntil(() => false, 10);
-			ButtonObject b = game.Do(() => (ButtonObject)Field(Game1.instance.stage, button));
-			game.Tap(game.Do(() => new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2)));
-			Assert.True(game.RunUntil(() => Game1.instance.stage is T), typeof(T).Name + " not reached");
-			return (T)game.Do(() => Game1.instance.stage);
+			return Screen.Field(stage, "scene").ToString();
 		}
 
 		// The file menu: a tap on savefile0's thumbnail (the first on its floor), then on its Load button.
 		void LoadFirstFile(StageBase stage)
 		{
-			Func<FileMenu> menu = () => (FileMenu)Field(stage, "fileMenu");
-			Assert.True(game.RunUntil(() => menu() != null && ((IList)Field(menu(), "thList")).Count > 0 && (float)Field(menu(), "animCount") <= 0, 300), "no thumbnail");
+			Func<FileMenu> menu = () => (FileMenu)Screen.Field(stage, "fileMenu");
+			Assert.True(game.RunUntil(() => menu() != null && ((IList)Screen.Field(menu(), "thList")).Count > 0 && (float)Screen.Field(menu(), "animCount") <= 0, 300), "no thumbnail");
 			game.Tap(game.Do(() =>
 			{
-				Rectangle r = (Rectangle)Field(menu(), "vpRect");
-				Camera cam = (Camera)Field(menu(), "cam1");
+				Rectangle r = (Rectangle)Screen.Field(menu(), "vpRect");
+				Camera cam = (Camera)Screen.Field(menu(), "cam1");
 				Vector3 p = new Viewport(r).Project(Vector3.Zero, cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
 				return new Vector2(p.X, p.Y);
 			}));
 			Assert.True(game.RunUntil(() => menu().GetSelectedThumbNail() == 0, 120), "savefile0 not selected");
 			game.Tap(game.Do(() =>
 			{
-				MenuObject load = (MenuObject)Field(menu(), "saveLoadBtn");
-				Vector2 wh = Game1.instance.util.DPtoPix(1) * (Vector2)Field(load, "itemWH");
+				MenuObject load = (MenuObject)Screen.Field(menu(), "saveLoadBtn");
+				Vector2 wh = Game1.instance.util.DPtoPix(1) * (Vector2)Screen.Field(load, "itemWH");
 				return new Vector2(load.X_PX, load.Y_PX) + wh / 2;
 			}));
 		}
@@ -94,7 +73,7 @@ namespace VelroRa.Tests
 		static float Angle(CreatureBase pc, Vector3 target)
 		{
 			Vector3 d = target - pc.GetPosition();
-			Matrix r = (Matrix)Field(pc, "rotation");
+			Matrix r = (Matrix)Screen.Field(pc, "rotation");
 			return (float)Math.Abs(Math.Atan2(r.M12 * d.Y + r.M22 * d.X, r.M12 * d.X - r.M22 * d.Y));
 		}
 
@@ -102,14 +81,14 @@ namespace VelroRa.Tests
 		static int Side(CreatureBase pc, Vector3 target)
 		{
 			Vector3 d = target - pc.GetPosition();
-			Matrix r = (Matrix)Field(pc, "rotation");
+			Matrix r = (Matrix)Screen.Field(pc, "rotation");
 			return r.M12 * d.Y + r.M22 * d.X > 0 ? -1 : 1;
 		}
 
 		[Fact]
 		public void FrogCatchFrogsAndKeepTheHighScore()
 		{
-			StageFrog stage = FromTitle<StageFrog>("FroggerButton");
+			StageFrog stage = Screen.FromTitle<StageFrog>(game, "FroggerButton");
 			LoadFirstFile(stage);
 			Assert.True(game.RunUntil(() => Scene(stage) == "GAME", 300), "the round did not start");
 			int record = game.Do(() => Game1.instance.preference.GetHighScore(Preference.GameName.FrogGame));
@@ -117,26 +96,26 @@ namespace VelroRa.Tests
 			// turn towards the frog nearest to reach (its distance, and the turn to face it) until the record is beaten
 			Func<int> toFrog = () =>
 			{
-				CreatureBase pc = (CreatureBase)Field(stage, "pc");
+				CreatureBase pc = (CreatureBase)Screen.Field(stage, "pc");
 				Frog target = null;
 				float best = float.MaxValue;
-				foreach (Frog f in (Frog[])Field(stage, "frog"))
+				foreach (Frog f in (Frog[])Screen.Field(stage, "frog"))
 				{
 					float cost = (f.GetPosition() - pc.GetPosition()).Length() + 60 * Angle(pc, f.GetPosition());
 					if (f.Active && f.Hp > 0 && cost < best) { target = f; best = cost; }
 				}
 				return target == null || Angle(pc, target.GetPosition()) < 0.1f ? 0 : Side(pc, target.GetPosition());
 			};
-			Assert.True(Steer(toFrog, () => (int)Field(stage, "score") > record, 600), "no frog caught");
+			Assert.True(Steer(toFrog, () => (int)Screen.Field(stage, "score") > record, 600), "no frog caught");
 
 			// then away from the middle, where it started, off the pond: its fall ends the round (or the tanks' shots do)
 			Func<int> away = () =>
 			{
-				CreatureBase pc = (CreatureBase)Field(stage, "pc");
+				CreatureBase pc = (CreatureBase)Screen.Field(stage, "pc");
 				return Angle(pc, pc.GetPosition() * 2) < 0.2f ? 0 : Side(pc, pc.GetPosition() * 2);
 			};
 			Assert.True(Steer(away, () => Scene(stage) == "OVER", 600), "the round did not end");
-			int score = game.Do(() => (int)Field(stage, "score"));
+			int score = game.Do(() => (int)Screen.Field(stage, "score"));
 			Assert.Equal(score, game.Do(() => Game1.instance.preference.GetHighScore(Preference.GameName.FrogGame)));
 			Assert.Equal(score, game.Do(() => new Preference().GetHighScore(Preference.GameName.FrogGame)));
 			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle, 300));
@@ -145,11 +124,11 @@ namespace VelroRa.Tests
 		// The runner's stage select (IconMenu): stage 1's icon, then the file menu; the round starts.
 		StageRun StartStage1()
 		{
-			StageRun stage = FromTitle<StageRun>("RunnerButton");
-			Assert.True(game.RunUntil(() => Scene(stage) == "SELECT_STAGE" && (float)Field(stage, "fade") <= 0, 60));
+			StageRun stage = Screen.FromTitle<StageRun>(game, "RunnerButton");
+			Assert.True(game.RunUntil(() => Scene(stage) == "SELECT_STAGE" && (float)Screen.Field(stage, "fade") <= 0, 60));
 			game.Tap(game.Do(() =>
 			{
-				var icon = (VelroRa.Menu.ActionIcon)((IList)Field(Field(stage, "stageMenu"), "iconList"))[0];
+				var icon = (VelroRa.Menu.ActionIcon)((IList)Screen.Field(Screen.Field(stage, "stageMenu"), "iconList"))[0];
 				return new Vector2(icon.X + icon.Width / 2, icon.Y + icon.RealHeight / 2);
 			}));
 			Assert.True(game.RunUntil(() => Scene(stage) == "SELECT", 60), "stage 1 not picked");
@@ -162,7 +141,7 @@ namespace VelroRa.Tests
 		public void RunnerStage1FailedKeepsNothing()
 		{
 			StageRun stage = StartStage1();
-			int cleared = game.Do(() => (int)Field(stage, "clearStage"));
+			int cleared = game.Do(() => (int)Screen.Field(stage, "clearStage"));
 
 			// a finger right of the runner moves it a lane over; then it takes a fatal hit (as a crash or a shot deals
 			// it), and the run is over short of the goal
@@ -170,11 +149,11 @@ namespace VelroRa.Tests
 			game.Touch(TouchLocationState.Pressed, new Vector2(w - 1, 300));
 			game.RunUntil(() => false, 15);
 			game.Touch(TouchLocationState.Released, new Vector2(w - 1, 300));
-			Assert.True(game.Do(() => ((CreatureBase)Field(stage, "pc")).GetPosition().X) > 10);
-			game.Do(() => { CreatureBase pc = (CreatureBase)Field(stage, "pc"); pc.Notify(CreatureBase.SIGNAL.DEAL_DAMAGE, pc.Hp); });
+			Assert.True(game.Do(() => ((CreatureBase)Screen.Field(stage, "pc")).GetPosition().X) > 10);
+			game.Do(() => { CreatureBase pc = (CreatureBase)Screen.Field(stage, "pc"); pc.Notify(CreatureBase.SIGNAL.DEAL_DAMAGE, pc.Hp); });
 			Assert.True(game.RunUntil(() => Scene(stage) == "OVER", 60), "the run did not end");
-			Assert.True(game.Do(() => ((CreatureBase)Field(stage, "pc")).Hp) <= 0);
-			Assert.True(game.Do(() => (float)Field(stage, "distance")) > 0);	// FAILED
+			Assert.True(game.Do(() => ((CreatureBase)Screen.Field(stage, "pc")).Hp) <= 0);
+			Assert.True(game.Do(() => (float)Screen.Field(stage, "distance")) > 0);	// FAILED
 			Assert.Equal(cleared, game.Do(() => new Preference().GetHighScore(Preference.GameName.RunGame)));
 			Assert.True(game.RunUntil(() => Scene(stage) == "SELECT_STAGE", 300), "not back at the stage select");
 		}
@@ -187,11 +166,11 @@ namespace VelroRa.Tests
 			game.Do(() =>
 			{
 				int record = Game1.instance.preference.GetHighScore(Preference.GameName.FrogGame);
-				Frog[] frog = (Frog[])Field(stage, "frog");
+				Frog[] frog = (Frog[])Screen.Field(stage, "frog");
 				frog[0].Notify(CreatureBase.SIGNAL.DEAL_DAMAGE, 1);	// the gold frog
 				frog[0].Notify(CreatureBase.SIGNAL.DEAL_DAMAGE, 1);	// already caught
 				frog[1].Notify(CreatureBase.SIGNAL.DEAL_DAMAGE, 1);
-				Assert.Equal(500 + 100, (int)Field(stage, "score"));
+				Assert.Equal(500 + 100, (int)Screen.Field(stage, "score"));
 				Assert.False(frog[0].Active);
 				Assert.Equal(Math.Max(record, 600), Game1.instance.preference.GetHighScore(Preference.GameName.FrogGame));
 			});
@@ -201,16 +180,16 @@ namespace VelroRa.Tests
 		public void RunnerGoalClearsTheStageAndOpensTheNext()
 		{
 			StageRun stage = StartStage1();
-			int cleared = game.Do(() => (int)Field(stage, "clearStage"));
+			int cleared = game.Do(() => (int)Screen.Field(stage, "clearStage"));
 			Assert.Equal(0, cleared);
 			// near the end of the course: the rows laid from here on are the goal
 			game.Do(() => typeof(StageRunBase).GetField("distance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stage, 75f));
 			Assert.True(game.RunUntil(() => Scene(stage) == "OVER", 450), "the goal was not reached");
-			Assert.True(game.Do(() => (bool)Field(stage, "goal")));
-			Assert.Equal(0f, game.Do(() => (float)Field(stage, "distance")));	// CLEAR
+			Assert.True(game.Do(() => (bool)Screen.Field(stage, "goal")));
+			Assert.Equal(0f, game.Do(() => (float)Screen.Field(stage, "distance")));	// CLEAR
 			Assert.Equal(1, game.Do(() => new Preference().GetHighScore(Preference.GameName.RunGame)));
 			Assert.True(game.RunUntil(() => Scene(stage) == "SELECT_STAGE", 300), "not back at the stage select");
-			Assert.True(game.Do(() => ((VelroRa.Menu.ActionIcon)((IList)Field(Field(stage, "stageMenu"), "iconList"))[1]).Enable));
+			Assert.True(game.Do(() => ((VelroRa.Menu.ActionIcon)((IList)Screen.Field(Screen.Field(stage, "stageMenu"), "iconList"))[1]).Enable));
 		}
 	}
 }

@@ -27,51 +27,21 @@ namespace VelroRa.Tests
 			this.game = game;
 		}
 
-		static object Field(object o, string name)
-		{
-			for (Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (f != null) return f.GetValue(o);
-			}
-			throw new MissingFieldException(name);
-		}
-
 		T Get<T>(object o, string name)
 		{
-			return game.Do(() => (T)Field(o, name));
-		}
-
-		static Vector2 Center(ButtonObject b)
-		{
-			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
+			return game.Do(() => (T)Screen.Field(o, name));
 		}
 
 		void TapIcon(object pane, int n)
 		{
-			game.Tap(game.Do(() => Center(((List<ActionIcon>)Field(pane, "iconList"))[n])));
-		}
-
-		// the middle of item n of an open menu, laid out (in DP) as MenuObject lays it out
-		Vector2 MenuItem(MenuObject menu, int n)
-		{
-			return game.Do(() =>
-			{
-				Vector2 p = (Vector2)Field(menu, "menuPosReal"), wh = (Vector2)Field(menu, "itemWH");
-				EnumDirection dir = (EnumDirection)Field(menu, "itemDir");
-				int count = ((IList)Field(menu, "items")).Count;
-				if (dir == EnumDirection.Up || dir == EnumDirection.Left) n = count - 1 - n;
-				Vector2 at = p + wh / 2 + ((dir == EnumDirection.Down || dir == EnumDirection.Up) ? new Vector2(0, wh.Y * n) : new Vector2(wh.X * n, 0));
-				Utils util = Game1.instance.util;
-				return new Vector2(util.DPtoPix(at.X), util.DPtoPix(at.Y));
-			});
+			game.Tap(game.Do(() => Screen.Center(((List<ActionIcon>)Screen.Field(pane, "iconList"))[n])));
 		}
 
 		// the stage menu's button, then item n of its sub menu
 		void Choose(MenuObject root, int n)
 		{
-			game.Tap(MenuItem(root, 0));
-			game.Tap(MenuItem(game.Do(() => root.GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu)), n));
+			game.Tap(Screen.MenuItem(game, root, 0));
+			game.Tap(Screen.MenuItem(game, game.Do(() => root.GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu)), n));
 		}
 
 		// The stage menu keeps the finger it was chosen with until it sees one lift (MenuObject.controlTouch):
@@ -87,8 +57,8 @@ namespace VelroRa.Tests
 			if (!game.Do(() => Game1.instance.stage is StageTitle))
 				game.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
 			game.RunUntil(() => Game1.instance.stage is StageTitle);
-			game.Tap(game.Do(() => Center((ButtonObject)Field(Game1.instance.stage, "GardenButton"))));
-			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGarden && !(bool)Field(Game1.instance.stage, "loading")));
+			game.Tap(game.Do(() => Screen.Center((ButtonObject)Screen.Field(Game1.instance.stage, "GardenButton"))));
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageGarden && !(bool)Screen.Field(Game1.instance.stage, "loading")));
 			return (StageGarden)game.Do(() => Game1.instance.stage);
 		}
 
@@ -104,8 +74,8 @@ namespace VelroRa.Tests
 		{
 			return game.Do(() =>
 			{
-				Camera cam = (Camera)Field(menu, "cam1");
-				Rectangle r = (Rectangle)Field(menu, "vpRect");
+				Camera cam = (Camera)Screen.Field(menu, "cam1");
+				Rectangle r = (Rectangle)Screen.Field(menu, "vpRect");
 				Viewport vp = Game1.instance.GraphicsDevice.Viewport;
 				vp.X = r.X; vp.Y = r.Y; vp.Width = r.Width; vp.Height = r.Height;
 				Vector3 s = vp.Project(new Vector3((n % 3) * 40, (n / 3) * -40, 0), cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
@@ -130,11 +100,11 @@ namespace VelroRa.Tests
 		{
 			Choose(Get<MenuObject>(stage, "mainMenu"), 0);
 			FileMenu menu = Get<FileMenu>(stage, "fileMenu");
-			game.RunUntil(() => (float)Field(menu, "animCount") <= 0, 60);
+			game.RunUntil(() => (float)Screen.Field(menu, "animCount") <= 0, 60);
 			game.Tap(Slot(menu, slot));
 			Assert.True(game.RunUntil(() => menu.GetSelectedThumbNail() == slot, 60));
-			game.Tap(MenuItem(Get<MenuObject>(menu, "saveLoadBtn"), 0));
-			Assert.True(game.RunUntil(() => Field(stage, "fileMenu") == null, 60));
+			game.Tap(Screen.MenuItem(game, Get<MenuObject>(menu, "saveLoadBtn"), 0));
+			Assert.True(game.RunUntil(() => Screen.Field(stage, "fileMenu") == null, 60));
 		}
 
 		static string SaveFile(GameHost game, int n)
@@ -213,7 +183,7 @@ namespace VelroRa.Tests
 			var seen = JsonClass.FromJson<FloorMapData>(JsonClass.UnzipData(Get<byte[]>(garden, "mapData")));
 			Assert.Equal((byte)StageBase.SURFACE.Sand, seen.surfaceData[sand]);
 			Assert.Equal(1, Get<int>(garden, "mapObjectNum"));
-			Assert.Equal(new Vector3(20, 0, 0), game.Do(() => ((MapObjectBase[])Field(garden, "mapObjectList"))[0].GetPosition()));
+			Assert.Equal(new Vector3(20, 0, 0), game.Do(() => ((MapObjectBase[])Screen.Field(garden, "mapObjectList"))[0].GetPosition()));
 			Assert.Equal(4.01f, game.Do(() => garden.GetFloorHeight(new Vector3(-40, 20, 50))));
 			Assert.Equal(0f, game.Do(() => garden.GetFloorHeight(new Vector3(-20, 20, 50))));
 		}
@@ -248,8 +218,8 @@ namespace VelroRa.Tests
 			File.WriteAllBytes(data, JsonClass.ToJson(layout));
 			StageGarden stage = EnterGarden();
 			var units = Get<List<CreatureBase>>(stage, "units");
-			MenuObject sub = game.Do(() => ((MenuObject)Field(stage, "mainMenu")).GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu));
-			Func<MenuObjParam.EnumDisplayStatus> load = () => game.Do(() => ((MenuObjParam)((IList)Field(sub, "itemsParam"))[0]).displayStatus);
+			MenuObject sub = game.Do(() => ((MenuObject)Screen.Field(stage, "mainMenu")).GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu));
+			Func<MenuObjParam.EnumDisplayStatus> load = () => game.Do(() => ((MenuObjParam)((IList)Screen.Field(sub, "itemsParam"))[0]).displayStatus);
 
 			Assert.Equal(15, game.Do(() => units.Count));
 			Assert.Null(game.Do(() => ((GardenCreature)units[0]).Leader));
@@ -283,7 +253,7 @@ namespace VelroRa.Tests
 			Assert.Equal(-1, game.Do(() => map.levelData[hole]));
 			Assert.Equal(1, game.Do(() => map.surfaceData[hole]));
 			Assert.Equal(0, game.Do(() => map.objectData[hole]));
-			Assert.Null(game.Do(() => ((MapObjectBase[])Field(stage, "objMap"))[hole]));
+			Assert.Null(game.Do(() => ((MapObjectBase[])Screen.Field(stage, "objMap"))[hole]));
 
 			TapIcon(tabs, 0);	// surface pen: a hole takes no paint
 			TapIcon(pens[0], (int)StageBase.SURFACE.Rock - 2);

@@ -17,11 +17,6 @@ namespace VelroRa.Tests
 			this.host = host;
 		}
 
-		static Vector2 Center(ButtonObject b)
-		{
-			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
-		}
-
 		[Fact]
 		public void PaneLinesItsIconsUpInItsCornerAndTheirTapsRunTheirActions()
 		{
@@ -43,13 +38,13 @@ namespace VelroRa.Tests
 				Assert.True(second.X >= first.X + first.Width);
 				Assert.Equal(first.Y, second.Y);
 
-				Assert.True(pane.Contain(Center(first)));
+				Assert.True(pane.Contain(Screen.Center(first)));
 				Assert.Equal(1, tapped);
-				Assert.True(pane.Contain(Center(second)));
+				Assert.True(pane.Contain(Screen.Center(second)));
 				Assert.False(pane.Contain(new Vector2(r.X + 1, r.Y + 1)));//no background: the gap is not the pane's
 				Assert.False(pane.Contain(new Vector2(r.X - 1, r.Y)));
 				pane.Activate(false);
-				Assert.False(pane.Contain(Center(first)));
+				Assert.False(pane.Contain(Screen.Center(first)));
 				Assert.Equal(1, tapped);
 			});
 		}
@@ -87,11 +82,11 @@ namespace VelroRa.Tests
 				selector.Add(up);
 				selector.Align();
 
-				Assert.True(selector.Contain(Center(down)));
+				Assert.True(selector.Contain(Screen.Center(down)));
 				Assert.Equal(-1, pen);
 				Assert.True(down.Selected);
 				Assert.False(up.Selected);
-				Assert.True(selector.Contain(Center(up)));
+				Assert.True(selector.Contain(Screen.Center(up)));
 				Assert.Equal(1, pen);
 				Assert.False(down.Selected);
 				Assert.True(up.Selected);
@@ -106,9 +101,9 @@ namespace VelroRa.Tests
 				var icon = new ToggleIcon(3, "EditMenu/et_paint", Utils.ContentLoad<Texture2D>("EditMenu/iconselected"));
 				icon.SetPosition(10, 10);
 
-				Assert.True(icon.Contains(Center(icon)));
+				Assert.True(icon.Contains(Screen.Center(icon)));
 				Assert.True(icon.Selected);
-				Assert.True(icon.Contains(Center(icon)));
+				Assert.True(icon.Contains(Screen.Center(icon)));
 				Assert.False(icon.Selected);
 				Assert.False(icon.Contains(new Vector2(9, 9)));
 				Assert.False(icon.Selected);

@@ -76,43 +76,4 @@ namespace VelroRa.Tests
 			Assert.False(File.Exists(save));
 		}
 	}
-
-	// Where a player touches: the game's buttons and menu items (their fields are the game's own)
-	static class Screen
-	{
-		public static object Field(object o, string name)
-		{
-			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
-		}
-
-		public static Vector2 Center(object button)
-		{
-			ButtonObject b = (ButtonObject)button;
-			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
-		}
-
-		// back to the title, and a tap on its button: the stage it opens
-		public static T FromTitle<T>(GameHost game, string button) where T : StageBase
-		{
-			game.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
-			game.RunUntil(() => Game1.instance.stage is StageTitle);
-			game.RunUntil(() => false, 30);
-			game.Tap(game.Do(() => Center(Field(Game1.instance.stage, button))));
-			Assert.True(game.RunUntil(() => Game1.instance.stage is T), typeof(T).Name + " not reached");
-			return (T)game.Do(() => Game1.instance.stage);
-		}
-
-		// the middle of item n of an open menu, laid out (in DP) as MenuObject lays it out
-		public static Vector2 MenuItem(GameHost game, MenuObject menu, int n)
-		{
-			return game.Do(() =>
-			{
-				Vector2 p = (Vector2)Field(menu, "menuPosReal"), wh = (Vector2)Field(menu, "itemWH");
-				EnumDirection dir = (EnumDirection)Field(menu, "itemDir");
-				int k = (dir == EnumDirection.Left || dir == EnumDirection.Up) ? ((System.Collections.IList)Field(menu, "items")).Count - 1 - n : n;
-				Vector2 at = p + wh / 2 + ((dir == EnumDirection.Down || dir == EnumDirection.Up) ? new Vector2(0, wh.Y * k) : new Vector2(wh.X * k, 0));
-				return new Vector2(Game1.instance.util.DPtoPix(at.X), Game1.instance.util.DPtoPix(at.Y));
-			});
-		}
-	}
 }

@@ -23,11 +23,6 @@ namespace VelroRa.Tests
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		static Vector2 Center(ButtonObject b)
-		{
-			return new Vector2(b.X + b.Width / 2, b.Y + b.Height / 2);
-		}
-
 		StageTitle Title()
 		{
 			if (!game.RunUntil(() => Game1.instance.stage is StageTitle, 60))
@@ -49,7 +44,7 @@ namespace VelroRa.Tests
 		public void SettingsTappedOnTheTitleKeepsTheChangedSettingAndClosesBackToTheTitle()
 		{
 			StageTitle title = Title();
-			game.Tap(game.Do(() => Center(Field<ButtonObject>(title, "SettingButton"))));
+			game.Tap(game.Do(() => Screen.Center(Field<ButtonObject>(title, "SettingButton"))));
 			Assert.True(game.RunUntil(() => Game1.instance.stage is StageSetting), "settings not opened");
 
 			var setting = game.Do(() => Game1.instance.stage);
@@ -59,7 +54,7 @@ namespace VelroRa.Tests
 			Assert.Equal(!before, game.Do(() => music.Checked));
 			Assert.Equal(before ? 0f : 1f, game.Do(() => MediaPlayer.Volume));
 
-			game.Tap(game.Do(() => Center(Field<ButtonObject>(setting, "btnClose"))));
+			game.Tap(game.Do(() => Screen.Center(Field<ButtonObject>(setting, "btnClose"))));
 			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle), "title not reached");
 			Assert.Equal(!before, game.Do(() => new Preference().GetConfigMusic()));//read back as at the next start
 		}
@@ -76,7 +71,7 @@ namespace VelroRa.Tests
 		public void TitleTakesNoTapUntilTheUserIsSignedIn()
 		{
 			StageTitle title = Title();
-			Vector2 settings = game.Do(() => Center(Field<ButtonObject>(title, "SettingButton")));
+			Vector2 settings = game.Do(() => Screen.Center(Field<ButtonObject>(title, "SettingButton")));
 			game.Do(() => SignIn(0));
 			try
 			{

@@ -158,7 +158,7 @@ namespace VelroRa
                 {
                     continue;
                 }
-                string path = Utils.MakeFileNameInFile(member[i]);
+                string path = Utils.MakeFileNameInFile(preference.GetFilePageSave(false) * FileMenu.MAX_INFILE + member[i]);   // TeamMenuはファイルメニューのページ内の番号で持つ
                 if (!System.IO.File.Exists(path))
                 {
                     continue;

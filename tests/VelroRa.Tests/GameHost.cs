@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
@@ -136,6 +137,20 @@ namespace VelroRa.Tests
 			game.Tap(game.Do(() => Center(Field(Game1.instance.stage, button))));
 			Assert.True(game.RunUntil(() => Game1.instance.stage is T), typeof(T).Name + " not reached");
 			return (T)game.Do(() => Game1.instance.stage);
+		}
+
+		// slot n of an open file menu, where its camera shows it
+		public static Vector2 Slot(GameHost game, FileMenu menu, int n)
+		{
+			return game.Do(() =>
+			{
+				Camera cam = (Camera)Field(menu, "cam1");
+				Rectangle r = (Rectangle)Field(menu, "vpRect");
+				Viewport vp = Game1.instance.GraphicsDevice.Viewport;
+				vp.X = r.X; vp.Y = r.Y; vp.Width = r.Width; vp.Height = r.Height;
+				Vector3 s = vp.Project(new Vector3((n % 3) * 40, (n / 3) * -40, 0), cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
+				return new Vector2(s.X, s.Y);
+			});
 		}
 
 		// the middle of item n of an open menu, laid out (in DP) as MenuObject lays it out

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using VelroRa;
 using VelroRa.Character.Creature;
 using VelroRa.Menu;
@@ -69,20 +68,6 @@ namespace VelroRa.Tests
 			return (StageGardenEdit)game.Do(() => Game1.instance.stage);
 		}
 
-		// slot n of the open file menu, where its camera shows it
-		Vector2 Slot(FileMenu menu, int n)
-		{
-			return game.Do(() =>
-			{
-				Camera cam = (Camera)Screen.Field(menu, "cam1");
-				Rectangle r = (Rectangle)Screen.Field(menu, "vpRect");
-				Viewport vp = Game1.instance.GraphicsDevice.Viewport;
-				vp.X = r.X; vp.Y = r.Y; vp.Width = r.Width; vp.Height = r.Height;
-				Vector3 s = vp.Project(new Vector3((n % 3) * 40, (n / 3) * -40, 0), cam.ProjectionMatrix, cam.ViewMatrix, Matrix.Identity);
-				return new Vector2(s.X, s.Y);
-			});
-		}
-
 		// the middle of the top of map cell c, where the game's camera shows it
 		Vector2 Cell(FloorMapData map, int c)
 		{
@@ -101,7 +86,7 @@ namespace VelroRa.Tests
 			Choose(Get<MenuObject>(stage, "mainMenu"), 0);
 			FileMenu menu = Get<FileMenu>(stage, "fileMenu");
 			game.RunUntil(() => (float)Screen.Field(menu, "animCount") <= 0, 60);
-			game.Tap(Slot(menu, slot));
+			game.Tap(Screen.Slot(game, menu, slot));
 			Assert.True(game.RunUntil(() => menu.GetSelectedThumbNail() == slot, 60));
 			game.Tap(Screen.MenuItem(game, Get<MenuObject>(menu, "saveLoadBtn"), 0));
 			Assert.True(game.RunUntil(() => Screen.Field(stage, "fileMenu") == null, 60));

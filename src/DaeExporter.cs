@@ -91,7 +91,7 @@ namespace VelroRa
 			sb.Append("<COLLADA xmlns=\"http://www.collada.org/2005/11/COLLADASchema\" version=\"1.4.1\">\n");
 			sb.Append("  <asset>\n    <contributor>\n      <authoring_tool>VelroRa</authoring_tool>\n    </contributor>\n");
 			sb.Append("    <created>").Append(now).Append("</created>\n    <modified>").Append(now).Append("</modified>\n");
-			sb.Append("    <unit name=\"meter\" meter=\"1\"/>\n    <up_axis>Y_UP</up_axis>\n  </asset>\n");
+			sb.Append("    <unit name=\"meter\" meter=\"1\"/>\n    <up_axis>Z_UP</up_axis>\n  </asset>\n");
 			sb.Append("  <library_geometries>\n").Append(geometries).Append("  </library_geometries>\n");
 			sb.Append("  <library_visual_scenes>\n    <visual_scene id=\"Scene\" name=\"").Append(System.Security.SecurityElement.Escape(name)).Append("\">\n");
 			sb.Append(nodes).Append("    </visual_scene>\n  </library_visual_scenes>\n");

@@ -306,6 +306,8 @@ namespace VelroRa.Tests
 			});
 			Assert.Equal(expected, vertices);
 			Assert.Equal(2, xml.Descendants(ns + "node").Count());
+			// the game's coordinates are Z-up (Camera's up vector; a creature's z is its height)
+			Assert.Equal("Z_UP", xml.Descendants(ns + "up_axis").Single().Value);
 		}
 
 		[Fact]

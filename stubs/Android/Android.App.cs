@@ -187,16 +187,11 @@ namespace Android.App
 
 		internal static void OnGameViewAdded()
 		{
-			// The phone's screen is the game's window (a full screen game fills it), and it stands upright:
-			// a game that supports portrait only gets a portrait surface.
+			// The phone's screen is the game's window (a full screen game fills it): the display's size, upright.
 			var graphics = (Microsoft.Xna.Framework.GraphicsDeviceManager)RunningGame().Services.GetService(typeof(Microsoft.Xna.Framework.IGraphicsDeviceManager));
 			graphics.IsFullScreen = false;
-			if (graphics.SupportedOrientations == Microsoft.Xna.Framework.DisplayOrientation.Portrait && graphics.PreferredBackBufferWidth > graphics.PreferredBackBufferHeight)
-			{
-				int width = graphics.PreferredBackBufferWidth;
-				graphics.PreferredBackBufferWidth = graphics.PreferredBackBufferHeight;
-				graphics.PreferredBackBufferHeight = width;
-			}
+			graphics.PreferredBackBufferWidth = Android.Views.WindowManager.ScreenWidth;
+			graphics.PreferredBackBufferHeight = Android.Views.WindowManager.ScreenHeight;
 			if (GameViewAdded != null)
 				GameViewAdded(RunningGame());
 		}

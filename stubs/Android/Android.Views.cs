@@ -259,9 +259,12 @@ namespace Android.Views
 		Display DefaultDisplay { get; }
 	}
 
-	// The window service: its display is the game's window.
+	// The window service: its display is the phone's screen, portrait 480x800, from the first call on (the game reads
+	// it in Game1's constructor, before MonoGame's window has the phone's size); the game's window is made that size.
 	class WindowManager : Java.Lang.Object, IWindowManager
 	{
+		internal const int ScreenWidth = 480, ScreenHeight = 800;
+
 		public Display DefaultDisplay
 		{
 			get { return new Display(); }
@@ -269,12 +272,12 @@ namespace Android.Views
 
 		internal static int WindowWidth()
 		{
-			return Android.App.ActivityHost.RunningGame().Window.ClientBounds.Width;
+			return ScreenWidth;
 		}
 
 		internal static int WindowHeight()
 		{
-			return Android.App.ActivityHost.RunningGame().Window.ClientBounds.Height;
+			return ScreenHeight;
 		}
 	}
 

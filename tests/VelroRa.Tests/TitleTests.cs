@@ -44,6 +44,16 @@ namespace VelroRa.Tests
 		public void SettingsTappedOnTheTitleKeepsTheChangedSettingAndClosesBackToTheTitle()
 		{
 			StageTitle title = Title();
+			// every button the title shows lies on the phone's screen
+			game.Do(() =>
+			{
+				Rectangle screen = Game1.instance.GraphicsDevice.Viewport.Bounds;
+				foreach (FieldInfo f in typeof(StageTitle).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				{
+					if (f.GetValue(title) is ButtonObject b)
+						Assert.True(screen.Contains(new Rectangle((int)b.X, (int)b.Y, (int)b.Width, (int)b.Height)), f.Name + " off the screen");
+				}
+			});
 			game.Tap(game.Do(() => Screen.Center(Field<ButtonObject>(title, "SettingButton"))));
 			Assert.True(game.RunUntil(() => Game1.instance.stage is StageSetting), "settings not opened");
 

@@ -1,9 +1,11 @@
 // Stand-in for MonoGame's content pipeline (mgcb, mgfxc), which does not run on these machines, and for the game's art,
 // sounds and shaders, which the project does not hold: writes placeholder content for every name the game loads.
-// - Texture2D: a blank white PNG (ContentManager reads <name>.png when <name>.xnb is missing).
+// - Texture2D: a blank white PNG (ContentManager reads <name>.png when <name>.xnb is missing), but for the palette
+//   texture voxeltex: VoxelUtil.defaultPalette, each index where VoxelUtil.defaultTexturePalette looks it up.
 // - SoundEffect: a silent XNB. Song: an XNB naming a silent Ogg Vorbis beside it (made with Debian's oggenc).
 // - MyEffect: an MGFX effect XNB with the parameters and techniques MyEffect.cs looks up; each technique is one pass
-//   of one plain GLSL pair (position x world x view x projection, colour = vertex colour x g_MeshTexture).
+//   of one plain GLSL pair (position x world x view x projection, colour = g_MeshTexture x a plain light from the
+//   vertex normal; a mesh without normals is drawn unlit). The game's meshes carry no vertex colour.
 // Run once from the top of the repository, and commit the output:
 //   dotnet run --project stubs/ContentGen -- src/Content
 using System;
@@ -117,7 +119,7 @@ namespace ContentGen
 					// Utils: 12 px corner and edge parts at 0 and 12
 					w = 24; h = 24;
 				}
-				Write(n + ".png", Png(w, h));
+				Write(n + ".png", n == "voxeltex" ? PalettePng() : Png(w, h, null));
 			}
 
 			var seNames = new List<string>(sounds);
@@ -148,10 +150,29 @@ namespace ContentGen
 			File.WriteAllBytes(path, data);
 		}
 
+		// voxeltex: 512x512, palette index i in the 4x4 texels at ((i-1) & 127, (i-1) >> 7) x 4, as
+		// VoxelUtil.defaultTexturePalette addresses it (index 0 is empty space, never drawn); the rest white
+		static byte[] PalettePng()
+		{
+			const int size = 512;
+			var rgba = new byte[size * size * 4];
+			Array.Fill(rgba, (byte)255);
+			for (int i = 1; i < VelroRa.VoxelUtil.defaultPalette.Length; ++i)
+			{
+				var c = VelroRa.VoxelUtil.defaultPalette[i];
+				for (int k = 0; k < 16; ++k)
+				{
+					int o = ((((i - 1) >> 7) * 4 + k / 4) * size + ((i - 1) & 127) * 4 + k % 4) * 4;
+					rgba[o] = c.R; rgba[o + 1] = c.G; rgba[o + 2] = c.B; rgba[o + 3] = c.A;
+				}
+			}
+			return Png(size, size, rgba);
+		}
+
 		//********
-		// PNG: white RGBA, 8 bits
+		// PNG: RGBA, 8 bits; white where no pixels are given
 		//********
-		static byte[] Png(int w, int h)
+		static byte[] Png(int w, int h, byte[] rgba)
 		{
 			var raw = new MemoryStream();
 			for (int y = 0; y < h; ++y)
@@ -159,7 +180,7 @@ namespace ContentGen
 				raw.WriteByte(0);
 				for (int x = 0; x < w * 4; ++x)
 				{
-					raw.WriteByte(255);
+					raw.WriteByte(rgba == null ? (byte)255 : rgba[y * w * 4 + x]);
 				}
 			}
 			var z = new MemoryStream();
@@ -326,7 +347,7 @@ namespace ContentGen
 			"uniform vec4 vs_uniforms_vec4[33];\n" +
 			"uniform vec4 posFixup;\n" +
 			"attribute vec4 a_position;\n" +
-			"attribute vec4 a_color;\n" +
+			"attribute vec4 a_normal;\n" +
 			"attribute vec4 a_texcoord;\n" +
 			"varying vec4 v_color;\n" +
 			"varying vec4 v_texcoord;\n" +
@@ -336,7 +357,9 @@ namespace ContentGen
 			"	mat4 view = mat4(vs_uniforms_vec4[4], vs_uniforms_vec4[5], vs_uniforms_vec4[6], vs_uniforms_vec4[7]);\n" +
 			"	mat4 proj = mat4(vs_uniforms_vec4[8], vs_uniforms_vec4[9], vs_uniforms_vec4[10], vs_uniforms_vec4[11]);\n" +
 			"	gl_Position = a_position * world * view * proj;\n" +
-			"	v_color = a_color;\n" +
+			"	vec3 n = (vec4(a_normal.xyz, 0.0) * world).xyz;\n" +
+			"	float light = length(n) < 0.001 ? 1.0 : 0.6 + 0.4 * dot(normalize(n), normalize(vec3(0.3, -0.5, 0.8)));\n" +
+			"	v_color = vec4(light, light, light, 1.0);\n" +
 			"	v_texcoord = a_texcoord;\n" +
 			"	gl_Position.y = gl_Position.y * posFixup.y;\n" +
 			"	gl_Position.xy += posFixup.zw * gl_Position.ww;\n" +
@@ -377,7 +400,7 @@ namespace ContentGen
 			w.Write((byte)0);					// samplers
 			w.Write((byte)1);					// cbuffers
 			w.Write((byte)0);
-			var attributes = new (string name, byte usage)[] { ("a_position", 0), ("a_color", 1), ("a_texcoord", 2) };
+			var attributes = new (string name, byte usage)[] { ("a_position", 0), ("a_normal", 3), ("a_texcoord", 2) };
 			w.Write((byte)attributes.Length);
 			for (int i = 0; i < attributes.Length; ++i)
 			{

@@ -1,6 +1,6 @@
-// The start: plays Android's part for VelroRa and no more. It starts the MainLauncher activity (Activity1)
-// as Android does: OnCreate, in which the game runs (MonoGame DesktopGL's Game.Run, until its window is
-// closed), then OnPause, OnStop and OnDestroy. The mouse is the touch screen.
+// The start: plays Android's part for VelroRa and no more. It restores the app's backup (BackupManager), then
+// starts the MainLauncher activity (Activity1) as Android does: OnCreate, in which the game runs (MonoGame
+// DesktopGL's Game.Run, until its window is closed), then OnPause, OnStop and OnDestroy. The mouse is the touch screen.
 using System.Reflection;
 using Android.App;
 using Microsoft.Xna.Framework;
@@ -15,6 +15,8 @@ namespace VelroRa.Start
 		{
 			// Android gives the app its own files folder (Personal); .NET finds it as $HOME/Documents only once it exists.
 			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), "Documents"));
+			// Android restores the app's backup when it is installed; the backup agent decides what comes back.
+			Android.App.Backup.BackupManager.Restore();
 			ActivityHost.GameViewAdded = game =>
 			{
 				TouchPanel.EnableMouseTouchPoint = true;

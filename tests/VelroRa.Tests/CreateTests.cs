@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Android.App.Backup;
 using Microsoft.Xna.Framework;
 using VelroRa;
 using Xunit;
@@ -13,7 +14,8 @@ namespace VelroRa.Tests
 	// The creature editor's jobs as a player does them (J2-J6): the title's Create button, taps on the tool bar
 	// and on the model, the stage menu, the file menu's slot and its save / load button; QR pages filmed by the
 	// camera stand-in (VELRORA_CAMERA_PNG); the .dae export. Then the rules they rest on: QR pages decode back in
-	// any order, foreign or mixed-up pages are refused with the code's errors, a one-voxel .dae holds its cube.
+	// any order, foreign or mixed-up pages are refused with the code's errors, a one-voxel .dae holds its cube, the
+	// backup agent (MyBackupData) puts the saves back only where no save file is.
 	[Collection("Game")]
 	public class CreateTests
 	{
@@ -162,6 +164,25 @@ namespace VelroRa.Tests
 			TapMenu(Get<MenuObject>(garden, "mainMenu").GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu), MenuObject.EnumMenuItems.ButtonLoad);
 			UseFileMenu(garden, SLOT);
 			Assert.NotNull(host.Do(() => garden.GetCreature(file)));
+		}
+
+		// The backup agent the manifest names, run after a save as FileMenu asks: a new phone (no save file) gets the
+		// backup back at the start, a phone holding a save file gets nothing over it.
+		[Fact]
+		public void BackupComesBackOnlyWhereNoSaveFileIs()
+		{
+			string file = Path.Combine(host.Personal, "savefile29.txt");
+			File.WriteAllText(file, "backed up");
+			host.Do(() => new BackupManager(Android.App.Application.Context).DataChanged());
+			File.WriteAllText(file, "saved since");
+			BackupManager.Restore();
+			Assert.Equal("saved since", File.ReadAllText(file));
+
+			foreach (string f in Directory.GetFiles(host.Personal, "savefile*.txt"))
+				File.Delete(f);
+			BackupManager.Restore();
+			Assert.Equal("backed up", File.ReadAllText(file));
+			File.Delete(file);
 		}
 
 		// A creature of many coloured voxels, so that its QR code takes several pages.

@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Android's Android.App (Mono.Android): Activity with its lifecycle, Application,
 // and AlertDialog. Dialogs are not drawn: a shown dialog is printed on standard output, and its buttons
 // are clicked by typing the button's number on standard input (or through ActivityHost.ClickDialogButton).
+// A resumed activity's views with click listeners (the camera screen's close button) are pressed the same way.
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -130,10 +132,25 @@ namespace Android.App
 		{
 			OnStart();
 			OnResume();
+			// its views with click listeners are on screen now (unless it finished on the way), pressed by number
+			var views = new List<View>();
+			if (contentView != null && !finished)
+				contentView.FindClickable(views);
+			if (views.Count == 0)
+				return;
+			string line = "[button]";
+			for (int i = 0; i < views.Count; i++)
+				line += (i == 0 ? " " : "  ") + (i + 1) + "=" + views[i].Label;
+			Buttons.Show(this, line, number =>
+			{
+				if (number >= 1 && number <= views.Count)
+					views[number - 1].PerformClick();
+			});
 		}
 
 		internal void PerformStop()
 		{
+			Buttons.Hide(this);
 			OnPause();
 			OnStop();
 		}
@@ -210,7 +227,58 @@ namespace Android.App
 		// Clicks button number `number` (as printed, from 1) of the dialog on screen.
 		public static void ClickDialogButton(int number)
 		{
-			AlertDialog.Click(number);
+			Buttons.Press(number);
+		}
+	}
+
+	// What the user presses by number: the numbered buttons printed last (a dialog's, or a resumed activity's
+	// views) that are still on screen; the ones they cover are pressable again when they go.
+	static class Buttons
+	{
+		static List<KeyValuePair<object, Action<int>>> shown = new List<KeyValuePair<object, Action<int>>>();
+		static System.Threading.Thread stdinReader;
+
+		internal static void Show(object owner, string line, Action<int> press)
+		{
+			Console.WriteLine(line);
+			lock (shown)
+			{
+				shown.Add(new KeyValuePair<object, Action<int>>(owner, press));
+				if (stdinReader == null)
+				{
+					stdinReader = new System.Threading.Thread(ReadStdin) { IsBackground = true };
+					stdinReader.Start();
+				}
+			}
+		}
+
+		internal static void Hide(object owner)
+		{
+			lock (shown)
+				shown.RemoveAll(b => b.Key == owner);
+		}
+
+		static void ReadStdin()
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				int number;
+				if (int.TryParse(line.Trim(), out number))
+					Press(number);
+			}
+		}
+
+		internal static void Press(int number)
+		{
+			Action<int> press;
+			lock (shown)
+			{
+				if (shown.Count == 0)
+					return;
+				press = shown[shown.Count - 1].Value;
+			}
+			press(number);
 		}
 	}
 
@@ -250,6 +318,7 @@ namespace Android.App
 		public void Dismiss()
 		{
 			IsShowing = false;
+			Buttons.Hide(this);
 		}
 	}
 
@@ -268,9 +337,6 @@ namespace Android.App
 		const int ButtonPositive = -1;
 		const int ButtonNegative = -2;
 
-		static AlertDialog showing;
-		static System.Threading.Thread stdinReader;
-
 		string title, message;
 		string[] buttonText = new string[2];
 		EventHandler<DialogClickEventArgs>[] buttonHandler = new EventHandler<DialogClickEventArgs>[2];
@@ -278,39 +344,21 @@ namespace Android.App
 		public override void Show()
 		{
 			base.Show();
-			showing = this;
 			string line = "[dialog] " + title + ": " + message;
 			for (int i = 0; i < 2; i++)
 			{
 				if (buttonText[i] != null)
 					line += "  " + (i + 1) + "=" + buttonText[i];
 			}
-			Console.WriteLine(line);
-			if (stdinReader == null)
-			{
-				stdinReader = new System.Threading.Thread(ReadStdin) { IsBackground = true };
-				stdinReader.Start();
-			}
+			Buttons.Show(this, line, Click);
 		}
 
-		static void ReadStdin()
+		void Click(int number)
 		{
-			string line;
-			while ((line = Console.ReadLine()) != null)
-			{
-				int number;
-				if (int.TryParse(line.Trim(), out number))
-					Click(number);
-			}
-		}
-
-		internal static void Click(int number)
-		{
-			var dlg = showing;
-			if (dlg == null || !dlg.IsShowing || number < 1 || number > 2 || dlg.buttonHandler[number - 1] == null)
+			if (!IsShowing || number < 1 || number > 2 || buttonHandler[number - 1] == null)
 				return;
-			dlg.Dismiss();
-			dlg.buttonHandler[number - 1](dlg, new DialogClickEventArgs(number == 1 ? ButtonPositive : ButtonNegative));
+			Dismiss();
+			buttonHandler[number - 1](this, new DialogClickEventArgs(number == 1 ? ButtonPositive : ButtonNegative));
 		}
 
 		public class Builder

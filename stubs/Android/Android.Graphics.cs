@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Android's Android.Graphics (Mono.Android): colours, bitmaps (kept as ARGB pixels,
-// not drawn), Paint and Rect.
+// not drawn; an ImageView showing one writes it as a PNG file), Paint and Rect.
 namespace Android.Graphics
 {
 	public struct Color
@@ -59,6 +59,51 @@ namespace Android.Graphics
 		{
 			for (int j = 0; j < height; j++)
 				System.Array.Copy(pixels, offset + j * stride, this.pixels, (y + j) * this.width + x, width);
+		}
+
+		// The pixels as an 8-bit RGBA PNG file.
+		internal void WritePng(string file)
+		{
+			int height = pixels.Length / width;
+			var raw = new System.IO.MemoryStream();
+			using (var z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+			{
+				for (int y = 0; y < height; y++)
+				{
+					z.WriteByte(0);
+					for (int x = 0; x < width; x++)
+					{
+						int p = pixels[y * width + x];
+						z.Write(new byte[] { (byte)(p >> 16), (byte)(p >> 8), (byte)p, (byte)(p >> 24) });
+					}
+				}
+			}
+			using (var png = System.IO.File.Create(file))
+			{
+				png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+				WriteChunk(png, "IHDR", new byte[] { (byte)(width >> 24), (byte)(width >> 16), (byte)(width >> 8), (byte)width,
+					(byte)(height >> 24), (byte)(height >> 16), (byte)(height >> 8), (byte)height, 8, 6, 0, 0, 0 });
+				WriteChunk(png, "IDAT", raw.ToArray());
+				WriteChunk(png, "IEND", new byte[0]);
+			}
+		}
+
+		static void WriteChunk(System.IO.Stream png, string type, byte[] data)
+		{
+			var chunk = new byte[4 + data.Length];
+			System.Text.Encoding.ASCII.GetBytes(type, 0, 4, chunk, 0);
+			data.CopyTo(chunk, 4);
+			uint crc = 0xffffffff;
+			foreach (byte b in chunk)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+					crc = (crc >> 1) ^ (0xedb88320 & (uint)-(int)(crc & 1));
+			}
+			crc = ~crc;
+			png.Write(new byte[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
+			png.Write(chunk);
+			png.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
 		}
 	}
 

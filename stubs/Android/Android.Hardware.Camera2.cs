@@ -1,8 +1,8 @@
 // Stand-in for Xamarin.Android's Android.Hardware.Camera2 (Mono.Android): the phone's camera. This host has
 // a camera only when the setting VELRORA_CAMERA_PNG (an environment variable) names PNG files, several
 // separated by the path separator (':' on Linux); the camera then films those pictures, one after another
-// (a page shown to the camera, then the next), about ten frames a second. With no setting the camera list
-// is empty and the code's own "camera not found" path runs.
+// (a page shown to the camera, then the next), about ten frames a second. With no setting, or a picture
+// that can't be read, the camera list is empty and the code's own "camera not found" path runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -220,7 +220,16 @@ namespace Android.Hardware.Camera2
 			foreach (var file in setting.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
 			{
 				int w, h;
-				byte[] y = ReadPng(file, out w, out h);
+				byte[] y;
+				try
+				{
+					y = ReadPng(file, out w, out h);
+				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine(Setting + ": no camera, " + file + " can't be read: " + e.Message);
+					return null;
+				}
 				if (pictures.Frames.Count == 0)
 				{
 					pictures.Width = w;

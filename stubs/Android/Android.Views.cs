@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Android's Android.Views (Mono.Android): the view tree (not drawn on the game's GL
 // screen), LayoutInflater building views from Resources/layout/*.xml beside the program, and the display,
-// whose metrics come from the game window's size.
+// whose metrics come from the game window's size. A view with a click listener that a resumed activity shows
+// is pressed by its number, as a dialog's buttons are (Android.App.Activity).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -105,8 +106,29 @@ namespace Android.Views
 		{
 		}
 
+		IOnClickListener onClick;
+
 		public void SetOnClickListener(IOnClickListener l)
 		{
+			onClick = l;
+		}
+
+		// The shown views with click listeners, in the tree from this one.
+		internal virtual void FindClickable(List<View> found)
+		{
+			if (onClick != null && Visibility == ViewStates.Visible)
+				found.Add(this);
+		}
+
+		// What the numbered line calls the view.
+		internal virtual string Label
+		{
+			get { return GetType().Name; }
+		}
+
+		internal void PerformClick()
+		{
+			onClick.OnClick(this);
 		}
 
 		public void SetOnSystemUiVisibilityChangeListener(IOnSystemUiVisibilityChangeListener l)
@@ -187,6 +209,15 @@ namespace Android.Views
 
 		public void SetClipChildren(bool clipChildren)
 		{
+		}
+
+		internal override void FindClickable(List<View> found)
+		{
+			if (Visibility != ViewStates.Visible)
+				return;
+			base.FindClickable(found);
+			foreach (var child in children)
+				child.FindClickable(found);
 		}
 
 		internal override View FindViewById(int id)

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Android's Android.Widget (Mono.Android): FrameLayout, TextView, EditText, ImageView
 // and Toast. They are not drawn on the game's GL screen: text that a TextView or a Toast shows is printed on
-// standard output, a line each.
+// standard output, a line each, and a bitmap an ImageView is given is written to a PNG file whose path is printed.
 using System;
 using Android.Content;
 using Android.Util;
@@ -145,16 +145,36 @@ namespace Android.Widget
 			public static ScaleType FitCenter { get; } = new ScaleType();
 		}
 
+		int resId;
+
 		public ImageView(Context context) : base(context)
 		{
 		}
 
+		// The file goes in $HOME/views: the run's own scratch folder (runs and tests set HOME), and not the
+		// game's files folder ($HOME/Documents), as what the screen shows is no file of the game's. Files of
+		// earlier runs are kept, as a player may still be using them (VELRORA_CAMERA_PNG).
 		public void SetImageBitmap(Android.Graphics.Bitmap bm)
 		{
+			string dir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "views");
+			System.IO.Directory.CreateDirectory(dir);
+			int n = 1;
+			while (System.IO.File.Exists(System.IO.Path.Combine(dir, "image" + n + ".png")))
+				n++;
+			string file = System.IO.Path.Combine(dir, "image" + n + ".png");
+			bm.WritePng(file);
+			Console.WriteLine("[image] " + file);
 		}
 
 		public void SetImageResource(int resId)
 		{
+			this.resId = resId;
+		}
+
+		// An image button is called by its picture's name (the camera screen's "close").
+		internal override string Label
+		{
+			get { return resId != 0 ? LayoutInflater.ResourceName(typeof(VelroRa.Resource.Drawable), resId) : base.Label; }
 		}
 
 		public void SetScaleType(ScaleType scaleType)

@@ -175,44 +175,6 @@ namespace VelroRa.Tests
 			stage.RefreshCreature(null);
 		}
 
-		// The QR code a page shows, as a PNG file (8-bit grey) the camera stand-in films.
-		static string SavePng(Android.Graphics.Bitmap page, string file)
-		{
-			int w = Get<int>(page, "width");
-			int[] argb = Get<int[]>(page, "pixels");
-			int h = argb.Length / w;
-			var raw = new MemoryStream();
-			using (var z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
-				for (int y = 0; y < h; y++)
-				{
-					z.WriteByte(0);
-					for (int x = 0; x < w; x++) z.WriteByte((byte)argb[y * w + x]);
-				}
-			using (var png = File.Create(file))
-			{
-				png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-				Chunk(png, "IHDR", new byte[] { (byte)(w >> 24), (byte)(w >> 16), (byte)(w >> 8), (byte)w, (byte)(h >> 24), (byte)(h >> 16), (byte)(h >> 8), (byte)h, 8, 0, 0, 0, 0 });
-				Chunk(png, "IDAT", raw.ToArray());
-				Chunk(png, "IEND", new byte[0]);
-			}
-			return file;
-		}
-
-		static void Chunk(Stream png, string type, byte[] data)
-		{
-			byte[] td = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			uint crc = 0xffffffff;
-			foreach (byte b in td)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xedb88320 & (uint)-(int)(crc & 1));
-			}
-			crc = ~crc;
-			png.Write(new byte[] { (byte)(data.Length >> 24), (byte)(data.Length >> 16), (byte)(data.Length >> 8), (byte)data.Length });
-			png.Write(td);
-			png.Write(new byte[] { (byte)(crc >> 24), (byte)(crc >> 16), (byte)(crc >> 8), (byte)crc });
-		}
-
 		StageEditModel EnterCreate()
 		{
 			host.Do(() => { Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle; });
@@ -228,17 +190,23 @@ namespace VelroRa.Tests
 			host.Do(() => BuildBig(stage));
 			string built = host.Do(() => stage.MakeSaveString());
 
-			TapStageMenu(stage, MenuObject.EnumMenuItems.ButtonBuildQRCode);
-			var pages = host.Do(() => Get<List<Android.Graphics.Bitmap>>(stage, "qrPages"));
-			Assert.True(pages.Count > 1, pages.Count + " page");
-			var files = new List<string>();
-			for (int i = 0; i < pages.Count; i++)
+			// each page shown is printed as the path of its PNG file
+			TextWriter stdout = Console.Out;
+			var seen = new StringWriter();
+			Console.SetOut(seen);
+			try
 			{
-				files.Add(SavePng(pages[i], Path.Combine(host.Personal, "qr" + i + ".png")));
-				var view = host.Do(() => Get<VelroRa.Menu.BitmapView>(stage, "bitmapView"));
-				host.Tap(host.Do(() => Screen.Center(Get<ButtonObject>(view, "closeButton"))));	// next page
+				TapStageMenu(stage, MenuObject.EnumMenuItems.ButtonBuildQRCode);
+				for (int i = 0; i < 20 && host.Do(() => Get<VelroRa.Menu.BitmapView>(stage, "bitmapView")) is VelroRa.Menu.BitmapView view; i++)
+					host.Tap(host.Do(() => Screen.Center(Get<ButtonObject>(view, "closeButton"))));	// next page
+			}
+			finally
+			{
+				Console.SetOut(stdout);
 			}
 			Assert.Null(host.Do(() => Get<VelroRa.Menu.BitmapView>(stage, "bitmapView")));
+			var files = seen.ToString().Split('\n').Where(l => l.StartsWith("[image] ")).Select(l => l.Substring(8).Trim()).ToList();
+			Assert.True(files.Count > 1, files.Count + " page");
 
 			TapStageMenu(stage, MenuObject.EnumMenuItems.ButtonClear);
 			Assert.NotEqual(built, host.Do(() => stage.MakeSaveString()));

@@ -146,7 +146,7 @@ namespace Android.App.Backup
 		public void DataChanged()
 		{
 			Directory.CreateDirectory(Folder);
-			CreateAgent().OnBackup(null, new BackupDataOutput(Folder), null);
+			CreateAgent(Manifest()).OnBackup(null, new BackupDataOutput(Folder), null);
 		}
 
 		// The start's call: Android restores an app's backup when it is installed, before the app first runs.
@@ -154,7 +154,8 @@ namespace Android.App.Backup
 		{
 			if (!Directory.Exists(Folder) || Directory.GetFiles(Folder).Length == 0)
 				return;
-			CreateAgent().OnRestore(new BackupDataInput(Folder), (int)Manifest().Attribute(android + "versionCode"), null);
+			XElement manifest = Manifest();
+			CreateAgent(manifest).OnRestore(new BackupDataInput(Folder), (int)manifest.Attribute(android + "versionCode"), null);
 		}
 
 		static XElement Manifest()
@@ -163,9 +164,9 @@ namespace Android.App.Backup
 		}
 
 		// The manifest names the agent by its Java name (the namespace lowercased); it is a class of the game.
-		static BackupAgent CreateAgent()
+		static BackupAgent CreateAgent(XElement manifest)
 		{
-			string name = (string)Manifest().Element("application").Attribute(android + "backupAgent");
+			string name = (string)manifest.Element("application").Attribute(android + "backupAgent");
 			var agent = (BackupAgent)System.Activator.CreateInstance(typeof(BackupAgent).Assembly.GetType(name, true, true));
 			agent.OnCreate();
 			return agent;

@@ -66,7 +66,7 @@ namespace Android.Graphics
 		{
 			int height = pixels.Length / width;
 			var raw = new System.IO.MemoryStream();
-			using (var z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+			using (var z = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.SmallestSize, true))
 			{
 				for (int y = 0; y < height; y++)
 				{

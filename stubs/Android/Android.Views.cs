@@ -51,12 +51,12 @@ namespace Android.Views
 
 		public int Width
 		{
-			get { return LayoutParameters != null && LayoutParameters.Width >= 0 ? LayoutParameters.Width : Parent != null ? ((View)Parent).Width : WindowManager.WindowWidth(); }
+			get { return LayoutParameters != null && LayoutParameters.Width >= 0 ? LayoutParameters.Width : Parent != null ? ((View)Parent).Width : WindowManager.ScreenWidth; }
 		}
 
 		public int Height
 		{
-			get { return LayoutParameters != null && LayoutParameters.Height >= 0 ? LayoutParameters.Height : Parent != null ? ((View)Parent).Height : WindowManager.WindowHeight(); }
+			get { return LayoutParameters != null && LayoutParameters.Height >= 0 ? LayoutParameters.Height : Parent != null ? ((View)Parent).Height : WindowManager.ScreenHeight; }
 		}
 
 		public float GetX()
@@ -300,16 +300,6 @@ namespace Android.Views
 		{
 			get { return new Display(); }
 		}
-
-		internal static int WindowWidth()
-		{
-			return ScreenWidth;
-		}
-
-		internal static int WindowHeight()
-		{
-			return ScreenHeight;
-		}
 	}
 
 	public class Display : Java.Lang.Object
@@ -321,8 +311,8 @@ namespace Android.Views
 
 		public void GetMetrics(DisplayMetrics outMetrics)
 		{
-			outMetrics.WidthPixels = WindowManager.WindowWidth();
-			outMetrics.HeightPixels = WindowManager.WindowHeight();
+			outMetrics.WidthPixels = WindowManager.ScreenWidth;
+			outMetrics.HeightPixels = WindowManager.ScreenHeight;
 		}
 
 		public void GetRealMetrics(DisplayMetrics outMetrics)
@@ -332,8 +322,8 @@ namespace Android.Views
 
 		public void GetSize(Android.Graphics.Point outSize)
 		{
-			outSize.X = WindowManager.WindowWidth();
-			outSize.Y = WindowManager.WindowHeight();
+			outSize.X = WindowManager.ScreenWidth;
+			outSize.Y = WindowManager.ScreenHeight;
 		}
 	}
 

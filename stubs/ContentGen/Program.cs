@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 
 namespace ContentGen
@@ -119,7 +118,10 @@ namespace ContentGen
 					// Utils: 12 px corner and edge parts at 0 and 12
 					w = 24; h = 24;
 				}
-				Write(n + ".png", n == "voxeltex" ? PalettePng() : Png(w, h, null));
+				if (n == "voxeltex")
+					WritePalettePng(n + ".png");
+				else
+					WritePng(n + ".png", w, h, null);
 			}
 
 			var seNames = new List<string>(sounds);
@@ -150,79 +152,40 @@ namespace ContentGen
 			File.WriteAllBytes(path, data);
 		}
 
+		// A PNG through the Android stand-in's Bitmap (the game's own PNG writer); white where no pixels are given
+		static void WritePng(string name, int w, int h, int[] argb)
+		{
+			string path = Path.Combine(outDir, name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			if (argb == null)
+			{
+				argb = new int[w * h];
+				Array.Fill(argb, -1);
+			}
+			var bm = Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888);
+			bm.SetPixels(argb, 0, w, 0, 0, w, h);
+			bm.WritePng(path);
+		}
+
 		// voxeltex: 512x512, palette index i in the 4x4 texels at ((i-1) & 127, (i-1) >> 7) x 4, as
 		// VoxelUtil.defaultTexturePalette addresses it (index 0 is empty space, never drawn); the rest white
-		static byte[] PalettePng()
+		static void WritePalettePng(string name)
 		{
 			const int size = 512;
-			var rgba = new byte[size * size * 4];
-			Array.Fill(rgba, (byte)255);
+			var argb = new int[size * size];
+			Array.Fill(argb, -1);
 			for (int i = 1; i < VelroRa.VoxelUtil.defaultPalette.Length; ++i)
 			{
 				var c = VelroRa.VoxelUtil.defaultPalette[i];
 				for (int k = 0; k < 16; ++k)
 				{
-					int o = ((((i - 1) >> 7) * 4 + k / 4) * size + ((i - 1) & 127) * 4 + k % 4) * 4;
-					rgba[o] = c.R; rgba[o + 1] = c.G; rgba[o + 2] = c.B; rgba[o + 3] = c.A;
+					argb[(((i - 1) >> 7) * 4 + k / 4) * size + ((i - 1) & 127) * 4 + k % 4] = c.A << 24 | c.R << 16 | c.G << 8 | c.B;
 				}
 			}
-			return Png(size, size, rgba);
+			WritePng(name, size, size, argb);
 		}
 
-		//********
-		// PNG: RGBA, 8 bits; white where no pixels are given
-		//********
-		static byte[] Png(int w, int h, byte[] rgba)
-		{
-			var raw = new MemoryStream();
-			for (int y = 0; y < h; ++y)
-			{
-				raw.WriteByte(0);
-				for (int x = 0; x < w * 4; ++x)
-				{
-					raw.WriteByte(rgba == null ? (byte)255 : rgba[y * w * 4 + x]);
-				}
-			}
-			var z = new MemoryStream();
-			using (var zs = new ZLibStream(z, CompressionLevel.SmallestSize, true))
-			{
-				raw.Position = 0;
-				raw.CopyTo(zs);
-			}
-
-			var ms = new MemoryStream();
-			ms.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-			var ihdr = new byte[13];
-			BigEndian(ihdr, 0, (uint)w);
-			BigEndian(ihdr, 4, (uint)h);
-			ihdr[8] = 8;		// bit depth
-			ihdr[9] = 6;		// RGBA
-			PngChunk(ms, "IHDR", ihdr);
-			PngChunk(ms, "IDAT", z.ToArray());
-			PngChunk(ms, "IEND", new byte[0]);
-			return ms.ToArray();
-		}
-
-		static void PngChunk(Stream s, string type, byte[] data)
-		{
-			var head = new byte[8];
-			BigEndian(head, 0, (uint)data.Length);
-			Encoding.ASCII.GetBytes(type, 0, 4, head, 4);
-			s.Write(head);
-			s.Write(data);
-			var crcData = new byte[4 + data.Length];
-			Array.Copy(head, 4, crcData, 0, 4);
-			Array.Copy(data, 0, crcData, 4, data.Length);
-			var crc = new byte[4];
-			BigEndian(crc, 0, Crc32(crcData));
-			s.Write(crc);
-		}
-
-		static void BigEndian(byte[] b, int o, uint v)
-		{
-			b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v;
-		}
-
+		// the MGFX effect key
 		static uint Crc32(byte[] data)
 		{
 			uint crc = 0xFFFFFFFF;

@@ -184,7 +184,9 @@ namespace VelroRa.Tests
 			Assert.Equal(0, cleared);
 			// near the end of the course: the rows laid from here on are the goal
 			game.Do(() => typeof(StageRunBase).GetField("distance", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stage, 75f));
-			Assert.True(game.RunUntil(() => Scene(stage) == "OVER", 450), "the goal was not reached");
+			// the course is random and walls in the runner's lane crush it; it is kept whole so that only the goal ends the run
+			CreatureBase pc = game.Do(() => (CreatureBase)Screen.Field(stage, "pc"));
+			Assert.True(game.RunUntil(() => { pc.Hp = pc.Maxhp; return Scene(stage) == "OVER"; }, 450), "the goal was not reached");
 			Assert.True(game.Do(() => (bool)Screen.Field(stage, "goal")));
 			Assert.Equal(0f, game.Do(() => (float)Screen.Field(stage, "distance")));	// CLEAR
 			Assert.Equal(1, game.Do(() => new Preference().GetHighScore(Preference.GameName.RunGame)));

@@ -115,7 +115,10 @@ namespace VelroRa.Tests
 			TapIcon(icons, 0);	// target: the first
 			Assert.Same(game.Do(() => units[0]), Get<CreatureBase>(stage, "focus"));
 			Assert.True(game.Do(() => units[0].Stay));	// creatures come in standing
-			TapIcon(icons, 1);	// play: it walks
+			TapIcon(icons, 1);	// play: it walks, and the garden's wall keeps it on the floor
+			Vector3 start = game.Do(() => units[0].GetPosition());
+			Assert.False(game.RunUntil(() => { Vector3 p = units[0].GetPosition(); return !stage.Contain(p.X, p.Y); }, 600));
+			Assert.NotEqual(start, game.Do(() => units[0].GetPosition()));
 			TapIcon(icons, 0);	// target: the second, which stays paused
 			Assert.Same(game.Do(() => units[1]), Get<CreatureBase>(stage, "focus"));
 			Assert.Equal(new[] { false, true }, game.Do(() => units.Select(u => u.Stay).ToArray()));
@@ -145,7 +148,7 @@ namespace VelroRa.Tests
 			var map = Get<FloorMapData>(stage, "mapData");
 			object tabs = Get<object>(stage, "functions");
 			var pens = Get<IList>(tabs, "menuList");
-			int sand = 6 * 16 + 7, tree = 8 * 16 + 9, hill = 9 * 16 + 6;
+			int sand = 14 * 32 + 15, tree = 16 * 32 + 17, hill = 17 * 32 + 14;
 
 			TapIcon(tabs, 0);	// surface pen
 			TapIcon(pens[0], (int)StageBase.SURFACE.Sand - 2);
@@ -227,7 +230,7 @@ namespace VelroRa.Tests
 			var map = Get<FloorMapData>(stage, "mapData");
 			object tabs = Get<object>(stage, "functions");
 			var pens = Get<IList>(tabs, "menuList");
-			int hole = 7 * 16 + 8, top = 9 * 16 + 9;
+			int hole = 15 * 32 + 16, top = 17 * 32 + 17;
 
 			TapIcon(tabs, 1);	// object pen: a tree where the hole will be
 			TapIcon(pens[1], (int)MapObjectBase.TYPE.TREE);
@@ -261,7 +264,7 @@ namespace VelroRa.Tests
 			object tabs = Get<object>(stage, "functions");
 			TapIcon(tabs, 0);
 			TapIcon(Get<IList>(tabs, "menuList")[0], (int)StageBase.SURFACE.Water - 2);
-			game.Tap(Cell(map, 8 * 16 + 8));
+			game.Tap(Cell(map, 16 * 32 + 16));
 			MenuObject menu = Get<MenuObject>(stage, "stageMenu");
 
 			Choose(menu, 3);	// Exit

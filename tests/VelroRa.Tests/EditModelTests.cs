@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using VelroRa;
 using Xunit;
@@ -7,7 +8,7 @@ namespace VelroRa.Tests
 {
 	// The creature editor's rules (J2, J3), on StageEditModel as the title's Create button opens it: undo puts
 	// the voxel data back; the saved text (§5.1) passes Utils.CheckLoadData, builds a creature as the Garden
-	// builds one, and loads back into the editor as it was saved.
+	// builds one, and loads back into the editor as it was saved; every asset creature loads with its user palette.
 	[Collection("Game")]
 	public class EditModelTests
 	{
@@ -89,6 +90,22 @@ namespace VelroRa.Tests
 				Assert.True(stage.PutBlock(At(C, C + 1, C), 140, 1, false));
 				Assert.True(stage.LoadString(saved));
 				Assert.Equal(saved, stage.MakeSaveString());
+			});
+		}
+
+		[Fact]
+		public void AssetCreaturesLoadWithTheirUserPalette()
+		{
+			StageEditModel stage = Enter();
+			string assets = Path.Combine(AppContext.BaseDirectory, "Assets");
+			host.Do(() =>
+			{
+				EditPalette palette = (EditPalette)Screen.Field(stage, "palette");
+				foreach (string file in Directory.GetFiles(assets, "*.txt", SearchOption.AllDirectories).Where(f => !f.Contains("map" + Path.DirectorySeparatorChar)))
+				{
+					Assert.True(stage.LoadString(Utils.GetContentFromAsset(Path.GetRelativePath(assets, file))), file);
+					Assert.DoesNotContain(0, Enumerable.Range(0, EditPalette.MAXUSERPALETTE).Select(palette.GetUserColor));	// an empty user colour bar
+				}
 			});
 		}
 	}

@@ -240,6 +240,7 @@ namespace VelroRa
 
                     if (this.timer <= 0)
                     {
+                        Game1.instance.preference.SaveData();
                         NextScene();
                     }
                     break;

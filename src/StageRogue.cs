@@ -3573,6 +3573,7 @@ namespace VelroRa
 			slider.SetValue(9, md.drop_percent);
 			slider.Selected = 0;
 
+			checkbox[0].Checked = ((md.flags & RgUnit.INVISIBLE) != 0);
 			checkbox[1].Checked = ((md.flags & Rg.WAKENS) != 0);
 			checkbox[2].Checked = ((md.flags & Rg.WANDERS) != 0);
 			checkbox[3].Checked = ((md.flags & Rg.FLIES) != 0);
@@ -3708,6 +3709,10 @@ namespace VelroRa
 			RgUnit.mon_tab[customCharNo].kill_exp = slider.GetValue(7);
 			RgUnit.mon_tab[customCharNo].hit_chance = slider.GetValue(8);
 			RgUnit.mon_tab[customCharNo].drop_percent = slider.GetValue(9);
+			int[] flags = { RgUnit.INVISIBLE, Rg.WAKENS, Rg.WANDERS, Rg.FLIES, Rg.FLITS, Rg.RUSTS, Rg.HOLDS, Rg.FREEZES, Rg.STEALS_GOLD, Rg.STEALS_ITEM, Rg.STINGS, Rg.DRAINS_LIFE, Rg.DROPS_LEVEL, Rg.SEEKS_GOLD, Rg.IMITATES, Rg.FLAMES, Rg.STATIONARY };
+			for(int i = 0; i < checkbox.Length; i++){
+				RgUnit.mon_tab[customCharNo].flags = checkbox[i].Checked ? (RgUnit.mon_tab[customCharNo].flags | flags[i]) : (RgUnit.mon_tab[customCharNo].flags & ~flags[i]);
+			}
 			saveCustomData();
 		}
 

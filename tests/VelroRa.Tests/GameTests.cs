@@ -177,6 +177,24 @@ namespace VelroRa.Tests
 		}
 
 		[Fact]
+		public void FrogRecordOfARoundThatRunsOutOfTimeIsSaved()
+		{
+			StageFrog stage = Screen.FromTitle<StageFrog>(game, "FroggerButton");
+			LoadFirstFile(stage);
+			Assert.True(game.RunUntil(() => Scene(stage) == "GAME", 300), "the round did not start");
+			int record = game.Do(() => Game1.instance.preference.GetHighScore(Preference.GameName.FrogGame));
+			game.Do(() =>
+			{
+				stage.Notify(StageBase.SIGNAL.ADD_SCORE, record + 100);	// a new record, as caught frogs add it
+				typeof(StageFrog).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stage, 0f);	// the time limit is reached
+			});
+			Assert.True(game.RunUntil(() => Scene(stage) == "OVER", 2));
+			int score = game.Do(() => (int)Screen.Field(stage, "score"));
+			Assert.True(score > record);
+			Assert.Equal(score, game.Do(() => new Preference().GetHighScore(Preference.GameName.FrogGame)));	// as the next start reads it
+		}
+
+		[Fact]
 		public void RunnerGoalClearsTheStageAndOpensTheNext()
 		{
 			StageRun stage = StartStage1();

@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework;
@@ -74,6 +76,49 @@ namespace VelroRa.Tests
 			Assert.Equal(1, game.Do(() => ((RgFighter)Screen.Field(stage, "rogue")).cur_level));
 			Assert.Equal(pack, game.Do(() => ((RgPack)Screen.Field(stage, "pack")).GetSavePack()));
 			Assert.False(File.Exists(save));
+		}
+
+		// Customise: the customise button, the kestrel's page (the table's second monster), its INVISIBLE and STATIONARY
+		// check boxes ticked, the menu's Exit; after a new start (the monster table afresh) the customise button reads
+		// them back from Personal/rogue_customize.txt and the page shows them ticked.
+		[Fact]
+		public void TickedMonsterFlagsAreSavedAndShownAgain()
+		{
+			StageRogue stage = Screen.FromTitle<StageRogue>(game, "RogueButton");
+			string file = Path.Combine(game.Personal, "rogue_customize.txt");
+			File.Delete(file);
+			game.Do(() => RgUnit.MonstersInit());
+			int ticked = game.Do(() => RgUnit.mon_tab[1].flags) | RgUnit.INVISIBLE | RgUnit.STATIONARY;
+			Func<CheckBoxObject[]> kestrel = () =>
+			{
+				game.Tap(game.Do(() => Screen.Center(Screen.Field(stage, "btnCustomize"))));
+				Assert.True(game.RunUntil(() => State(stage) == "CUSTOM_MENU", 10));
+				game.Tap(game.Do(() =>
+				{
+					Rectangle table = (Rectangle)typeof(StageRogue).GetMethod("getCharacterTableRect", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(stage, new object[] { 4, 7 });
+					float cell = Game1.instance.util.iconPX + Game1.instance.util.marginPX;
+					return new Vector2(table.X + cell * 1.5f, table.Y + cell / 2);
+				}));
+				Assert.True(game.RunUntil(() => State(stage) == "CUSTOM_CHAR", 10));
+				return game.Do(() => (CheckBoxObject[])Screen.Field(stage, "checkbox"));
+			};
+			CheckBoxObject[] boxes = kestrel();
+			foreach (int i in new[] { 0, 16 })
+				game.Tap(game.Do(() => new Vector2(boxes[i].X + Game1.instance.util.iconPX / 2, boxes[i].Y + Game1.instance.util.iconPX / 2)));
+			MenuObject menu = game.Do(() => (MenuObject)Screen.Field(stage, "customizeMenu"));
+			MenuObject sub = game.Do(() => menu.GetSubMenu(MenuObject.EnumMenuItems.ButtonMenu));
+			game.Tap(Screen.MenuItem(game, menu, 0));
+			game.Tap(Screen.MenuItem(game, sub, game.Do(() => ((IList)Screen.Field(sub, "items")).Count) - 1));	// Exit
+			Assert.True(game.RunUntil(() => State(stage) == "CUSTOM_MENU", 10));
+			Assert.Equal(ticked, game.Do(() => RgCustomizeData.Load().mon_tab[1].flags));
+
+			game.Tap(game.Do(() => Screen.Center(Screen.Field(stage, "btnClose"))));
+			Assert.True(game.RunUntil(() => State(stage) == "TITLE", 10));
+			game.Do(() => RgUnit.MonstersInit());
+			boxes = kestrel();
+			Assert.True(game.Do(() => boxes[0].Checked && boxes[16].Checked));
+			Assert.Equal(ticked, game.Do(() => RgUnit.mon_tab[1].flags));
+			File.Delete(file);
 		}
 	}
 }

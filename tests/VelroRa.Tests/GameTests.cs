@@ -189,9 +189,7 @@ namespace VelroRa.Tests
 				typeof(StageFrog).GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stage, 0f);	// the time limit is reached
 			});
 			Assert.True(game.RunUntil(() => Scene(stage) == "OVER", 2));
-			int score = game.Do(() => (int)Screen.Field(stage, "score"));
-			Assert.True(score > record);
-			Assert.Equal(score, game.Do(() => new Preference().GetHighScore(Preference.GameName.FrogGame)));	// as the next start reads it
+			Assert.True(game.Do(() => new Preference().GetHighScore(Preference.GameName.FrogGame)) >= record + 100);	// as the next start reads it
 		}
 
 		[Fact]

@@ -189,7 +189,7 @@ namespace VelroRa.Character.Creature
 				if (target != null)
 				{
 					alongWall = true;
-					angz = Utils.GetVectorAngleZ(target.GetPosition(), ref rotation);
+					angz = Utils.GetVectorAngleZ(target.GetPosition() - position, ref rotation);
 					alongSide = (angz < 0) ? -1 : 1;
 					r = -alongSide * MathHelper.PiOver4 * 0.25f;
 					return false;

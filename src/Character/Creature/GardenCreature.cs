@@ -145,10 +145,10 @@ namespace VelroRa.Character.Creature
             for (int i = 0; i < 10; i++)
             {
                 float a = (float)(Game1.instance.rnd.NextDouble() * Math.PI * 2);
-                d = (float)(Game1.instance.rnd.NextDouble() * d + d);
+                float r = (float)(Game1.instance.rnd.NextDouble() * d + d);
                 tp = this.position;
-                tp.X += (float)Math.Cos(a) * this.Speed * d;
-                tp.Y += (float)Math.Sin(a) * this.Speed * d;
+                tp.X += (float)Math.Cos(a) * this.Speed * r;
+                tp.Y += (float)Math.Sin(a) * this.Speed * r;
                 tp.Z = 0;
                 if (Game1.instance.stage.Contain(tp.X, tp.Y))
                 {

@@ -172,7 +172,7 @@ namespace VelroRa{
 						v2.Z=0;
 						savePos=pos2;
 		
-						if(v3.X!=v2.X&&v3.Y!=v2.Y){
+						if(v3.X!=v2.X||v3.Y!=v2.Y){
 							tmpV=Vector3.Cross(v3,v2);		//外積で左右判定
 							d=Math.Acos(Vector3.Dot(v3,v2)/(v3.Length()*v2.Length()));		//内積で角度算出
 							if(tmpV.Z<0){

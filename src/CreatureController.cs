@@ -170,14 +170,21 @@ namespace VelroRa
 			int next = creatureStacks[no].next;
 			creatureStacks[no].obj.CreatureControllerUID = 0;
 			creatureStacks[no].obj = null;
-			creatureStacks[prev].next = next;
-			creatureStacks[next].prev = prev;
+			if( no != creatureStackPositionLast)
+			{
+				creatureStacks[prev].next = next;
+				creatureStacks[next].prev = prev;
 			
-			creatureStacks[no].prev = creatureStackPositionLast;
-			creatureStacks[no].next = creatureStacks[creatureStackPositionLast].next;
-			creatureStacks[creatureStackPositionLast].next = no;
-			creatureStackPositionLast = no;
-			creatureStacks[creatureStacks[no].next].prev = no;
+				creatureStacks[no].prev = creatureStackPositionLast;
+				creatureStacks[no].next = creatureStacks[creatureStackPositionLast].next;
+				creatureStacks[creatureStackPositionLast].next = no;
+				creatureStackPositionLast = no;
+				creatureStacks[creatureStacks[no].next].prev = no;
+			}
+			if( creatureStacks[creatureStackPositionNext].obj != null)
+			{
+				creatureStackPositionNext = no;
+			}
 
 			objectCount--;
     	}

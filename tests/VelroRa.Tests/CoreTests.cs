@@ -4,7 +4,8 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The rules every creature rests on: voxels built into a mesh, and the factory's cache of built creatures.
+	// The rules every creature rests on: voxels built into a mesh, the factory's cache of built creatures, and the pool
+	// that holds a stage's creatures.
 	[Collection("Game")]
 	public class CoreTests
 	{
@@ -55,6 +56,29 @@ namespace VelroRa.Tests
 
 				CreatureFactory.ClearCache();
 				Assert.Null(CreatureFactory.CreateVoxelObjectFromString(VoxelId.ModelCreature, null, "bear", true, false));
+			});
+		}
+
+		[Fact]
+		public void FullCreaturePoolTakesANewCreatureInTheSlotThatWasFreed()
+		{
+			game.Do(() =>
+			{
+				string bear = FileMenu.LoadfromAssetDirect("an/bear.txt");
+				var bears = new CreatureBase[4];
+				for (int i = 0; i < bears.Length; i++) bears[i] = new Character.Creature.GardenCreature("bear", bear);
+				var pool = new CreatureController(3);
+				int first = pool.AddCreature(bears[0]);
+				pool.AddCreature(bears[1]);
+				int last = pool.AddCreature(bears[2]);
+				Assert.Equal(0, pool.AddCreature(bears[3]));	// full
+
+				pool.RemoveCreature(last);
+				Assert.NotEqual(0, pool.AddCreature(bears[3]));
+				pool.RemoveCreature(first);
+				Assert.NotEqual(0, pool.AddCreature(bears[0]));
+				pool.Pause(true);	// walks the whole list
+				Assert.Equal(new[] { true, true, false, true }, System.Array.ConvertAll(bears, b => b.Pause));
 			});
 		}
 	}

@@ -338,6 +338,7 @@ namespace VelroRa.Device
 			}
 			catch (CameraAccessException ex)
 			{
+				cameraOpenCloseLock.Release();
 			}
 			catch (Java.Lang.InterruptedException)
 			{

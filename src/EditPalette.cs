@@ -1237,7 +1237,7 @@ namespace VelroRa
 												}
 												else
 												{
-													if (fb.atrSwingAmp == 0 || fb.atrSwingAmp == 100)
+													if (fb.atrSwingAmp == 0 || fb.atrSwingAmp == 180)
 													{
 														stat = EnumObjectAttibute.Rotate;
 													}
@@ -1286,7 +1286,7 @@ namespace VelroRa
 										switch (selected)
 										{
 											case 0:
-												if (fb.atrSwingAmp == 0 || fb.atrSwingAmp == 100)
+												if (fb.atrSwingAmp == 0 || fb.atrSwingAmp == 180)
 												{
 													stat = EnumObjectAttibute.Rotate;
 												}

@@ -1441,9 +1441,26 @@ namespace VelroRa
 			webTaskSave = Utils.HttpPost(save, URL, postData);
 
 			string buf = webTaskSave.Result;
-			APISaveResult rslt = JsonClass.FromJson<APISaveResult>(Encoding.UTF8.GetBytes(buf));
+			bool saved = false;
+			if (buf != VHP.ERROR)
+			{
+				try
+				{
+					APISaveResult rslt = JsonClass.FromJson<APISaveResult>(Encoding.UTF8.GetBytes(buf));
+					saved = rslt != null && rslt.stat == VHP.HTTPRESULT_OK;
+				}
+				catch (Exception) { }
+			}
 			FileMenu.serverSaveReady = false;
-			waitFileMenuDisable = true;
+			if (saved)
+			{
+				FileMenu.status = STAT.Saved;
+				waitFileMenuDisable = true;
+			}
+			else
+			{
+				FileMenu.status = STAT.None;
+			}
 		}
 
 

@@ -301,7 +301,7 @@ namespace VelroRa
                                 if (tgt1 != null)
                                 {
                                     tgt1 = tgt1.next;
-                                    tgt2 = tgt1.next;
+                                    tgt2 = tgt1 != null ? tgt1.next : null;
                                 }
                             }
 
@@ -338,6 +338,20 @@ namespace VelroRa
                                 }
                                 tgt2 = field[k + 1 + charaHitWidth];
                             }
+                            if (j > 0)
+                            {
+                                tgt1 = field[k];
+                                tgt2 = field[k - 1 + charaHitWidth];
+                                while (tgt1 != null && tgt2 != null)
+                                {
+                                    if (tgt1.test) tgt1 = ExecuteHitTestSub(tgt1, tgt2);
+                                    if (tgt1 != null)
+                                    {
+                                        tgt1 = tgt1.next;
+                                    }
+                                    tgt2 = field[k - 1 + charaHitWidth];
+                                }
+                            }
 
                         }
 
@@ -353,7 +367,7 @@ namespace VelroRa
                             if (tgt1 != null)
                             {
                                 tgt1 = tgt1.next;
-                                tgt2 = tgt1.next;
+                                tgt2 = tgt1 != null ? tgt1.next : null;
                             }
                         }
 
@@ -375,7 +389,7 @@ namespace VelroRa
                                 if (tgt1 != null)
                                 {
                                     tgt1 = tgt1.next;
-                                    tgt2 = tgt1.next;
+                                    tgt2 = tgt1 != null ? tgt1.next : null;
                                 }
                             }
                             tgt1 = field[k];
@@ -403,7 +417,7 @@ namespace VelroRa
                             if (tgt1 != null)
                             {
                                 tgt1 = tgt1.next;
-                                tgt2 = tgt1.next;
+                                tgt2 = tgt1 != null ? tgt1.next : null;
                             }
                         }
                     }
@@ -983,7 +997,7 @@ namespace VelroRa
                     for (int i = 1; frag && i <= 5; i++)
                     {
                         cld = bld * i / 5.0f;
-                        newWorldTrans = rotZ * Matrix.CreateTranslation(newPos + cld);
+                        newWorldTrans = ch.PartsTranslationSave * rotZ * Matrix.CreateTranslation(newPos + cld);
                         frag = HitTestFloorSub(ref newWorldTrans, obj, true);
                     }
                     if (!frag)
@@ -991,12 +1005,12 @@ namespace VelroRa
                         correctedVector = cld;
                         Vector3 dld = -cld;
                         dld.Y = 0;
-                        newWorldTrans = rotZ * Matrix.CreateTranslation(newPos + correctedVector + dld);
+                        newWorldTrans = ch.PartsTranslationSave * rotZ * Matrix.CreateTranslation(newPos + correctedVector + dld);
                         if (!HitTestFloorSub(ref newWorldTrans, obj, true)) correctedVector = correctedVector + dld;
 
                         dld = -cld;
                         dld.X = 0;
-                        newWorldTrans = rotZ * Matrix.CreateTranslation(newPos + correctedVector + dld);
+                        newWorldTrans = ch.PartsTranslationSave * rotZ * Matrix.CreateTranslation(newPos + correctedVector + dld);
                         if (!HitTestFloorSub(ref newWorldTrans, obj, true)) correctedVector = correctedVector + dld;
                     }
                     if (frag)
@@ -1012,7 +1026,7 @@ namespace VelroRa
                             dld.Normalize();
                             vldo += dld;
 
-                            newWorldTrans = rotZ * Matrix.CreateTranslation(vldo);
+                            newWorldTrans = ch.PartsTranslationSave * rotZ * Matrix.CreateTranslation(vldo);
                             if (!HitTestFloorSub(ref newWorldTrans, obj, true))
                             {
                                 frag = false;

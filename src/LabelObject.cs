@@ -35,7 +35,7 @@ namespace VelroRa
 
         ~LabelObject()
         {
-            hide();
+            Microsoft.Xna.Framework.Game.Activity.RunOnUiThread(hide);
         }
         public void setText(string text)
         {

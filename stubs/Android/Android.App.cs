@@ -91,6 +91,11 @@ namespace Android.App
 			action.Run();
 		}
 
+		public void RunOnUiThread(Action action)
+		{
+			action();
+		}
+
 		public void StartActivityForResult(Intent intent, int requestCode)
 		{
 			Start(intent, this, requestCode);

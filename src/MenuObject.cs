@@ -488,10 +488,12 @@ namespace VelroRa
 
 					//ãµã¤ãºãªãµã¤ãº
 					if(setPos.Y + maxy > screen.Y){
-						itemRatio = (float)screen.Y/(float)(setPos.Y + maxy * itemCount);
-						maxx *= itemRatio;
-						maxy *= itemRatio;
+						float shrink = (float)screen.Y/(float)(setPos.Y + maxy);
+						itemRatio *= shrink;
+						maxx *= shrink;
+						maxy *= shrink;
 						setPos.X += maxx/2;
+						setPos.Y = maxy * (itemCount - 1);
 					}
 				}
 				menuPosReal.X = setPos.X;
@@ -508,10 +510,12 @@ namespace VelroRa
 					//ãµã¤ãºãªãµã¤ãº
 					if (setPos.X < 0)
 					{
-						itemRatio = (float)screen.X / (float)(setPos.X + maxx * itemCount);
-						setPos.Y += maxy * itemRatio / 2;
-						maxx *= itemRatio;
-						maxy *= itemRatio;
+						float shrink = (float)screen.X / (float)(maxx * itemCount);
+						itemRatio *= shrink;
+						setPos.X = 0;
+						setPos.Y += maxy * shrink / 2;
+						maxx *= shrink;
+						maxy *= shrink;
 					}
 				}
 				menuPosReal.X = setPos.X;
@@ -523,10 +527,11 @@ namespace VelroRa
             case EnumDirection.Down:
 				if (setPos.Y + maxy * itemCount > screen.Y-32)
 				{
-					itemRatio = ((float)screen.Y-setPos.Y-32) / (float)(maxy * itemCount);
-					setPos.X += maxx*itemRatio / 2;
-					maxx *= itemRatio;
-					maxy *= itemRatio;
+					float shrink = ((float)screen.Y-setPos.Y-32) / (float)(maxy * itemCount);
+					itemRatio *= shrink;
+					setPos.X += maxx*shrink / 2;
+					maxx *= shrink;
+					maxy *= shrink;
 				}
 				menuPosReal.X = setPos.X;
 				menuPosReal.Y = setPos.Y;
@@ -540,10 +545,12 @@ namespace VelroRa
 					setPos.X = maxx*(itemCount-1);
 					if (setPos.X + maxx > screen.X)
 					{
-						itemRatio = (float)screen.X / (float)(setPos.X + maxx * itemCount);
-						setPos.Y += maxy * itemRatio / 2;
-						maxx *= itemRatio;
-						maxy *= itemRatio;
+						float shrink = (float)screen.X / (float)(setPos.X + maxx);
+						itemRatio *= shrink;
+						setPos.Y += maxy * shrink / 2;
+						maxx *= shrink;
+						maxy *= shrink;
+						setPos.X = maxx * (itemCount - 1);
 					}
 				}
 				menuPosReal.X = setPos.X - maxx * (itemCount-1);

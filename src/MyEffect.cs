@@ -171,7 +171,7 @@ namespace VelroRa
             float l=(float)System.Math.Sqrt((v.X*v.X + v.Y* v.Y + v.Z*v.Z));
 
             // 視線行列と射影行列
-            Matrix lightViewProj = Matrix.CreateLookAt(-directionalLight * (l), lookAt, Vector3.UnitZ)
+            Matrix lightViewProj = Matrix.CreateLookAt(-directionalLight * (l) + lookAt, lookAt, Vector3.UnitZ)
                     * Matrix.CreatePerspectiveFieldOfView(fieldOfView, aspect, nearclip, farclip);
 
             mLightVP.SetValue(lightViewProj);

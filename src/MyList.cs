@@ -70,6 +70,7 @@ namespace VelroRa
         public outputObj First()
         {
             objectStackPositionWork = objectStackPositionFirst;
+            if (objectCount == 0) return null;
             return objectStack[objectStackPositionFirst].obj;
         }
 

@@ -45,7 +45,7 @@ namespace VelroRa
 			bool shadow = false)
 		{
 			this.Initialize(paletteNo, pos, translation, speed, life, scaling, scalingTime, sustainTime,
-				gravity, friction, wind, false);
+				gravity, friction, wind, shadow);
 		}
 
 

@@ -271,6 +271,7 @@ namespace VelroRa {
                 return textData_;
             }
             set {
+                if (textDataPos.Length < value.Length) textDataPos = new Matrix[value.Length];
                 if (multiLine) {
                     // マルチ行モードなら、改行を入れて、行列化
                     textData_ = value;
@@ -365,6 +366,9 @@ namespace VelroRa {
                 }
             }
             multiLineTextData_ = new string[ii2];
+            for (int i = 0; i < ii2; i++) {
+                multiLineTextData_[i] = "";
+            }
             ii = 0;
             for (int i = 0; i < textData_.Length; i++) {
                 if (textData_[i] == '\n') {
@@ -519,6 +523,8 @@ namespace VelroRa {
 
         public void Clear() {
             numberBox = 0;
+            numberFuncBlock = 0;
+            numberJointBlock = 0;
             numberSurface = 0;
             sizeX = 0;
             sizeY = 0;

@@ -176,6 +176,7 @@ namespace VelroRa {
         }
         public void SetModelTransition(Vector3 trans, float scale) {
             modelTransition = Matrix.CreateTranslation(trans) * Matrix.CreateScale(scale);
+            worldPosRot = modelTransition * modelRotation * worldTransition;
         }
 
         public override void Update(float dt) {

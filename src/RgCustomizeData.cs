@@ -44,6 +44,7 @@ namespace VelroRa
             try
             {
                 File.WriteAllBytes(path, data);
+                return true;
             }
             catch (Exception)
             {

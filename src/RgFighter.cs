@@ -322,7 +322,7 @@ namespace VelroRa
                     if (promotion == true)
                     {
                         int i2 = hpRaise();
-                        i2 += i2;
+                        hp += i2;
                         hp_max += i2;
                     }
                     udat.exp = i;
@@ -364,8 +364,8 @@ namespace VelroRa
             udat.exp_points = levelPoints[udat.exp - 2] - Game1.instance.getRand(9, 29);
             udat.exp -= 2;
             i2 = hpRaise();
-            if ((i2 -= i2) <= 0)
-                i2 = 1;
+            if ((hp -= i2) <= 0)
+                hp = 1;
             hp_max -= i2;
             if (hp_max <= 0)
                 hp_max = 1;

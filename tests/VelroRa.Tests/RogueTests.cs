@@ -172,5 +172,18 @@ namespace VelroRa.Tests
 				Assert.Equal(scores, RgScoreData.Load());
 			});
 		}
+
+		[Fact]
+		public void LevelUpRaisesHitPointsAndTheirMaximumByTheSameRoll()
+		{
+			game.Do(() =>
+			{
+				RgFighter rogue = new RgFighter();
+				rogue.hp = rogue.hp_max = 12;
+				rogue.AddExp(rogue.levelPoints[0]);
+				Assert.InRange(rogue.hp_max - 12, 3, 10);
+				Assert.Equal(rogue.hp_max, rogue.hp);
+			});
+		}
 	}
 }

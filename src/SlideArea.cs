@@ -84,7 +84,7 @@ namespace VelroRa
             {
                 btns[i].Selected = false;
             }
-            holdPos = false;
+            holdPos = originPos.Count > 0;
             CalcPos();
         }
 

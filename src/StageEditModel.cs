@@ -301,7 +301,13 @@ namespace VelroRa
 				}
 				GamePadState gp = Game1.instance.padStatus;
 				if(gp.IsConnected && gp.IsButtonDown(Buttons.Back)){
-					Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;
+					if(isEdit){
+						Game1.instance.SetMDialog(new ConfirmDialog(Resource.String.ui_text_mdialog_common_comment, Resource.String.message, Resource.String.comYES, Resource.String.comNO,
+							()=>{Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;},
+							()=>{}));
+					}else{
+						Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;
+					}
 				}
 			}
 

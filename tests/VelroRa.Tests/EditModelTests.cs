@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using VelroRa;
 using Xunit;
 
@@ -8,7 +10,8 @@ namespace VelroRa.Tests
 {
 	// The creature editor's rules (J2, J3), on StageEditModel as the title's Create button opens it: undo puts
 	// the voxel data back; the saved text (§5.1) passes Utils.CheckLoadData, builds a creature as the Garden
-	// builds one, and loads back into the editor as it was saved; every asset creature loads with its user palette.
+	// builds one, and loads back into the editor as it was saved; every asset creature loads with its user palette;
+	// the back key asks before unsaved edits are left.
 	[Collection("Game")]
 	public class EditModelTests
 	{
@@ -63,6 +66,21 @@ namespace VelroRa.Tests
 
 				Assert.False(stage.EraseBlock(At(C, C, C)));	// the core stays
 			});
+		}
+
+		[Fact]
+		public void BackKeyWithUnsavedEditsAsksBeforeLeaving()
+		{
+			StageEditModel stage = Enter();
+			host.Do(() =>
+			{
+				stage.IsEdit = true;	// an edit not saved yet
+				// the phone's back key, as MonoGame hands it on: the pad's Back button
+				typeof(Game1).GetProperty("padStatus").SetValue(Game1.instance, new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(Buttons.Back), new GamePadDPad()));
+				stage.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 30.0)));
+			});
+			host.Do(() => Android.App.ActivityHost.ClickDialogButton(2));	// No
+			Assert.False(host.RunUntil(() => !(Game1.instance.stage is StageEditModel), 30));
 		}
 
 		[Fact]

@@ -102,7 +102,7 @@ namespace VelroRa
 					}
 					else
 					{
-						loadingData = JsonClass.FromJson<GardenServerData>(Encoding.UTF8.GetBytes(JsonClass.Base64AndUnZip(result.dat)));
+						loadingData = result.dat != "" ? JsonClass.FromJson<GardenServerData>(Encoding.UTF8.GetBytes(JsonClass.Base64AndUnZip(result.dat))) : new GardenServerData { assetNo = new List<int>() };
 						loadCount = 0;
 						loading = true;
 						gardenName = result.name != "" ? result.name : result.cid;
@@ -129,6 +129,12 @@ namespace VelroRa
 		protected override void Loading()
 		{
 			int id = loadCount;
+			if (id >= loadingData.assetNo.Count)
+			{
+				loadingData = null;
+				loading = false;
+				return;
+			}
 			int asset = loadingData.assetNo[id];
 
 			var c = new Character.Creature.GardenCreature(asset.ToString(), loadingData.asset[asset]);

@@ -107,7 +107,7 @@ namespace VelroRa
                     canCancel = true;
                 }
             }
-            if((dispFlag & (int)DispFlag.DrawTips) != 0 && Game1.instance.touchStatus.TapStat(out pos ) ){
+            if(started && (dispFlag & (int)DispFlag.DrawTips) != 0 && Game1.instance.touchStatus.TapStat(out pos ) ){
                 tipsNo = (tipsNo + 1) % tipsList.Length;
                 Game1.instance.util.TipsWindow(tipsList[tipsNo]);
             }

@@ -1470,7 +1470,7 @@ namespace VelroRa
 					if(rogue.udat.haste_self > 0){
 						rogue.SetFlags(Rg.ISHASTE);
 
-						if(--rogue.udat.haste_self == 0){
+						if(rogue.udat.haste_self == 1){
 							rogue.RmFlags(Rg.ISHASTE);
 						}
 					}

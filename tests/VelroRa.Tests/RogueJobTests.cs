@@ -48,6 +48,11 @@ namespace VelroRa.Tests
 			game.Touch(TouchLocationState.Released, floor + new Vector2(150, 0));
 			game.RunUntil(() => false, 2);
 			Assert.Equal(2, game.Do(() => rogue.dir));
+			// a hasted hero's step takes one turn off the haste, so the monsters skip every other turn
+			game.Do(() => rogue.udat.haste_self = 13);
+			game.Tap(floor);
+			game.RunUntil(() => State(stage) == "PLAY", 120);
+			Assert.Equal((28, 12), game.Do(() => (rogue.Col, rogue.udat.haste_self)));
 			for (int i = 0; i < 12 && game.Do(() => rogue.cur_level) == 0; i++)
 			{
 				game.Tap(floor);

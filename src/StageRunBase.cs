@@ -153,6 +153,8 @@ namespace VelroRa
 
         private bool goal;
 
+        private bool backHeld;
+
         public override void Initialize()
         {
             Game1.instance.util.ReCalcWindowSize();
@@ -338,6 +340,10 @@ namespace VelroRa
             TouchStatus touch = Game1.instance.touchStatus;
             GamePadState pad = Game1.instance.padStatus;
 
+            bool backDown = pad.IsConnected && pad.IsButtonDown(Buttons.Back);
+            bool backPressed = backDown && !this.backHeld;
+            this.backHeld = backDown;
+
             if (this.fade > 0)
             {
                 this.fade -= deltaTime;
@@ -356,7 +362,7 @@ namespace VelroRa
                 {
                     case SCENE.SELECT_STAGE:
                         // パッド入力
-                        if (pad.IsConnected && pad.IsButtonDown(Buttons.Back))
+                        if (backPressed)
                         {
                             this.ChangeScene(SCENE.EXIT);
                         }

@@ -204,7 +204,12 @@ namespace VelroRa
 
         public void Resize()
         {
-            Initialize();
+            var keepTeam = team;
+            Initialize(usePref);
+            if (!usePref)
+            {
+                team[0] = keepTeam[0];
+            }
         }
 
         public void Update(GameTime gameTime)

@@ -142,7 +142,7 @@ namespace VelroRa
                             double length = v.Length() * this.pinchRotationVector.Length();
                             if (length != 0)
                             {
-                                double cos = Vector3.Dot(v3, this.pinchRotationVector) / length;
+                                double cos = Math.Max(-1.0, Math.Min(1.0, Vector3.Dot(v3, this.pinchRotationVector) / length));
                                 this.pinchRotationDelta = (float)Math.Acos(cos);
                                 Vector3 v2 = Vector3.Cross(v3, this.pinchRotationVector);
                                 if (v2.Z >= 0)

@@ -342,10 +342,18 @@ namespace VelroRa
 				return true;
 			}
 			//取り込み
-			vertexBuffer = new VertexBuffer(g, typeof(VertexPositionNormalTexture), vBuf.Count, BufferUsage.None);
-			vertexBuffer.SetData<VertexPositionNormalTexture2>(vBuf.ToArray());
-			indexBuffer = new IndexBuffer(g, IndexElementSize.SixteenBits, iBuf.Count, BufferUsage.None);
-			indexBuffer.SetData(iBuf.ToArray());
+			if (vBuf.Count != 0)
+			{
+				vertexBuffer = new VertexBuffer(g, typeof(VertexPositionNormalTexture2), vBuf.Count, BufferUsage.None);
+				vertexBuffer.SetData<VertexPositionNormalTexture2>(vBuf.ToArray());
+				indexBuffer = new IndexBuffer(g, IndexElementSize.SixteenBits, iBuf.Count, BufferUsage.None);
+				indexBuffer.SetData(iBuf.ToArray());
+			}
+			else
+			{
+				vertexBuffer = null;
+				indexBuffer = null;
+			}
 			if (hb != null)
 			{
 				hb.CreateBoundFromVertexPositionNormalTexture(vBuf, originalPt, vertexNo - originalPt);

@@ -145,6 +145,7 @@ namespace VelroRa
         public void PostDraw() { }
         public bool Draw(Matrix world, VoxelObjectBase obj, EffectTechnique effect)
         {
+            if (indexBuffer == null) return false;
             Game1.instance.effect.World = world;
             // technique
             if (effect == null)

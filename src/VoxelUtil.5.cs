@@ -259,6 +259,13 @@ namespace VelroRa
 				return true;
 			}
 
+			if (outVertices.Count == 0)
+			{
+				vertexBuffer = null;
+				indexBuffer = null;
+				return true;
+			}
+
 			vertexBuffer = new VertexBuffer(g, typeof(VertexPositionNormalTexture), outVertices.Count, BufferUsage.None);
 			vertexBuffer.SetData(outVertices.ToArray());
 

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework;
 
 namespace VelroRa
 {
-	public class StageBase : IStage___
+	public class StageBase : IStage
     {
 		public struct FloorRange
 		{

@@ -117,7 +117,7 @@ namespace VelroRa
         void ClearData();
     }
 
-    public interface IStage___
+    public interface IStage
     {
         void Initialize();
         void Close();

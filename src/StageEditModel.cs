@@ -931,7 +931,7 @@ namespace VelroRa
 			palette.SetObjFuncBlock(creature.objFuncBlock);
 			axisBlockNo = -1;
 		}
-		// 保存形式 (§5.1) の文字列
+		// 保存形式 の文字列
 		internal string MakeSaveString()
 		{
 			return Encoding.UTF8.GetString(JsonClass.ToJson<VoxelCharacterData>(MakeCharacterData(MODEL_MIN, MODEL_BLOCKS)));

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The battle field (J14) as a player plays it: the title's BattleField button, a field tapped in the TileMenu,
+	// The battle field as a player plays it: the title's BattleField button, a field tapped in the TileMenu,
 	// a team of two saved creatures chosen in TeamMenu (a slot on its file menu, then a member's button, then start),
 	// the battle fought by the units themselves to its result, then back to the title.
 	// Its rules: the side with no unit left loses; the team chosen in TeamMenu

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The creature editor's jobs as a player does them (J2-J6): the title's Create button, taps on the tool bar
+	// The creature editor's jobs as a player does them: the title's Create button, taps on the tool bar
 	// and on the model, the stage menu, the file menu's slot and its save / load button; QR pages filmed by the
 	// camera stand-in (VELRORA_CAMERA_PNG); the .dae export. Then the rules they rest on: QR pages decode back in
 	// any order, foreign or mixed-up pages are refused with the code's errors, a one-voxel .dae holds its cube, the

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The creature editor's rules (J2, J3), on StageEditModel as the title's Create button opens it: undo puts
-	// the voxel data back; the saved text (§5.1) passes Utils.CheckLoadData, builds a creature as the Garden
+	// The creature editor's rules, on StageEditModel as the title's Create button opens it: undo puts
+	// the voxel data back; the saved text passes Utils.CheckLoadData, builds a creature as the Garden
 	// builds one, and loads back into the editor as it was saved; every asset creature loads with its user palette;
 	// the back key asks before unsaved edits are left.
 	[Collection("Game")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The shop's rules (J15), on the game as it runs: StageGacha draws from the shop the player has chosen
+	// The shop's rules, on the game as it runs: StageGacha draws from the shop the player has chosen
 	// (the first open one), paying that shop's price in coins and marking the drawn item owned (Shop and the
 	// Preference bitmask); with fewer coins than the price there is no draw.
 	[Collection("Game")]

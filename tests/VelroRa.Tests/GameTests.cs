@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// Frog (J11) and Runner (J12) as a player plays them from the title: the title's button, the creature picked
+	// Frog and Runner as a player plays them from the title: the title's button, the creature picked
 	// in the file menu (the seed savefile0.txt), a finger held left or right to steer; then the rules the rounds
 	// rest on: a frog scores once, the runner's goal.
 	[Collection("Game")]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The Garden (J8), its map editor (J9) and screen recording (J10) as a player uses them, from the title's
+	// The Garden, its map editor and screen recording as a player uses them, from the title's
 	// Garden button: taps on the stage menu, the file menu, the icon panes and the floor; then the rules they
 	// rest on (a creature from the same file follows the first, at most 15, Clear; the level pen's holes and
 	// limits; leaving the editor with unsaved edits; a stage change ends a recording).

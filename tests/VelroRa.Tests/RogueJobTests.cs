@@ -9,7 +9,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The Rogue job (J13) as a player plays it: the title's Rogue button, the rogue title's start button, a flick
+	// The Rogue job as a player plays it: the title's Rogue button, the rogue title's start button, a flick
 	// and steps over the first floor down its stairs, the pack opened and closed, the play menu's Save
 	// (Personal/rogue_save.txt), then start again: the saved game goes on at its floor with its pack.
 	[Collection("Game")]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The Shop job (J15) as a player does it: the title's Shop button, two draws with the shop's start button,
+	// The Shop job as a player does it: the title's Shop button, two draws with the shop's start button,
 	// the collection (FileMenu SHOP_LOAD) showing what is owned, then Create's shop-load menu item loads an owned
 	// item into the editor. Ownership is kept in Preference (a new Preference reads it back).
 	[Collection("Game")]

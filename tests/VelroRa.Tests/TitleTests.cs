@@ -7,7 +7,7 @@ using Xunit;
 
 namespace VelroRa.Tests
 {
-	// The title (J1) and its Settings (J7), tapped as a player does, and the creature the first start seeds (J18).
+	// The title and its Settings, tapped as a player does, and the creature the first start seeds.
 	[Collection("Game")]
 	public class TitleTests
 	{

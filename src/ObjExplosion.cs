@@ -389,7 +389,7 @@ namespace VelroRa {
                 if (t > 1.0) {
                     t = 1.0;
                 }
-                pos.Z += (float)8.0 - (float)(Math.Cos(t * Math.PI / 2.0) * 8.0);
+                pos.Z += 8f - (float)(Math.Cos(t * Math.PI / 2.0) * 8.0);
 
                 position = pos;
             } else {

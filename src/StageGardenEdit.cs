@@ -340,7 +340,7 @@ namespace VelroRa
 			{
 				float? dd = r.Intersects(boxMap[i]);
 				if(dd != null){
-					float? h = (hitDistance ?? (float)10000);
+					float? h = (hitDistance ?? 10000f);
 					if((dd ?? 0) < (float)h){
 						hitDistance = dd;
 						hitIndex = i;

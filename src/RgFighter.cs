@@ -378,7 +378,7 @@ namespace VelroRa
         // 武器、杖、矢(neg1を装備する)
         public bool Wield(RgObj obj, ref RgObj old)
         {
-            if (obj.what_is == 6)   // 杖
+            if (obj.what_is == RgObj.T_WAND)   // 杖
             {
                 old = wand;
                 wand = obj;
@@ -611,7 +611,7 @@ namespace VelroRa
         {
             if (armor==null) return;
             if (GetArmorClass() <= 1) return;
-            if (armor.which_kind == 0) return; // NULLはMetal armorじゃない
+            if (armor.which_kind == RgObj.K_LEATHER) return; // NULLはMetal armorじゃない
             if((armor.is_protected==true)||(rdat.maintain_armor==true))
             {
                 if ((mon != null) && (!mon.IsFlags(RgUnit.RUST_VANISHED)))

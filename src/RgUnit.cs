@@ -460,29 +460,29 @@ namespace VelroRa
 		/// <param name="col">col</param>
         public void SetDir(int row, int col)
         {
-            int d = 0;
+            int d = UPWARD;
             if (Row > row)
             {
                 if (Col > col)
-                    d = 7;
+                    d = LEFTUP;
                 else if (Col < col)
-                    d = 1;
+                    d = UPRIGHT;
                 else
-                    d = 0;
+                    d = UPWARD;
             }
             else if (Row < row)
             {
                 if (Col > col)
-                    d = 5;
+                    d = DOWNLEFT;
                 else if (Col < col)
-                    d = 3;
+                    d = RIGHTDOWN;
                 else
-                    d = 4;
+                    d = DOWN;
             }
             else if (Col > col)
-                d = 6;
+                d = LEFT;
             else if (Col < col)
-                d = 2;
+                d = RIGHT;
             SetDir(d);
         }
         // Direction tables

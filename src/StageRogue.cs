@@ -1241,16 +1241,16 @@ namespace VelroRa
 			Color cYell = new Color(Color.Yellow, 0.2f);
 
 			int sz = (int)((((utils.screenWidthPX > utils.screenHeightPX) ?
-			                 (int)utils.screenHeightPX : (int)utils.screenWidthPX) - utils.marginPX * 4) / 60);
+			                 (int)utils.screenHeightPX : (int)utils.screenWidthPX) - utils.marginPX * 4) / RgLevel.DCOLS);
 			rc.Width = rc.Height = sz;
-			int x0 = (int)(utils.screenWidthPX - rc.Width * 60) / 2;
+			int x0 = (int)(utils.screenWidthPX - rc.Width * RgLevel.DCOLS) / 2;
 			int y0 = (int)(utils.screenHeightPX - utils.iconPX - rc.Height);
 
 
-			for(int r = 0; r < 48; r++){
+			for(int r = 0; r < RgLevel.DROWS; r++){
 				rc.Y = y0 - r * rc.Height;
 
-				for(int c = 0; c < 60; c++){
+				for(int c = 0; c < RgLevel.DCOLS; c++){
 					rc.X = x0 + c * rc.Width;
 
 					if(rglevel.light_up[r][c] != 0){
@@ -2303,8 +2303,8 @@ namespace VelroRa
 				c2 = c;
 				if(r2 != rogue.Row || c2 != rogue.Col){
 
-					if(r2 >= 1 && r2 <= 46 &&
-					   c2 >= 0 && c2 <= 59){
+					if(r2 >= FLOOR_ROW_MIN && r2 <= FLOOR_ROW_MAX &&
+					   c2 >= FLOOR_COL_MIN && c2 <= FLOOR_COL_MAX){
 
 						if(isMons(r2, c2) == null && rglevel.isPassable(r2, c2)){
 							ok = true;

@@ -802,7 +802,7 @@ namespace VelroRa
                         {
                             if (floorZ[j + i * floorWidth] > 0)
                             {
-                                bE3.Z = (0.2f * floorZoom * floorZ[j + i * floorWidth]) / 2.0f;
+                                bE3.Z = (VoxelUtil.FLOOR_HEIGHT * floorZoom * floorZ[j + i * floorWidth]) / 2.0f;
                                 Vector3 bCenter;
                                 bCenter.X = j * floorZoom + floorZoom / 2f;
                                 bCenter.Y = i * floorZoom + floorZoom / 2f;
@@ -1055,7 +1055,7 @@ namespace VelroRa
                 int index = getFloorDataIndex(pos);
                 if (index >= 0)
                 {
-                    float hz = 0.2f * floorZoom * floorZ[index];
+                    float hz = VoxelUtil.FLOOR_HEIGHT * floorZoom * floorZ[index];
                     if (pos.Z < hz) return true;
                 }
                 return false;
@@ -1065,7 +1065,7 @@ namespace VelroRa
                 int index = getFloorDataIndex(pos);
                 if (index >= 0)
                 {
-                    if (floorZ[index] > 0) return 0.2f * floorZoom * floorZ[index] + 0.01f;
+                    if (floorZ[index] > 0) return VoxelUtil.FLOOR_HEIGHT * floorZoom * floorZ[index] + 0.01f;
                     return floorZ[index];
                 }
                 return 0;
@@ -1190,7 +1190,7 @@ namespace VelroRa
                                         {         
                                             marker[itr] = fdIndex;
                                             itr = (itr + 1) % length;
-                                            bE3.Z = 0.2f * floorZoom * floorZ[fdIndex];
+                                            bE3.Z = VoxelUtil.FLOOR_HEIGHT * floorZoom * floorZ[fdIndex];
                                             Vector3 bCenter;
 
                                             bCenter.X = posx * floorZoom + floorZoom / 2f;

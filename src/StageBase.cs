@@ -195,13 +195,13 @@ namespace VelroRa
 						Vector3 vpos;
 						vpos.X = (float)(width - fmap.floorOffsetWidth)* (float)zoom;
 						vpos.Y = (float)(depth - fmap.floorOffsetHeight)* (float)zoom;
-						vpos.Z = (float)(fmap.levelData[index])*(float)zoom * 0.2f;
+						vpos.Z = (float)(fmap.levelData[index])*(float)zoom * VoxelUtil.FLOOR_HEIGHT;
 
 						MapObjectBase  objBase = MapObjectBase.Create((int)fmap.objectData[index]);
 						if(objBase != null){
 							objBase.SetPosition(vpos);
 							if(mapObjectNum < MAP_OBJECT_MAX){mapObjectList[mapObjectNum++] = objBase;}
-							fmap.levelData[index] += (sbyte)(objBase.Height / ((float)zoom * 0.2f));								// 地形高さにオブジェクト高さを反映
+							fmap.levelData[index] += (sbyte)(objBase.Height / ((float)zoom * VoxelUtil.FLOOR_HEIGHT));								// 地形高さにオブジェクト高さを反映
 						}
 					}
 					++index;

@@ -147,7 +147,7 @@ namespace VelroRa
 
             string data_string = Utils.GetContentFromAsset(field.map_file);
             FloorMapData data = JsonClass.FromJson<FloorMapData>(System.Text.Encoding.Unicode.GetBytes(data_string));
-            this.InitFloorData(data, 20);
+            this.InitFloorData(data, Game1.FLOOR_ZOOM);
 
             // 自軍: 選ばれたチーム、ひとりもいなければフィールドの標準ユニット
             Preference preference = Game1.instance.preference;

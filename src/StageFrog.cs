@@ -65,7 +65,7 @@ namespace VelroRa
 
             string data_string = Utils.GetContentFromAsset("map/frog.txt");
             FloorMapData data = JsonClass.FromJson<FloorMapData>(System.Text.Encoding.Unicode.GetBytes(data_string));
-            this.InitFloorData(data, 20);
+            this.InitFloorData(data, Game1.FLOOR_ZOOM);
 
             Game1.instance.effect.DirectionalLight = new Vector3(0.2f, 0.2f, -1);
 

@@ -138,7 +138,7 @@ namespace VelroRa {
                 string bdat = Utils.GetContentFromAsset(DEFAULT_ASSET);
                 fmd = JsonClass.FromJson<FloorMapData>(System.Text.Encoding.Unicode.GetBytes(bdat));
             }
-            InitFloorData (fmd, 20);
+            InitFloorData (fmd, Game1.FLOOR_ZOOM);
         }
 
         protected virtual void LoadStart() {

@@ -75,11 +75,11 @@ namespace VelroRa
 			functions.Add(new ToggleIcon((int)PEN.Surface, "EditMenu/et_paint", selectedIcon, 1.0f, (int n)=>{pen = n; modelview.Enable = false;}), sfc);
 
 			IconSelector	obj = new IconSelector(ALIGN.BOTTOM_LEFT, true);	// オブジェクトメニュー
-			objTemplate = new MapObjectBase[6];
-			objIcons = new ToggleIcon3D[6];
+			objTemplate = new MapObjectBase[(int)(MapObjectBase.TYPE.MAX)];
+			objIcons = new ToggleIcon3D[(int)(MapObjectBase.TYPE.MAX)];
 			objIcons[0] = new ToggleIcon3D(0, null, selectedIcon, 1.0f, (int n)=>{objectPen = n; modelview.Enable = false;});
 			obj.Add(objIcons[0]);
-			for(int i=1;i<6;++i){
+			for(int i=1;i<(int)(MapObjectBase.TYPE.MAX);++i){
 				// 配置モデルの整備
 				objTemplate[i] = MapObjectBase.Create(i);
 				// オブジェクトメニュー
@@ -103,7 +103,7 @@ namespace VelroRa
 
             // カメラ
 			StageBase.FloorRange camR;
-			float zoom = 20.0f;
+			float zoom = Game1.FLOOR_ZOOM;
             camR.X = (float)(-mapData.floorOffsetWidth * zoom ) - (zoom / 2.0f);
             camR.Y = (float)(-mapData.floorOffsetHeight * zoom ) - (zoom / 2.0f);
             camR.Width = (float)mapData.floorWidth * zoom;
@@ -207,7 +207,7 @@ namespace VelroRa
 								if(level < 0){break;}
 								if((surfacePen > (int)(PEN.Null))&&(surfacePen < (int)(SURFACE.MAX))){
 									mapData.surfaceData[place] = (byte)(surfacePen);
-									cm.Initialize(mapData, 20);
+									cm.Initialize(mapData, Game1.FLOOR_ZOOM);
 									isEdit = true;
 								}
 								break;
@@ -217,7 +217,7 @@ namespace VelroRa
 									mapData.objectData[place] = 0;
 									objMap[place] = null;
 									isEdit = true;
-								}else if((objectPen > 0)&&(objectPen < 6)){
+								}else if((objectPen > 0)&&(objectPen < (int)(MapObjectBase.TYPE.MAX))){
 									mapData.objectData[place] = (byte)objectPen;
 									objMap[place] = MapObjectBase.Clone(objTemplate[objectPen]);
 									Vector3 pos = CalcObjPosition(place);
@@ -241,7 +241,7 @@ namespace VelroRa
 									Vector3 newPos = CalcObjPosition(place);
 									boxMap[place].Max.Z = newPos.Z;
 									if(objMap[place]!= null){objMap[place].SetPosition(newPos);}
-									cm.Initialize(mapData, 20);
+									cm.Initialize(mapData, Game1.FLOOR_ZOOM);
 									isEdit = true;
 								}
 								break;
@@ -271,7 +271,7 @@ namespace VelroRa
 			}
 
 			int t=0;
-			for(t=1;t<6;++t){objTemplate[t].Update(elapsedTime);}			// オブジェクトのリソース制御
+			for(t=1;t<(int)(MapObjectBase.TYPE.MAX);++t){objTemplate[t].Update(elapsedTime);}			// オブジェクトのリソース制御
 			int objMax = objMap.Length;
 			for(t=0;t<objMax;++t){if(objMap[t] != null){objMap[t].Update(elapsedTime);}}
 			base.Update(gameTime);
@@ -310,9 +310,9 @@ namespace VelroRa
 			int depth = c / mapData.floorWidth;
 			int level = mapData.levelData[c];
             Vector3 vpos;
-            vpos.X = (float)(width - mapData.floorOffsetWidth)* 20;
-            vpos.Y = (float)(depth - mapData.floorOffsetHeight)* 20;
-            vpos.Z = (float)(level)* 20 * 0.2f;
+            vpos.X = (float)(width - mapData.floorOffsetWidth)* Game1.FLOOR_ZOOM;
+            vpos.Y = (float)(depth - mapData.floorOffsetHeight)* Game1.FLOOR_ZOOM;
+            vpos.Z = (float)(level)* Game1.FLOOR_ZOOM * VoxelUtil.FLOOR_HEIGHT;
 			return vpos;
 		}
 		// 物体表示位置判定
@@ -372,7 +372,7 @@ namespace VelroRa
 			}
 			// まず床
 			cm = new ObjFloor();
-			cm.Initialize(mapData, 20);
+			cm.Initialize(mapData, Game1.FLOOR_ZOOM);
 			// 一時使用配列に読み出し
 			int max = mapData.floorWidth * mapData.floorHeight;
 			objMap = new MapObjectBase[max];
@@ -385,7 +385,7 @@ namespace VelroRa
 					Vector3 pos = CalcObjPosition(j1);
 					// オブジェクト
 					int ptn = mapData.objectData[j1];
-					if((ptn >0)&&(ptn < 6)){
+					if((ptn >0)&&(ptn < (int)(MapObjectBase.TYPE.MAX))){
 						MapObjectBase b = MapObjectBase.Clone(objTemplate[ptn]);
 						b.SetPosition(pos);
 						objMap[j1] = b;
@@ -420,7 +420,7 @@ namespace VelroRa
 		}
 		private void ResetData()
 		{
-			for(int i=1;i<6;++i){ objTemplate[i] = MapObjectBase.Create(i); objIcons[i].Model = objTemplate[i];
+			for(int i=1;i<(int)(MapObjectBase.TYPE.MAX);++i){ objTemplate[i] = MapObjectBase.Create(i); objIcons[i].Model = objTemplate[i];
 				if(objectPen == i){modelview.Model = objTemplate[i];}
 				}
 			for(int j=1;j<(mapData.floorHeight-1);++j){
@@ -434,7 +434,7 @@ namespace VelroRa
 					boxMap[index].Max.Z = 0;
 				}
 			}
-			cm.Initialize(mapData, 20);
+			cm.Initialize(mapData, Game1.FLOOR_ZOOM);
 		}
 		private void ModelChange()
 		{

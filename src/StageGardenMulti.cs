@@ -61,7 +61,7 @@ namespace VelroRa
 		{
 			string text = Utils.GetContentFromAsset(DEFAULT_ASSET);
 			var map = JsonClass.FromJson<FloorMapData>(Encoding.Unicode.GetBytes(text));
-			InitFloorData(map, 20);
+			InitFloorData(map, Game1.FLOOR_ZOOM);
 		}
 
 		protected override void LoadStart()
@@ -112,7 +112,7 @@ namespace VelroRa
 						{
 							mapData = loadingData.mapData;
 							var map = JsonClass.FromJson<FloorMapData>(JsonClass.UnzipData(mapData));
-							InitFloorData(map, 20);
+							InitFloorData(map, Game1.FLOOR_ZOOM);
 						}
 						if (!bgm)
 						{

@@ -336,8 +336,8 @@ namespace VelroRa
 				angleX = angleX0 - (float)vec.Y * (float)MathHelper.Pi * 1.0f / Game1.instance.util.screenHeightPX;
 				if(angleX > MathHelper.ToRadians(0 - ANGLE_X_MIN))
 					angleX = MathHelper.ToRadians(0 - ANGLE_X_MIN);
-				else if(angleX < -1.396263370f)
-					angleX = -1.396263370f;
+				else if(angleX < MathHelper.ToRadians(0 - ANGLE_X_MAX))
+					angleX = MathHelper.ToRadians(0 - ANGLE_X_MAX);
 			}
 		}
 		public void Pinch()

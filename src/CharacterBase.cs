@@ -23,7 +23,7 @@ namespace VelroRa
 
 		public VoxelObjectBase GetVoxelObject(int num , out int objectNum)
 		{
-			objectNum = 25;
+			objectNum = ObjCreature.MAXFUNCTIONBLOCK;
 			if( parts.objFuncBlock[num] == null || parts.objFuncBlock[num].blockId == 0)
 			{
 				return null;

@@ -14,7 +14,7 @@ namespace VelroRa
 		private int selectedColorPaletteNo = 1;
 		private bool showUserColorPalette = true;
 		public const int MAXUSERPALETTE = 16;
-		private int maxUserPalette = 16;
+		private int maxUserPalette = MAXUSERPALETTE;
 		private int[] userPalTable = new int[] {
 			1,3,7,11,15,
 			19,23,27,31,35,
@@ -426,7 +426,7 @@ namespace VelroRa
 			maxUserPalette = (int)((util.screenWidthPX - util.marginPX * 2) / util.iconPX);
 			if (maxUserPalette > MAXUSERPALETTE)
 			{
-				userColorPaletteRect.Width = (int)(16 * util.iconPX);
+				userColorPaletteRect.Width = (int)(MAXUSERPALETTE * util.iconPX);
 			}
 			maxUserPalette = MAXUSERPALETTE;
 			userColorPaletteDestRect1 = new Rectangle(0, 0, (int)(util.iconPX), (int)(util.iconPX));
@@ -2851,14 +2851,14 @@ namespace VelroRa
 			iconDestRect.Y = jointFuncSelectRect.Y;
 			s.Draw(texBtn, iconDestRect, (attrib == EnumObjectAttibute.Rotate || attrib == EnumObjectAttibute.Swing) ? Color.Orange : Color.White);
 			s.Draw(texFBRotate, iconDestRect, Color.Black);
-			if ((int)attrib == 0)
+			if (attrib == EnumObjectAttibute.None)
 			{
 				util.DrawTextureH(s, tex_str_rotate, Color.White, iconDestRect.X + (int)(util.iconPX + util.marginPX), iconDestRect.Y + (int)(util.iconPX / 2 - util.marginPX), (int)(util.marginPX * 2), 0);
 			}
 			iconDestRect.Y += (int)util.iconPX + (int)util.marginPX;
 			s.Draw(texBtn, iconDestRect, (attrib == EnumObjectAttibute.Slide) ? Color.Orange : Color.White);
 			s.Draw(texFBSlide, iconDestRect, Color.Black);
-			if ((int)attrib == 0)
+			if (attrib == EnumObjectAttibute.None)
 			{
 				util.DrawTextureH(s, tex_str_slide, Color.White, iconDestRect.X + (int)(util.iconPX + util.marginPX), iconDestRect.Y + (int)(util.iconPX / 2 - util.marginPX), (int)(util.marginPX * 2), 0);
 				util.DrawTextureH(s, tex_str_select_joint_type, Color.White, iconDestRect.X + (int)(util.iconPX * 2.5), iconDestRect.Y + (int)util.iconPX, (int)(util.marginPX * 2), 0);
@@ -2866,14 +2866,14 @@ namespace VelroRa
 			iconDestRect.Y += (int)util.iconPX + (int)util.marginPX;
 			s.Draw(texBtn, iconDestRect, (attrib == EnumObjectAttibute.Spring) ? Color.Orange : Color.White);
 			s.Draw(texFBSpring, iconDestRect, Color.Black);
-			if ((int)attrib == 0)
+			if (attrib == EnumObjectAttibute.None)
 			{
 				util.DrawTextureH(s, tex_str_spring, Color.White, iconDestRect.X + (int)(util.iconPX + util.marginPX), iconDestRect.Y + (int)(util.iconPX / 2 - util.marginPX), (int)(util.marginPX * 2), 0);
 			}
 			iconDestRect.Y += (int)util.iconPX + (int)util.marginPX;
 			s.Draw(texBtn, iconDestRect, (attrib == EnumObjectAttibute.Aim) ? Color.Orange : Color.White);
 			s.Draw(texFBAim, iconDestRect, Color.Black);
-			if ((int)attrib == 0)
+			if (attrib == EnumObjectAttibute.None)
 			{
 				util.DrawTextureH(s, tex_str_aim, Color.White, iconDestRect.X + (int)(util.iconPX + util.marginPX), iconDestRect.Y + (int)(util.iconPX / 2 - util.marginPX), (int)(util.marginPX * 2), 0);
 			}

@@ -40,7 +40,7 @@ namespace VelroRa
 		public BasicEffect noLightningEffect;
 		public MyEffect effect;
 
-		VoxelObjectController vObjController = new VoxelObjectController(3000);
+		VoxelObjectController vObjController = new VoxelObjectController(VoxelObjectController.OBJECT_MAX);
 
 		DrawVoxelController dVoxelController = new DrawVoxelController(40000);
 

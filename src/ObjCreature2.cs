@@ -22,7 +22,7 @@ namespace VelroRa
 		public void InitializeSub(bool funcBlock, int no, byte[] coldat, byte[] dat, byte[] qblock, byte[][] qbuf, byte[] userPal, ObjFuncBlock[] blk,
 			VectorInt3 dataSize, VectorInt3 parentOffset, bool editModeFlag = false, List<VertexPositionNormalTexture2> vBuf = null, List<ushort> iBuf = null)
 		{
-			if (no > 25) return;
+			if (no > MAXFUNCTIONBLOCK) return;
 			if (blk == null)
 			{
 				if (objFuncBlock == null)
@@ -80,7 +80,7 @@ namespace VelroRa
 			funcObj.HitTestBound.Copy(HitTestBound);
 
 
-			for (int i = 0; i < 25; i++)
+			for (int i = 0; i < MAXFUNCTIONBLOCK; i++)
 			{
 				if (blk[i] != null && blk[i].blockId != 0 && blk[i].parentFunctionBlockId == no)
 				{

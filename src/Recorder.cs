@@ -77,7 +77,7 @@ namespace VelroRa
 			//画面キャプチャのインテントを取得
 			Intent captureIntent = projectionManager.CreateScreenCaptureIntent();
 			//画面キャプチャ開始
-			((Activity)Microsoft.Xna.Framework.Game.Activity).StartActivityForResult( captureIntent, 11114);
+			((Activity)Microsoft.Xna.Framework.Game.Activity).StartActivityForResult( captureIntent, Activity1.REQUEST_SCREEN_CAPTURE);
 			return true;
 		}
 		//画面キャプチャ開始

@@ -820,7 +820,7 @@ namespace VelroRa
 
             if (!this.goal && this.distance < 70)
             {
-                for (i=0;i<5;i++) {
+                for (i=0;i<FLOOR_WIDTH;i++) {
                     this.fmap.surfaceData[i] = (byte)StageBase.SURFACE.GOAL;
                 }
                 this.goal = true;

@@ -78,8 +78,8 @@ namespace VelroRa
             fileMenu.Initialize(FileMenu.MODE.LOAD, 0, true, false, false, false, 0);
             this.usePref = usePref;
             this.teamMax = this.usePref ? 5 : 1;
-            this.btns=new ButtonObject[5*this.teamMax];
-            this.btnUp = new bool[5 * this.teamMax];
+            this.btns=new ButtonObject[MEMBER_MAX*this.teamMax];
+            this.btnUp = new bool[MEMBER_MAX * this.teamMax];
             this.team = new int[this.teamMax][];
             heightMarginDP = (int)util.marginDP;
             widthMarginDP = (int)util.marginDP;
@@ -167,7 +167,7 @@ namespace VelroRa
             rect.Y = 0;            
             rect.Width = (int)util.iconPX;
             rect.Height = (int)util.iconPX;
-            for(int i=0;i<5*teamMax;i++)
+            for(int i=0;i<MEMBER_MAX*teamMax;i++)
             { 
                 btns[i] = new ButtonObject();
                 btns[i].Initialize(upTex, rect,true);
@@ -359,9 +359,9 @@ namespace VelroRa
                 }
             }
 
-            for(int i=0;i<5;i++)
+            for(int i=0;i<MEMBER_MAX;i++)
             {
-                int offs = (int)(selectedTeam * 5);
+                int offs = selectedTeam * MEMBER_MAX;
 
                 btns[offs + i].X = (int)(vpRect.X - lookAt.X / vlen * vpRect.Width + vpRect.Width * selectedTeam + vpRect.Width / 6 * (i + 1) - util.iconPX / 2);
                 btns[offs + i].Y = (int)(vpRect.Y + vpRect.Height - util.iconPX - util.marginPX);               
@@ -399,9 +399,9 @@ namespace VelroRa
 
             if(Game1.instance.touchStatus.TapStat(out start))
             {
-                for(int i=0;i<5;i++)
+                for(int i=0;i<MEMBER_MAX;i++)
                 {
-                    var offs = (int)(selectedTeam * 5);
+                    var offs = selectedTeam * MEMBER_MAX;
                     if (btns[offs+i].Contains(start)&&btns[offs+i].isShow())
                     {
                         if(btnUp[offs+i])
@@ -527,9 +527,9 @@ namespace VelroRa
                     }
                 }
                 
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < MEMBER_MAX; i++)
                 {
-                    btns[(int)(selectedTeam * 5) + i].Draw(spriteBatch);
+                    btns[selectedTeam * MEMBER_MAX + i].Draw(spriteBatch);
                 }
                 spriteBatch.GraphicsDevice.ScissorRectangle = teamMenuRect;
                 okBtn.Draw(spriteBatch);

@@ -541,8 +541,8 @@ namespace VelroRa
 			wakeRoom(rglevel.getRoomNumber(rogue_pos.Y, rogue_pos.X), true, rogue_pos.Y, rogue_pos.X);
 
 			FloorMapData floorMapData = rglevel.getFloorMapData();
-			InitFloorData(floorMapData, FAINT);
-			rglevel.Setup(FAINT);
+			InitFloorData(floorMapData, Game1.FLOOR_ZOOM);
+			rglevel.Setup(Game1.FLOOR_ZOOM);
 
 			//***************************************************************************************
 			//XNA関連初期化
@@ -1327,7 +1327,7 @@ namespace VelroRa
 		//マクロ処理
 
 		void setLookat(){
-			camera.SetPosition(rogue_pos.X * FAINT, rogue_pos.Y * FAINT);
+			camera.SetPosition(rogue_pos.X * Game1.FLOOR_ZOOM, rogue_pos.Y * Game1.FLOOR_ZOOM);
 		}
 
 		//***************************************************************************************
@@ -1347,8 +1347,8 @@ namespace VelroRa
 			wakeRoom(rglevel.getRoomNumber(rogue_pos.Y, rogue_pos.X), true, rogue_pos.Y, rogue_pos.X);
 
 			FloorMapData floorMapData = rglevel.getFloorMapData();
-			InitFloorData(floorMapData, FAINT);
-			rglevel.Setup(FAINT);
+			InitFloorData(floorMapData, Game1.FLOOR_ZOOM);
+			rglevel.Setup(Game1.FLOOR_ZOOM);
 
 			if(rogue.udat.halluc > 0){
 				hallucinate();

@@ -59,16 +59,16 @@ namespace VelroRa.Character.Creature
             base.Initialize();
             if (team == 0)
             {
-                this.HitGroup = (int)Utils.RangeID.CREATURE1;
-                this.BulletHitGroup = (int)Utils.RangeID.CREATURE2;
+                this.HitGroup = Utils.RangeID.CREATURE1;
+                this.BulletHitGroup = Utils.RangeID.CREATURE2;
             }
             else
             {
-                this.HitGroup = (int)Utils.RangeID.CREATURE2;
-                this.BulletHitGroup = (int)Utils.RangeID.CREATURE1;
+                this.HitGroup = Utils.RangeID.CREATURE2;
+                this.BulletHitGroup = Utils.RangeID.CREATURE1;
             }
 
-            this.HitMask = (int)(Utils.RangeID.CREATURE1 + Utils.RangeID.CREATURE2);
+            this.HitMask = Utils.RangeID.CREATURE1 + Utils.RangeID.CREATURE2;
             this.mode = MODE.WAIT;
             reload = false;
             cnt = 0;
@@ -233,7 +233,7 @@ namespace VelroRa.Character.Creature
                                 ObjExplosion.CreateObjExplosion(this.position, Vector3.Zero, 50f, 100, 20, 3);
                                 if (Score != 0)
                                 {
-                                    int id = (this.HitGroup == (int)Utils.RangeID.CREATURE1 ? 0 : 1);
+                                    int id = (this.HitGroup == Utils.RangeID.CREATURE1 ? 0 : 1);
                                     Game1.instance.stage.Notify(StageBase.SIGNAL.ADD_SCORE, Score, id);
                                 }
                                 Repop();

@@ -30,8 +30,8 @@ namespace VelroRa.Character.Creature
         public override void Initialize()
         {
             base.Initialize();
-            this.HitGroup = (int)Utils.RangeID.CREATURE1;
-            this.HitMask = (int)(Utils.RangeID.CREATURE1 + Utils.RangeID.CREATURE2);
+            this.HitGroup = Utils.RangeID.CREATURE1;
+            this.HitMask = Utils.RangeID.CREATURE1 + Utils.RangeID.CREATURE2;
 
             this.Leader = null;
             this.Stay = true;

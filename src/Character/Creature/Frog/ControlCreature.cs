@@ -31,9 +31,9 @@ namespace VelroRa.Character.Creature.Frog
             SetupVoxelObjectFromString(VoxelId.ModelCreature, str, name);
 
             Initialize();
-            this.HitGroup = (int)Utils.RangeID.CREATURE1;
-            BulletHitGroup = (int)(Utils.RangeID.CREATURE2 | Utils.RangeID.CREATURE3);
-            HitMask = (int)(Utils.RangeID.CREATURE2 | Utils.RangeID.CREATURE3);
+            this.HitGroup = Utils.RangeID.CREATURE1;
+            BulletHitGroup = Utils.RangeID.CREATURE2 | Utils.RangeID.CREATURE3;
+            HitMask = Utils.RangeID.CREATURE2 | Utils.RangeID.CREATURE3;
         }
 
         public override void Initialize()
@@ -55,7 +55,7 @@ namespace VelroRa.Character.Creature.Frog
                 if (p.Length() > 0)
                 {
                     int hg = cb.HitGroup;
-                    if (hg == (int)Utils.RangeID.CREATURE3)
+                    if (hg == Utils.RangeID.CREATURE3)
                     {
                         cb.Notify(SIGNAL.DEAL_DAMAGE, Atp);
                     }
@@ -102,7 +102,7 @@ namespace VelroRa.Character.Creature.Frog
                             forward = this.rotation.M12 * this.Speed;
                             right = -this.rotation.M22 * this.Speed;
                             Move(forward, right, t, dt);
-                            if (NumWeapon > 0 && Energy >= BulletEnergy && TargetInSight((int)Utils.RangeID.CREATURE3))
+                            if (NumWeapon > 0 && Energy >= BulletEnergy && TargetInSight(Utils.RangeID.CREATURE3))
                             {
                                 this.TriggerWeapon();
                             }

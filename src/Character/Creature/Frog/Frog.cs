@@ -27,7 +27,7 @@ namespace VelroRa.Character.Creature.Frog
         {
             SetupVoxelObjectFromAsset(Id, Asset);
             Initialize();
-            this.HitGroup = (int)Utils.RangeID.CREATURE3;
+            this.HitGroup = Utils.RangeID.CREATURE3;
             popRange = range;
             this.score = pts;
             Pop();

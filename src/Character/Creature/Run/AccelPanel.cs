@@ -11,8 +11,8 @@ namespace VelroRa.Character.Creature.Run
             SetupVoxelObjectFromAsset(VoxelId.AccelPanel, "accelPanel.txt");
             Initialize();
             SetAngle((float)Math.PI);
-            HitGroup = (int)(Utils.RangeID.ITEM);
-            HitMask = (int)(Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2);
+            HitGroup = Utils.RangeID.ITEM;
+            HitMask = Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2;
         }
 
         public override bool HitCallBack(CreatureBase cb, HitTestChain tgt1, HitTestChain tgt2)

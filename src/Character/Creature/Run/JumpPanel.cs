@@ -9,8 +9,8 @@ namespace VelroRa.Character.Creature.Run
         {
             SetupVoxelObjectFromAsset(VoxelId.JumpPanel, "jumpPanel.txt");
             Initialize();
-            HitGroup = (int)(Utils.RangeID.ITEM);
-            HitMask = (int)(Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2);
+            HitGroup = Utils.RangeID.ITEM;
+            HitMask = Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2;
         }
 
         public override bool HitCallBack(CreatureBase cb, HitTestChain tgt1, HitTestChain tgt2)

@@ -34,7 +34,7 @@ namespace VelroRa.Character.Creature.Run
                         TriggerWeapon();
                         break;
                     case ShootType.AIM:
-                        if (this.TargetInSight((int)(Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2)))
+                        if (this.TargetInSight(Utils.RangeID.CREATURE1 | Utils.RangeID.CREATURE2))
                         {
                             TriggerWeapon();
                         }

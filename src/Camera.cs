@@ -73,8 +73,8 @@ namespace VelroRa
             float width = graphicsDevice.Viewport.Width;
             float height = graphicsDevice.Viewport.Height;
             float fovy = MathHelper.PiOver4;
-            float near = (float)this.nearDistance;
-            float far = (float)this.farDistance;
+            float near = this.nearDistance;
+            float far = this.farDistance;
             float aspect = width / height;
             if (width > height)
             {
@@ -88,8 +88,8 @@ namespace VelroRa
             float width = vp.Width;
             float height = vp.Height;
             float fovy = MathHelper.PiOver4;
-            float near = (float)this.nearDistance;
-            float far = (float)this.farDistance;
+            float near = this.nearDistance;
+            float far = this.farDistance;
             float aspect = width / height;
             if (width > height)
             {

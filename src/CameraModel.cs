@@ -105,7 +105,7 @@ namespace VelroRa
 		{
 			if(vec.Y != 0)
 			{
-				angleX += (float)vec.Y * (float)MathHelper.Pi * 1.0f / Game1.instance.util.screenHeightPX;
+				angleX += vec.Y * MathHelper.Pi * 1.0f / Game1.instance.util.screenHeightPX;
 				if(angleX < -Math.PI / 2 + 0.01)
 					angleX = (float)(-Math.PI / 2 + 0.01);
 				else if(angleX > Math.PI / 2 - 0.01)
@@ -113,7 +113,7 @@ namespace VelroRa
 			}
 			if(vec.X != 0)
 			{
-				angleZ -= (float)vec.X * (float)MathHelper.Pi * 1.0f / Game1.instance.util.screenWidthPX;
+				angleZ -= vec.X * MathHelper.Pi * 1.0f / Game1.instance.util.screenWidthPX;
 				if(angleZ < -Math.PI)
 					angleZ += MathHelper.TwoPi;
 				else if(angleZ > Math.PI)
@@ -333,7 +333,7 @@ namespace VelroRa
 			}
 			if(vec.Y != 0)
 			{
-				angleX = angleX0 - (float)vec.Y * (float)MathHelper.Pi * 1.0f / Game1.instance.util.screenHeightPX;
+				angleX = angleX0 - vec.Y * MathHelper.Pi * 1.0f / Game1.instance.util.screenHeightPX;
 				if(angleX > MathHelper.ToRadians(0 - ANGLE_X_MIN))
 					angleX = MathHelper.ToRadians(0 - ANGLE_X_MIN);
 				else if(angleX < MathHelper.ToRadians(0 - ANGLE_X_MAX))

@@ -988,7 +988,7 @@ namespace VelroRa
 				arrowPosition.Z = 40 - arrowPosition.Z * arrowPosition.Z * 8;
 				Vector3 thumbPosition;
 				thumbPosition.X = 0;
-				thumbPosition.Y = (int)(selectedThumbnail / DISP_NUM_X) * ITEM_HEIGHT;
+				thumbPosition.Y = (selectedThumbnail / DISP_NUM_X) * ITEM_HEIGHT;
 				thumbPosition.Z = 0;
 
 				Matrix arrowRotate = Matrix.CreateRotationX(-(float)(Math.PI * 0.25));
@@ -1863,8 +1863,8 @@ namespace VelroRa
 		public void SetSelectedThumbNail(int a)
 		{
 			selectedThumbnail = a;
-			lookAt.X = (int)(selectedThumbnail % DISP_NUM_X) * ITEM_WIDTH;
-			lookAt.Y = (int)(selectedThumbnail / DISP_NUM_X) * ITEM_HEIGHT;
+			lookAt.X = (selectedThumbnail % DISP_NUM_X) * ITEM_WIDTH;
+			lookAt.Y = (selectedThumbnail / DISP_NUM_X) * ITEM_HEIGHT;
 		}
 
 		public List<FileThumbnail> GetFileThumbnailList()

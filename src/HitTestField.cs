@@ -126,7 +126,7 @@ namespace VelroRa
             {
                 if (cb.HitGroup == 0 && cb.HitMask == 0) return;
                 int max;
-                VoxelObjectBase vo = (VoxelObjectBase)cb.GetVoxelObject(0, out max);
+                VoxelObjectBase vo = cb.GetVoxelObject(0, out max);
 
                 for (int i = 0; max > i; )
                 {
@@ -209,7 +209,7 @@ namespace VelroRa
 
                     for (++i; i != max; i++)
                     {
-                        vo = (VoxelObjectBase)cb.GetVoxelObject(i, out max);
+                        vo = cb.GetVoxelObject(i, out max);
                         if (vo != null) break;
                     }
 
@@ -227,7 +227,7 @@ namespace VelroRa
             {
                 int max;
                 HitTestChain htc;
-                VoxelObjectBase vo = (VoxelObjectBase)cb.GetVoxelObject(0, out max);
+                VoxelObjectBase vo = cb.GetVoxelObject(0, out max);
 
                 //一時対処として
                 if (nowCallBack)
@@ -276,7 +276,7 @@ namespace VelroRa
 
                     for (++i; i != max; i++)
                     {
-                        vo = (VoxelObjectBase)cb.GetVoxelObject(i, out max);
+                        vo = cb.GetVoxelObject(i, out max);
                         if (vo != null) break;
                     }
                 }

@@ -134,17 +134,17 @@ namespace VelroRa
 
 			float x =0;
 			float y =0;
-			int pos = (int)selItem;
+			int pos = selItem;
 			switch(itemDir){
 			case EnumDirection.Up:
-				pos = items.Count-1 - (int)pos;
+				pos = items.Count-1 - pos;
 				y = itemWH.Y;
 				break;
 			case EnumDirection.Down:
 				y = itemWH.Y;
 				break;
 			case EnumDirection.Left:
-				pos = items.Count-1 - (int)pos;
+				pos = items.Count-1 - pos;
 				x = itemWH.X;
 				break;
 			case EnumDirection.Right:
@@ -1019,7 +1019,7 @@ namespace VelroRa
 					switch (itemsParam[i].displayStatus)
 					{
 					case MenuObjParam.EnumDisplayStatus.Disable:
-						g.Draw(menuTex[i], pos, null, Color.Gray, 0, Vector2.Zero, (float)itemRatio, SpriteEffects.None, 1.0f);
+						g.Draw(menuTex[i], pos, null, Color.Gray, 0, Vector2.Zero, itemRatio, SpriteEffects.None, 1.0f);
 						break;
 					case MenuObjParam.EnumDisplayStatus.Enable:
 						if (itemsParam[i].pushedCount > 0)
@@ -1027,7 +1027,7 @@ namespace VelroRa
 							pos.X += utl.marginPX / 2;
 							pos.Y += utl.marginPX / 2;
 						}
-						g.Draw(menuTex[i], pos, null, Color.White, 0, Vector2.Zero, (float)itemRatio, SpriteEffects.None, 1.0f);
+						g.Draw(menuTex[i], pos, null, Color.White, 0, Vector2.Zero, itemRatio, SpriteEffects.None, 1.0f);
 						break;
 					case MenuObjParam.EnumDisplayStatus.Red:
 						if (itemsParam[i].pushedCount > 0)
@@ -1035,7 +1035,7 @@ namespace VelroRa
 							pos.X += utl.marginPX / 2;
 							pos.Y += utl.marginPX / 2;
 						}
-						g.Draw(menuTex[i], pos, null, Color.Red, 0, Vector2.Zero, (float)itemRatio, SpriteEffects.None, 1.0f);
+						g.Draw(menuTex[i], pos, null, Color.Red, 0, Vector2.Zero, itemRatio, SpriteEffects.None, 1.0f);
 						break;
 					}
 				}

@@ -916,7 +916,7 @@ namespace VelroRa
 							if (flag11)
 							{
 								num = num * 2.0 - (double)((int)(num * 2.0));
-								num2 = (float)(16.0 - 64.0 * (num - 0.5) * (num - 0.5)) * (float)(-(float)this.movementParam_[3]) / 100f;
+								num2 = (float)(16.0 - 64.0 * (num - 0.5) * (num - 0.5)) * -(float)this.movementParam_[3] / 100f;
 							}
 							else
 							{
@@ -978,7 +978,7 @@ namespace VelroRa
 								}
 								else
 								{
-									num3 = -((float)Math.Sin((double)(-(double)num4) * 3.141592653589793 * 2.0 - 1.5707963267948966) + 1f) / 2f * (float)this.atrSwingAmp_ / 180f;
+									num3 = -((float)Math.Sin(-(double)num4 * 3.141592653589793 * 2.0 - 1.5707963267948966) + 1f) / 2f * (float)this.atrSwingAmp_ / 180f;
 								}
 							}
 							else
@@ -1084,7 +1084,7 @@ namespace VelroRa
 									bool flag22 = vector7.Y < 0f;
 									if (flag22)
 									{
-										num3 = -(float)Math.Atan2((double)vector7.Z, (double)(-(double)vector7.Y));
+										num3 = -(float)Math.Atan2((double)vector7.Z, -(double)vector7.Y);
 										bool flag23 = (double)num3 > 1.5707963267948966;
 										if (flag23)
 										{
@@ -1105,7 +1105,7 @@ namespace VelroRa
 									bool flag26 = vector7.Y < 0f;
 									if (flag26)
 									{
-										num3 = (float)Math.Atan2((double)vector7.X, (double)(-(double)vector7.Y));
+										num3 = (float)Math.Atan2((double)vector7.X, -(double)vector7.Y);
 										bool flag27 = (double)num3 > 1.5707963267948966;
 										if (flag27)
 										{

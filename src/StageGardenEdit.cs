@@ -70,7 +70,7 @@ namespace VelroRa
 
 			IconSelector	sfc = new IconSelector(ALIGN.BOTTOM_LEFT, true);
 			for(int i=(int)PEN.Surface+1;i<(int)(SURFACE.MAX);++i){
-				sfc.Add(new ToggleIcon((int)i, "EditMap/srf_"+i, selectedIcon, 1.0f, (int n)=>{surfacePen = n;}));
+				sfc.Add(new ToggleIcon(i, "EditMap/srf_"+i, selectedIcon, 1.0f, (int n)=>{surfacePen = n;}));
 			}
 			functions.Add(new ToggleIcon((int)PEN.Surface, "EditMenu/et_paint", selectedIcon, 1.0f, (int n)=>{pen = n; modelview.Enable = false;}), sfc);
 
@@ -325,9 +325,9 @@ namespace VelroRa
 			Vector3 v1;
 			v1.X = x;
 			v1.Y = y;
-			v1.Z = (float)(0);
+			v1.Z = 0f;
 			Vector3 p1 = vp.Unproject(v1, camera.ProjectionMatrix, camera.ViewMatrix, Matrix.Identity);
-			v1.Z = (float)(1);
+			v1.Z = 1f;
 			Vector3 d1 = vp.Unproject(v1, camera.ProjectionMatrix, camera.ViewMatrix, Matrix.Identity) - p1;
 			d1.Normalize();
 			Microsoft.Xna.Framework.Ray r = new Microsoft.Xna.Framework.Ray(p1,d1);

@@ -136,7 +136,7 @@ namespace VelroRa
                     dst.Width = Game1.instance.GraphicsDevice.Viewport.Width;
                     dst.Height = Game1.instance.GraphicsDevice.Viewport.Height;
                     if(finishing){
-                        alpha = (int)((float)alpha * ((float)cancelTime - finishCount)/cancelTime);
+                        alpha = (int)((float)alpha * (cancelTime - finishCount)/cancelTime);
                         if(alpha > 255) alpha = 255;
                         if(alpha < 0) alpha = 0;
                     }
@@ -166,7 +166,7 @@ namespace VelroRa
                         cpxDest.Y = cPosY[n] * gridWidth - gridWidth/2 + 1 + (int)cpos.Y;
                         cpxDest.Width = gridWidth - 2;
                         cpxDest.Height = gridWidth - 2;
-                        int r = (int)(n*45 - rotCount);
+                        int r = n*45 - rotCount;
                         if(r < 0){
                             r += 360;
                         }

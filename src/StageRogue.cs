@@ -2108,7 +2108,7 @@ namespace VelroRa
 			case 4://自動鑑定
 				Game1.instance.util.Message(Resource.String.rg_scroll_identify);
 				obj.identified = true;
-				RgObj.id_scrolls[(int)obj.which_kind].id_status = 1;
+				RgObj.id_scrolls[obj.which_kind].id_status = 1;
 				break;
 
 			case 5://テレポリセット
@@ -2151,7 +2151,7 @@ namespace VelroRa
 				break;
 			}
 
-			RgObj.id_scrolls[(int)obj.which_kind].id_status = 1;
+			RgObj.id_scrolls[obj.which_kind].id_status = 1;
 		}
 
 		string getEnchColor(){
@@ -2650,7 +2650,7 @@ namespace VelroRa
 			RgObj obj = isObj(row, col);
 
 			if(obj != null){
-				if(obj.what_is == RgObj.T_SCROL && obj.which_kind == (int)RgObj.K_SCARE_MONSTER){
+				if(obj.what_is == RgObj.T_SCROL && obj.which_kind == RgObj.K_SCARE_MONSTER){
 					return false;
 				}
 			}
@@ -3443,33 +3443,33 @@ namespace VelroRa
 
 			slider = Game1.instance.controllerFactory.MSlider(rc, size, true);
 
-				int dd = (int)size / 2;
-				int ss = (int)(size + size/4);
+				int dd = size / 2;
+				int ss = size + size/4;
 
 			rc.Height = size;
 			rc.Y = (int)(utils.iconPX + utils.marginPX);
-			rc.X = (int)dd * 7 + size2; rc.Width = (int)dd * 3;
+			rc.X = dd * 7 + size2; rc.Width = dd * 3;
 			slider.AddParams(rc, 1, 1, 999);
 
 			rc.Y += ss;
 			slider.AddParams(rc, 1, 1, 126);
 
-			rc.X = (int)dd * 13 + size2;
+			rc.X = dd * 13 + size2;
 			slider.AddParams(rc, 1, 1, 126);
 
-			rc.X = (int)dd * 7 + size2; rc.Y += ss;
-			rc.Width = (int)dd * 2;
+			rc.X = dd * 7 + size2; rc.Y += ss;
+			rc.Width = dd * 2;
 			slider.AddParams(rc, 0, 0, 99);
-			rc.X = (int)dd * 10 + size2;
+			rc.X = dd * 10 + size2;
 			slider.AddParams(rc, 0, 0, 99);
-			rc.X = (int)dd * 13 + size2;
+			rc.X = dd * 13 + size2;
 			slider.AddParams(rc, 0, 0, 99);
-			rc.X = (int)dd * 16 + size2;
+			rc.X = dd * 16 + size2;
 			slider.AddParams(rc, 0, 0, 99);
 
-			rc.Y += ss; rc.X = (int)dd * 7 + size2; rc.Width = (int)dd * 4;
+			rc.Y += ss; rc.X = dd * 7 + size2; rc.Width = dd * 4;
 			slider.AddParams(rc, 0, 0, 9999);
-			rc.Y += ss; rc.Width = (int)dd * 3;
+			rc.Y += ss; rc.Width = dd * 3;
 			slider.AddParams(rc, 0, 0, 100);
 			rc.Y += ss;
 			slider.AddParams(rc, 0, 0, 100);

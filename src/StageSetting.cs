@@ -114,7 +114,7 @@ namespace VelroRa
 				Rect bounds = new Rect();
 
 				// アカウント表示オブジェクト
-				TextView userIdTextView = (TextView)Game.Activity.FindViewById<TextView>(Resource.Id.userIdTextView);
+				TextView userIdTextView = Game.Activity.FindViewById<TextView>(Resource.Id.userIdTextView);
 				{
 					if (object.ReferenceEquals(userIdTextView, null) == false)
 					{
@@ -137,7 +137,7 @@ namespace VelroRa
 				}
 
 				// プレーヤ名入力オブジェクト
-				EditText userNameTextView = (EditText)Game.Activity.FindViewById<EditText>(Resource.Id.userNameTextView);
+				EditText userNameTextView = Game.Activity.FindViewById<EditText>(Resource.Id.userNameTextView);
 				{
 					if (object.ReferenceEquals(userNameTextView, null) == false)
 					{

@@ -188,7 +188,7 @@ namespace VelroRa
                 float textLen;
                 Color buttonBackground = new Color(215,244,231,255);
                 dest.X = (int)(CreateButton.X - util.iconPX * 2 - util.marginPX * 3);
-                dest.Y = (int)(CreateButton.Y);
+                dest.Y = CreateButton.Y;
                 dest.Width = (int)(util.iconPX * 6 + util.marginPX * 6);
                 dest.Height = (int)(util.iconPX * 2);
                 util.DrawCornerRect(spriteBatch,dest,buttonBackground,511);
@@ -201,7 +201,7 @@ namespace VelroRa
                 SettingButton.Draw(spriteBatch);
 
                 dest.X = (int)(FroggerButton.X - util.iconPX * 2 - util.marginPX * 3);
-                dest.Y = (int)(FroggerButton.Y);
+                dest.Y = FroggerButton.Y;
                 dest.Height = (int)(util.iconPX * 4 + util.marginPX);
                 util.DrawCornerRect(spriteBatch,dest,buttonBackground,511);
                 buttonText = Game.Activity.GetString(Resource.String.FROGGER);
@@ -215,7 +215,7 @@ namespace VelroRa
                 RunnerButton.Draw(spriteBatch);
 
                 dest.X = (int)(GardenButton.X - util.iconPX * 2 - util.marginPX * 3);
-                dest.Y = (int)(GardenButton.Y);
+                dest.Y = GardenButton.Y;
                 dest.Height = (int)(util.iconPX * 2);
                 util.DrawCornerRect(spriteBatch,dest,buttonBackground,511);
                 buttonText = Game.Activity.GetString(Resource.String.GARDEN);
@@ -226,7 +226,7 @@ namespace VelroRa
                 GardenButton.Draw(spriteBatch);
 
                 dest.X = (int)(ShopButton.X - util.iconPX * 2 - util.marginPX * 3);
-                dest.Y = (int)(ShopButton.Y);
+                dest.Y = ShopButton.Y;
                 util.DrawCornerRect(spriteBatch,dest,buttonBackground,511);
                 buttonText = Game.Activity.GetString(Resource.String.SHOP);
                 textLen = (float)Utils.CountDrawLength(buttonText)/(extLang ? 2 : 1);

@@ -217,7 +217,7 @@ namespace VelroRa
 			rct.Y = Y + Height - (int)util.iconPX;
 			s.Draw(texSliderDown, rct, Color.Black);
 			rct.Y = Y + (int)util.iconPX/2 + (int)util.marginDP;
-			rct.Height = (int)(Height - ((int)util.iconPX/2+(int)util.marginDP)*2);
+			rct.Height = Height - ((int)util.iconPX/2+(int)util.marginDP)*2;
 			rct.X += rct.Width / 2 - (int)(util.iconPX/8);
 			rct.Width = (int)(util.iconPX / 8 * 2);
 			s.Draw(Game1.instance.whiteTex, rct, Color.Gray);

@@ -228,7 +228,7 @@ namespace VelroRa.Device
 					var facing = (Java.Lang.Integer)characteristics.Get(CameraCharacteristics.LensFacing);
 					if (facing == null || facing != Java.Lang.Integer.ValueOf((int)LensFacing.Front))
 					{
-						cameraId = (string)cid;
+						cameraId = cid;
 						break;
 					}
 				}
@@ -246,7 +246,7 @@ namespace VelroRa.Device
 				var sizes = map.GetOutputSizes((int)ImageFormatType.Jpeg);
 				var largest = (Size)Collections.Max(Arrays.AsList(sizes), new CompareSizesByArea());
 				imageReader = ImageReader.NewInstance(largest.Width / 4, largest.Height / 4,
-					(ImageFormatType)ImageFormatType.Yuv420888, 1);
+					ImageFormatType.Yuv420888, 1);
 				imageReader.SetOnImageAvailableListener(new QRCamImageAvailableListener(this), backgroundHandler);
 
 				// Find out if we need to swap dimension to get the preview size relative to sensor

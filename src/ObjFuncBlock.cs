@@ -104,8 +104,7 @@ namespace VelroRa
 
 		public void GetAllTransition(ref Matrix world, out Matrix rt)
 		{
-			bool flag = this.attribTransUse == 0;
-			if (flag)
+			if (this.attribTransUse == 0)
 			{
 				rt = this.attribTrans * this.modelRotation * this.partsTrans * world;
 			}
@@ -354,11 +353,9 @@ namespace VelroRa
 			set
 			{
 				this.attrib_ = value;
-				bool flag = this.model != null;
-				if (flag)
+				if (this.model != null)
 				{
-					EnumObjectAttibute enumObjectAttibute = this.attrib_;
-					switch (enumObjectAttibute)
+					switch (this.attrib_)
 					{
 					case EnumObjectAttibute.Core:
 						this.model.SetFunctionBlockTexture(0);
@@ -768,15 +765,13 @@ namespace VelroRa
 			this.singleBlock.Initialize(23, false);
 			this.blockNo = no;
 			this.paletteNo = palno;
-			bool flag = this.blockNo == 0;
-			if (flag)
+			if (this.blockNo == 0)
 			{
 				this.attrib_ = EnumObjectAttibute.Empty;
 			}
 			else
 			{
-				bool flag2 = this.blockNo == 1;
-				if (flag2)
+				if (this.blockNo == 1)
 				{
 					this.coreBlock = true;
 					this.attrib_ = EnumObjectAttibute.Core;
@@ -835,13 +830,11 @@ namespace VelroRa
 
 		public void Update(float dt, bool tf)
 		{
-			bool flag = !this.saveWorldFlag;
-			if (flag)
+			if (!this.saveWorldFlag)
 			{
 				this.saveWorldFlag = true;
 				this.saveWorldDeltaVec = Vector3.Zero;
-				bool flag2 = this.localSpring;
-				if (flag2)
+				if (this.localSpring)
 				{
 					this.saveWorldVec.X = this.rootWorld.M41 / this.rootWorld.M44;
 					this.saveWorldVec.Y = this.rootWorld.M42 / this.rootWorld.M44;
@@ -859,18 +852,14 @@ namespace VelroRa
 
 		public override void Update(float dt)
 		{
-			bool flag = this.animOn;
-			if (flag)
+			if (this.animOn)
 			{
-				bool flag2 = !this.enable;
-				if (!flag2)
+				if (this.enable)
 				{
 					this.moveCounter += this.speed * dt;
-					bool flag3 = this.moveCounter > 1f;
-					if (flag3)
+					if (this.moveCounter > 1f)
 					{
-						bool flag4 = this.animOneTime;
-						if (flag4)
+						if (this.animOneTime)
 						{
 							this.animOn = false;
 							this.animOneTime = false;
@@ -882,38 +871,31 @@ namespace VelroRa
 						}
 					}
 					double num = (double)this.moveCounter;
-					bool flag5 = num > 1.0;
-					if (flag5)
+					if (num > 1.0)
 					{
 						num = 1.0;
 					}
-					bool flag6 = this.coreBlock;
-					if (flag6)
+					if (this.coreBlock)
 					{
 						float angle = 0f;
 						float angle2 = 0f;
 						float angle3 = 0f;
 						float num2 = 0f;
-						bool flag7 = (this.coreMovement & 1) != 0;
-						if (flag7)
+						if ((this.coreMovement & 1) != 0)
 						{
 							angle = (float)(0.7853981633974483 * Math.Sin(3.141592653589793 * num * 2.0)) * (float)this.movementParam_[0] / 100f;
 						}
-						bool flag8 = (this.coreMovement & 2) != 0;
-						if (flag8)
+						if ((this.coreMovement & 2) != 0)
 						{
 							angle2 = (float)(0.7853981633974483 * Math.Sin(3.141592653589793 * num * 2.0)) * (float)this.movementParam_[1] / 100f;
 						}
-						bool flag9 = (this.coreMovement & 4) != 0;
-						if (flag9)
+						if ((this.coreMovement & 4) != 0)
 						{
 							angle3 = (float)(0.7853981633974483 * Math.Sin(3.141592653589793 * num * 2.0)) * (float)this.movementParam_[2] / 100f;
 						}
-						bool flag10 = (this.coreMovement & 8) != 0;
-						if (flag10)
+						if ((this.coreMovement & 8) != 0)
 						{
-							bool flag11 = this.movementParam_[3] < 0;
-							if (flag11)
+							if (this.movementParam_[3] < 0)
 							{
 								num = num * 2.0 - (double)((int)(num * 2.0));
 								num2 = (float)(16.0 - 64.0 * (num - 0.5) * (num - 0.5)) * -(float)this.movementParam_[3] / 100f;
@@ -935,20 +917,17 @@ namespace VelroRa
 					else
 					{
 						float num3 = 0f;
-						EnumObjectAttibute enumObjectAttibute = this.attrib;
-						switch (enumObjectAttibute)
+						switch (this.attrib)
 						{
 						case EnumObjectAttibute.Rotate:
 						{
 							num3 = (float)this.atrRotateSpeed_ / 100f * dt * 2f;
 							this.rotateValue += num3;
-							bool flag12 = this.rotateValue < -1f;
-							if (flag12)
+							if (this.rotateValue < -1f)
 							{
 								this.rotateValue += 1f;
 							}
-							bool flag13 = this.rotateValue > 1f;
-							if (flag13)
+							if (this.rotateValue > 1f)
 							{
 								this.rotateValue -= 1f;
 							}
@@ -968,11 +947,9 @@ namespace VelroRa
 								this.swingValue -= 1f;
 							}
 							float num4 = this.swingValue;
-							bool flag14 = this.atrSwingAmp < 0;
-							if (flag14)
+							if (this.atrSwingAmp < 0)
 							{
-								bool flag15 = this.swingValue > 0f;
-								if (flag15)
+								if (this.swingValue > 0f)
 								{
 									num3 = ((float)Math.Sin((double)num4 * 3.141592653589793 * 2.0 - 1.5707963267948966) + 1f) / 2f * (float)this.atrSwingAmp_ / 180f;
 								}
@@ -994,8 +971,7 @@ namespace VelroRa
 							vector2.X = this.worldPosRot.M41 / this.worldPosRot.M44;
 							vector2.Y = this.worldPosRot.M42 / this.worldPosRot.M44;
 							vector2.Z = this.worldPosRot.M43 / this.worldPosRot.M44;
-							bool flag16 = this.localSpring;
-							if (flag16)
+							if (this.localSpring)
 							{
 								vector2.X -= this.rootWorld.M41 / this.rootWorld.M44;
 								vector2.Y -= this.rootWorld.M42 / this.rootWorld.M44;
@@ -1005,8 +981,7 @@ namespace VelroRa
 							this.saveWorldDeltaVec = vector3 + this.saveWorldDeltaVec * ((float)this.atrSpringRebound_ / 120f);
 							this.saveWorldVec += this.saveWorldDeltaVec;
 							this.attribTranslation2 = Matrix.CreateTranslation(this.saveWorldVec - vector2);
-							bool flag17 = this.atrGimbal_ == 0;
-							if (!flag17)
+							if (this.atrGimbal_ != 0)
 							{
 								Vector3 vector4 = Vector3.Zero;
 								vector4.Y = 1f;
@@ -1014,8 +989,7 @@ namespace VelroRa
 								vector5.Z = 0f;
 								vector5.Normalize();
 								float num5 = (float)Math.Acos((double)Vector3.Dot(vector5, vector4));
-								bool flag18 = vector5.X >= 0f;
-								if (flag18)
+								if (vector5.X >= 0f)
 								{
 									num5 *= -1f;
 								}
@@ -1036,12 +1010,10 @@ namespace VelroRa
 								this.slideValue -= 1f;
 							}
 							float num6 = this.slideValue + (float)this.atrSlidePhase / 200f;
-							bool flag19 = this.atrSlideOneside != 0;
-							if (flag19)
+							if (this.atrSlideOneside != 0)
 							{
 								num3 = (1f - (float)Math.Cos((double)num6 * 3.141592653589793 * 2.0)) / 2f * (float)this.atrSlideDistance_ / 100f * 5f;
-								bool flag20 = this.atrSlideSpeed_ < 0;
-								if (flag20)
+								if (this.atrSlideSpeed_ < 0)
 								{
 									num3 = -num3;
 								}
@@ -1074,26 +1046,22 @@ namespace VelroRa
 						{
 							this.attribTranslation = Matrix.Identity;
 							num3 = 0f;
-							bool flag21 = this.aimOn;
-							if (flag21)
+							if (this.aimOn)
 							{
 								Matrix matrix = Matrix.Invert(this.worldPosRot);
 								Vector3 vector7 = Vector3.Transform(this.aimPos, matrix);
 								if (this.atrRotateAxis_ == 0)
 								{
-									bool flag22 = vector7.Y < 0f;
-									if (flag22)
+									if (vector7.Y < 0f)
 									{
 										num3 = -(float)Math.Atan2((double)vector7.Z, -(double)vector7.Y);
-										bool flag23 = (double)num3 > 1.5707963267948966;
-										if (flag23)
+										if ((double)num3 > 1.5707963267948966)
 										{
 											num3 = 1.57079637f;
 										}
 										else
 										{
-											bool flag24 = (double)num3 < -1.5707963267948966;
-											if (flag24)
+											if ((double)num3 < -1.5707963267948966)
 											{
 												num3 = -1.57079637f;
 											}
@@ -1102,19 +1070,16 @@ namespace VelroRa
 								}
 								else
 								{
-									bool flag26 = vector7.Y < 0f;
-									if (flag26)
+									if (vector7.Y < 0f)
 									{
 										num3 = (float)Math.Atan2((double)vector7.X, -(double)vector7.Y);
-										bool flag27 = (double)num3 > 1.5707963267948966;
-										if (flag27)
+										if ((double)num3 > 1.5707963267948966)
 										{
 											num3 = 1.57079637f;
 										}
 										else
 										{
-											bool flag28 = (double)num3 < -1.5707963267948966;
-											if (flag28)
+											if ((double)num3 < -1.5707963267948966)
 											{
 												num3 = -1.57079637f;
 											}
@@ -1122,27 +1087,22 @@ namespace VelroRa
 									}
 								}
 							}
-							bool flag29 = this.aimAnim;
-							if (flag29)
+							if (this.aimAnim)
 							{
-								bool flag30 = this.saveAimAngle < num3;
-								if (flag30)
+								if (this.saveAimAngle < num3)
 								{
 									this.saveAimAngle += 3.14159274f * dt;
-									bool flag31 = this.saveAimAngle > num3;
-									if (flag31)
+									if (this.saveAimAngle > num3)
 									{
 										this.saveAimAngle = num3;
 									}
 								}
 								else
 								{
-									bool flag32 = this.saveAimAngle > num3;
-									if (flag32)
+									if (this.saveAimAngle > num3)
 									{
 										this.saveAimAngle -= 3.14159274f * dt;
-										bool flag33 = this.saveAimAngle < num3;
-										if (flag33)
+										if (this.saveAimAngle < num3)
 										{
 											this.saveAimAngle = num3;
 										}
@@ -1153,8 +1113,7 @@ namespace VelroRa
 							{
 								this.saveAimAngle = num3;
 							}
-							bool flag34 = Math.Abs(this.saveAimAngle - num3) <= this.aimFinishAngle;
-							if (flag34)
+							if (Math.Abs(this.saveAimAngle - num3) <= this.aimFinishAngle)
 							{
 								this.aimFinished = true;
 							}
@@ -1193,8 +1152,7 @@ namespace VelroRa
 				}
 				return;
 			}
-			bool flag35 = this.attribTransUse == 0;
-			if (flag35)
+			if (this.attribTransUse == 0)
 			{
 				this.attribTranslation = this.attribTranslation;
 			}
@@ -1206,8 +1164,7 @@ namespace VelroRa
 
 		public void UpdateSwitch(CreatureBase.STATUS actionStat)
 		{
-			bool flag = this.attrib == EnumObjectAttibute.Switch && this.atrSwitchType_ == 2;
-			if (flag)
+			if (this.attrib == EnumObjectAttibute.Switch && this.atrSwitchType_ == 2)
 			{
 				this.switchOn = ((this.atrSwitchStatus_ & 1 << (int)actionStat) != 0);
 			}
@@ -1220,35 +1177,29 @@ namespace VelroRa
 			vector.Y = this.worldPosRot.M42 / this.worldPosRot.M44;
 			vector.Z = this.worldPosRot.M43 / this.worldPosRot.M44;
 			this.timeCounter += dt;
-			bool flag = !this.weaponInit;
-			if (flag)
+			if (!this.weaponInit)
 			{
 				this.singleBlock.Initialize(this.paletteNo, false);
 				this.weaponInit = true;
 			}
-			bool flag2 = this.atrWeaponInterval > 0;
-			if (flag2)
+			if (this.atrWeaponInterval > 0)
 			{
 				int num = this.atrWeaponLife;
-				bool flag3 = this.atrWeaponLifeRand > 0;
-				if (flag3)
+				if (this.atrWeaponLifeRand > 0)
 				{
 					num += Game1.instance.rnd.Next(this.atrWeaponLifeRand);
 				}
-				bool flag4 = num > 0;
-				if (flag4)
+				if (num > 0)
 				{
 					float num2 = (float)this.atrWeaponInterval * 0.1f;
-					bool flag5 = this.timeCounter >= num2;
-					if (flag5)
+					if (this.timeCounter >= num2)
 					{
 						this.timeCounter = 0f;
 						Vector3 vector2 = Vector3.Zero;
 						Matrix matrix = Matrix.Identity;
 						float num3 = 0f;
 						float num4 = 0f;
-						bool flag6 = this.atrWeaponScatter_ != 0;
-						if (flag6)
+						if (this.atrWeaponScatter_ != 0)
 						{
 							num3 = (float)((double)this.atrWeaponScatter_ * 3.1415926535897931 / 180.0 * Game1.instance.rnd.NextDouble());
 							num4 = (float)(6.2831853071795862 * Game1.instance.rnd.NextDouble());
@@ -1257,8 +1208,7 @@ namespace VelroRa
 						{
 						case 0:
 							vector2.X = 1f;
-							bool flag7 = this.atrWeaponScatter_ != 0;
-							if (flag7)
+							if (this.atrWeaponScatter_ != 0)
 							{
 								matrix = Matrix.CreateRotationY(num3);
 								matrix *= Matrix.CreateRotationX(num4);
@@ -1266,8 +1216,7 @@ namespace VelroRa
 							break;
 						case 1:
 							vector2.Y = 1f;
-							bool flag8 = this.atrWeaponScatter_ != 0;
-							if (flag8)
+							if (this.atrWeaponScatter_ != 0)
 							{
 								matrix = Matrix.CreateRotationZ(num3);
 								matrix *= Matrix.CreateRotationY(num4);
@@ -1275,8 +1224,7 @@ namespace VelroRa
 							break;
 						default:
 							vector2.Z = 1f;
-							bool flag9 = this.atrWeaponScatter_ != 0;
-							if (flag9)
+							if (this.atrWeaponScatter_ != 0)
 							{
 								matrix = Matrix.CreateRotationX(num3);
 								matrix *= Matrix.CreateRotationZ(num4);
@@ -1284,8 +1232,7 @@ namespace VelroRa
 							break;
 						}
 						vector2 *= (float)this.atrWeaponSpeed * 0.3f;
-						bool flag10 = this.atrWeaponScatter_ == 0;
-						if (flag10)
+						if (this.atrWeaponScatter_ == 0)
 						{
 							vector2 = Vector3.TransformNormal(vector2, this.world);
 						}
@@ -1305,11 +1252,9 @@ namespace VelroRa
 						float num6 = (float)this.atrWeaponFriction * 0.01f;
 						float num7 = (float)this.atrWeaponWind * 0.5f;
 						ObjEmitterParticle objEmitterParticle = Game1.instance.particleFactory.Create(this.paletteNo, vector, matrix2, vector2, (float)num * 0.1f, size, sustainStartTime, sustainEndTime, num5, num6, num7);
-						bool flag11 = objEmitterParticle != null;
-						if (flag11)
+						if (objEmitterParticle != null)
 						{
-							bool flag12 = !Game1.instance.voxelObjectController.AddVoxelObject(objEmitterParticle);
-							if (flag12)
+							if (!Game1.instance.voxelObjectController.AddVoxelObject(objEmitterParticle))
 							{
 								objEmitterParticle.Kill();
 							}
@@ -1325,8 +1270,7 @@ namespace VelroRa
 			vector.X = this.worldPosRot.M41 / this.worldPosRot.M44;
 			vector.Y = this.worldPosRot.M42 / this.worldPosRot.M44;
 			vector.Z = this.worldPosRot.M43 / this.worldPosRot.M44;
-			bool flag = !this.weaponInit;
-			if (flag)
+			if (!this.weaponInit)
 			{
 				this.singleBlock.Initialize(this.paletteNo, false);
 				this.weaponInit = true;
@@ -1397,30 +1341,24 @@ namespace VelroRa
 
 		private void switchFunc(float dt)
 		{
-			int num = this.atrSwitchType_;
-			bool flag = num == 1;
-			if (flag)
+			if (this.atrSwitchType_ == 1)
 			{
-				bool flag2 = this.atrSwitchCycle_ > 0;
-				if (flag2)
+				if (this.atrSwitchCycle_ > 0)
 				{
 					this.timeCounter += dt;
 					int num2 = (int)(this.timeCounter * 10f);
-					bool flag3 = num2 >= this.atrSwitchCycle_;
-					if (flag3)
+					if (num2 >= this.atrSwitchCycle_)
 					{
 						this.timeCounter -= (float)this.atrSwitchCycle_ / 10f;
 						num2 = (int)(this.timeCounter * 10f);
 					}
-					bool flag4 = this.atrSwitchCycleOnTime_ < this.atrSwitchCycleOffTime_;
-					if (flag4)
+					if (this.atrSwitchCycleOnTime_ < this.atrSwitchCycleOffTime_)
 					{
 						this.switchOn = (num2 >= this.atrSwitchCycleOnTime_ && num2 < this.atrSwitchCycleOffTime_);
 					}
 					else
 					{
-						bool flag5 = this.atrSwitchCycleOnTime_ > this.atrSwitchCycleOffTime_;
-						if (flag5)
+						if (this.atrSwitchCycleOnTime_ > this.atrSwitchCycleOffTime_)
 						{
 							this.switchOn = (num2 < this.atrSwitchCycleOffTime_ || num2 >= this.atrSwitchCycleOnTime_);
 						}
@@ -1435,15 +1373,13 @@ namespace VelroRa
 
 		public override void Draw()
 		{
-			bool flag = this.attrib != EnumObjectAttibute.Emitter && this.attrib != EnumObjectAttibute.Weapon;
-			if (flag)
+			if (this.attrib != EnumObjectAttibute.Emitter && this.attrib != EnumObjectAttibute.Weapon)
 			{
 				Game1.instance.AddDrawModel(this.world, this.model, this);
 			}
 			else
 			{
-				bool flag2 = !this.animOn;
-				if (flag2)
+				if (!this.animOn)
 				{
 					Game1.instance.AddDrawModel(this.world, this.model, this);
 				}
@@ -1480,8 +1416,7 @@ namespace VelroRa
 		public string CollectSaveParams()
 		{
 			string text = "a=" + (int)this.attrib_;
-			EnumObjectAttibute enumObjectAttibute = this.attrib_;
-			switch (enumObjectAttibute)
+			switch (this.attrib_)
 			{
 			case EnumObjectAttibute.Core:
 				text = text + "/c=" + this.coreMovement_;
@@ -1541,15 +1476,13 @@ namespace VelroRa
 
 		public void SetParams(string st, int idx)
 		{
-			bool flag = idx > 0;
-			if (!flag)
+			if (idx <= 0)
 			{
 				string[] array = st.Split(new char[]
 				{
 					'/'
 				});
-				bool flag2 = array.Length != 0;
-				if (flag2)
+				if (array.Length != 0)
 				{
 					for (int i = 0; i < array.Length; i++)
 					{
@@ -1557,8 +1490,7 @@ namespace VelroRa
 						{
 							'='
 						});
-						bool flag3 = array2.Length <= 1;
-						if (!flag3)
+						if (array2.Length > 1)
 						{
 							switch (array2[0])
 							{
@@ -1606,8 +1538,7 @@ namespace VelroRa
 								break;
 							case "sd":
 								this.atrSlideDistance_ = int.Parse(array2[1]);
-								bool flag4 = this.atrSlideDistance_ < 0;
-								if (flag4)
+								if (this.atrSlideDistance_ < 0)
 								{
 									this.atrSlideDistance_ *= -1;
 									this.atrSlideOneside_ = 1;
@@ -1772,8 +1703,7 @@ namespace VelroRa
 			}
 			else
 			{
-				bool flag = this.attrib_ == EnumObjectAttibute.Core;
-				result = !flag;
+				result = this.attrib_ != EnumObjectAttibute.Core;
 			}
 			return result;
 		}
@@ -1787,8 +1717,7 @@ namespace VelroRa
 			}
 			else
 			{
-				bool flag = this.attrib_ != EnumObjectAttibute.Core;
-				result = !flag;
+				result = this.attrib_ == EnumObjectAttibute.Core;
 			}
 			return result;
 		}
@@ -1800,35 +1729,29 @@ namespace VelroRa
 			this.coreMovement_ = 0;
 			this.movementParam_[2] = 0;
 			this.movementParam_[1] = 0;
-			bool flag = (objFuncBlock.coreMovement & 4) != 0;
-			if (flag)
+			if ((objFuncBlock.coreMovement & 4) != 0)
 			{
 				this.coreMovement_ |= 2;
 			}
 			this.movementParam_[1] = objFuncBlock.movementParam[2];
-			bool flag2 = pm < 0;
-			if (flag2)
+			if (pm < 0)
 			{
 				this.movementParam_[1] *= -1;
 			}
-			bool flag3 = (objFuncBlock.coreMovement & 2) != 0;
-			if (flag3)
+			if ((objFuncBlock.coreMovement & 2) != 0)
 			{
 				this.coreMovement_ |= 4;
 			}
 			this.movementParam_[2] = objFuncBlock.movementParam[1];
-			bool flag4 = pm >= 0;
-			if (flag4)
+			if (pm >= 0)
 			{
 				this.movementParam_[2] *= -1;
 			}
-			bool flag5 = (objFuncBlock.coreMovement & 1) != 0;
-			if (flag5)
+			if ((objFuncBlock.coreMovement & 1) != 0)
 			{
 				this.coreMovement_ |= 1;
 			}
-			bool flag6 = (objFuncBlock.coreMovement & 8) != 0;
-			if (flag6)
+			if ((objFuncBlock.coreMovement & 8) != 0)
 			{
 				this.coreMovement_ |= 8;
 			}
@@ -1840,8 +1763,7 @@ namespace VelroRa
 					this.atrRotateAxis_ = 0;
 					this.atrRotateSpeed_ = objFuncBlock.atrRotateSpeed;
 					this.atrSwingPhase_ = objFuncBlock.atrSwingPhase;
-					bool flag7 = pm >= 0;
-					if (flag7)
+					if (pm >= 0)
 					{
 						this.atrRotateSpeed_ *= -1;
 						this.atrSwingPhase_ *= -1;
@@ -1853,8 +1775,7 @@ namespace VelroRa
 				this.atrRotateAxis_ = 1;
 				this.atrRotateSpeed_ = objFuncBlock.atrRotateSpeed;
 				this.atrSwingPhase_ = objFuncBlock.atrSwingPhase;
-				bool flag8 = pm < 0;
-				if (flag8)
+				if (pm < 0)
 				{
 					this.atrRotateSpeed_ *= -1;
 					this.atrSwingPhase_ *= -1;
@@ -1868,8 +1789,7 @@ namespace VelroRa
 					this.atrSlideAxis_ = 0;
 					this.atrSlideSpeed_ = objFuncBlock.atrSlideSpeed;
 					this.atrSlidePhase_ = objFuncBlock.atrSlidePhase;
-					bool flag9 = pm >= 0;
-					if (flag9)
+					if (pm >= 0)
 					{
 						this.atrSlideSpeed_ *= -1;
 						this.atrSlidePhase_ *= -1;
@@ -1881,8 +1801,7 @@ namespace VelroRa
 				this.atrSlideAxis_ = 1;
 				this.atrSlideSpeed_ = objFuncBlock.atrSlideSpeed;
 				this.atrSlidePhase_ = objFuncBlock.atrSlidePhase;
-				bool flag10 = pm < 0;
-				if (flag10)
+				if (pm < 0)
 				{
 					this.atrSlideSpeed_ *= -1;
 					this.atrSlidePhase_ *= -1;

@@ -3724,8 +3724,7 @@ namespace VelroRa
 
 
 			if(customChar != null){
-				Matrix rotOffset = Matrix.Identity;
-				customChar.DrawDirect(rotOffset);
+				customChar.DrawDirect(Matrix.Identity);
 			}
 
 			SpriteBatch sb = Game1.instance.spriteBatch;

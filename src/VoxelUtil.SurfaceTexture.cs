@@ -484,24 +484,21 @@ namespace VelroRa
 			i--;
 			paY = i >> 7;
 			paX = (i & 127);
-			Vector2 v = new Vector2(paX * 4 / 512 + 0.00390625f, paY * 4 / 512 + 0.00390625f);
-			return v;
+			return new Vector2(paX * 4 / 512 + 0.00390625f, paY * 4 / 512 + 0.00390625f);
 		}
 
 		public static float defaultTexturePaletteX(int i) {
 			float paX;
 			i--;
 			paX = (i & 127);
-			float v = paX * 4 / 512 + 0.00390625f;
-			return v;
+			return paX * 4 / 512 + 0.00390625f;
 		}
 
 		public static float defaultTexturePaletteY(int i) {
 			float paY;
 			i--;
 			paY = i >> 7;
-			float v = paY * 4 / 512 + 0.00390625f;
-			return v;
+			return paY * 4 / 512 + 0.00390625f;
 		}
 
 		public static Vector2 defaultTextureVector(int no, int p) {

@@ -447,19 +447,19 @@ namespace VelroRa
 
             // 3d description
             {
-                var gráfixDevice = Game1.instance.GraphicsDevice;
+                var graphicsDevice = Game1.instance.GraphicsDevice;
                 var effect = Game1.instance.effect;
                 
-                var temp = gráfixDevice.Viewport;
+                var temp = graphicsDevice.Viewport;
                 var vp = temp;
                 vp.X = vpRect.X;
                 vp.Y = vpRect.Y;
                 vp.Width = vpRect.Width;
                 vp.Height = vpRect.Height;
-                gráfixDevice.Viewport=vp;
-                gráfixDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Stencil, Color.Black, 1, 0);
+                graphicsDevice.Viewport=vp;
+                graphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Stencil, Color.Black, 1, 0);
 
-                gráfixDevice.DepthStencilState = DepthStencilState.Default;
+                graphicsDevice.DepthStencilState = DepthStencilState.Default;
 
                 var saveDirectionalLight = effect.DirectionalLight;
                 effect.DirectionalLight = light;
@@ -512,7 +512,7 @@ namespace VelroRa
                         }
                     }
                 }                
-                gráfixDevice.Viewport=temp;
+                graphicsDevice.Viewport=temp;
                 
                 spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.None, clipRasterizerState);
                 spriteBatch.GraphicsDevice.ScissorRectangle = vpRect;

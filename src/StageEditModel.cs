@@ -151,13 +151,7 @@ namespace VelroRa
 			}else if(menu.name == "stageSubMenu"){
 				switch(menu.selectedItem){
 				case MenuObject.EnumMenuItems.ButtonExit:
-					if(isEdit){
-						Game1.instance.SetMDialog(new ConfirmDialog(Resource.String.ui_text_mdialog_common_comment, Resource.String.message, Resource.String.comYES, Resource.String.comNO,
-							()=>{Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;},
-							()=>{}));
-					}else{
-						Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;
-					}
+					ExitToTitle();
 					break;
 				case MenuObject.EnumMenuItems.ButtonSave:
 					OpenFileMenu(FileMenu.MODE.SAVE, 0);
@@ -301,13 +295,7 @@ namespace VelroRa
 				}
 				GamePadState gp = Game1.instance.padStatus;
 				if(gp.IsConnected && gp.IsButtonDown(Buttons.Back)){
-					if(isEdit){
-						Game1.instance.SetMDialog(new ConfirmDialog(Resource.String.ui_text_mdialog_common_comment, Resource.String.message, Resource.String.comYES, Resource.String.comNO,
-							()=>{Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;},
-							()=>{}));
-					}else{
-						Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;
-					}
+					ExitToTitle();
 				}
 			}
 
@@ -538,6 +526,17 @@ namespace VelroRa
 				ScanQRCode();
 			}else{
 				BuildExporter();
+			}
+		}
+		// タイトルへ戻る (未保存の編集があれば確認する)
+		private void ExitToTitle()
+		{
+			if(isEdit){
+				Game1.instance.SetMDialog(new ConfirmDialog(Resource.String.ui_text_mdialog_common_comment, Resource.String.message, Resource.String.comYES, Resource.String.comNO,
+					()=>{Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;},
+					()=>{}));
+			}else{
+				Game1.instance.gameStateSignal = EnumGameStateSignal.ChangeToTitle;
 			}
 		}
 		private void OpenFileMenu(FileMenu.MODE mode, int connection)

@@ -163,9 +163,9 @@ namespace VelroRa {
             int i = loadCount;
             if (loadingData.fileno.Count > 0) {
                 int fileNo = loadingData.fileno[i];
-                saveData.fileno.Add(fileNo);
                 Character.Creature.GardenCreature c = LoadCreature (fileNo);
                 if (c != null) {
+                    saveData.fileno.Add(fileNo);
                     c.SetPosition (loadingData.positions [i]);
                     c.SetAngle (loadingData.angles [i]);
                     c.Stay = loadingData.stays[i];

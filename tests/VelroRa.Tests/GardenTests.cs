@@ -138,6 +138,16 @@ namespace VelroRa.Tests
 			units = Get<List<CreatureBase>>(stage, "units");
 			Assert.Equal(new[] { SaveFile(game, 0), SaveFile(game, 1) }, game.Do(() => units.Select(u => u.Name).ToArray()));
 			Assert.Equal(new[] { false, true }, game.Do(() => units.Select(u => u.Stay).ToArray()));
+
+			// the second creature's file is gone: the garden comes back with the first, and saves its number and place alone
+			File.Delete(SaveFile(game, 1));
+			Choose(Get<MenuObject>(stage, "mainMenu"), 4);	// Exit
+			Assert.True(game.RunUntil(() => Game1.instance.stage is StageTitle));
+			stage = EnterGarden();
+			Choose(Get<MenuObject>(stage, "mainMenu"), 1);	// Save
+			saved = JsonClass.FromJson<GardenSaveData>(System.Text.Encoding.ASCII.GetBytes(File.ReadAllText(data)));
+			Assert.Equal(new[] { 0 }, saved.fileno);
+			Assert.Single(saved.positions);
 		}
 
 		[Fact]

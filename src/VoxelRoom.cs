@@ -69,42 +69,42 @@ namespace VelroRa {
 			Matrix pos = Matrix.CreateTranslation(dir);
 			Matrix mat = Matrix.Identity;
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 			mat = surfaceMat[0];
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 
 			mat = surfaceMat[1];
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 
 			mat = surfaceMat[2];
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 
 			mat = surfaceMat[3];
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 
 			mat = surfaceMat[4] * mat;
 			foreach ( var pass in basicEffect.CurrentTechnique.Passes ) {
-				pass.Apply();
 				basicEffect.World = mat * rot * pos;
+				pass.Apply();
 				dev.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, indexBuffer_org.IndexCount / 3);
 			}
 

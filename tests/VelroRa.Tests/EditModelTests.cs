@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using VelroRa;
 using Xunit;
@@ -11,7 +13,7 @@ namespace VelroRa.Tests
 	// The creature editor's rules, on StageEditModel as the title's Create button opens it: undo puts
 	// the voxel data back; the saved text passes Utils.CheckLoadData, builds a creature as the Garden
 	// builds one, and loads back into the editor as it was saved; every asset creature loads with its user palette;
-	// the back key asks before unsaved edits are left.
+	// the back key asks before unsaved edits are left; the edit room draws the same whatever the effect held before.
 	[Collection("Game")]
 	public class EditModelTests
 	{
@@ -124,6 +126,37 @@ namespace VelroRa.Tests
 					Assert.True(stage.LoadString(Utils.GetContentFromAsset(Path.GetRelativePath(assets, file))), file);
 					Assert.DoesNotContain(0, Enumerable.Range(0, EditPalette.MAXUSERPALETTE).Select(palette.GetUserColor));	// an empty user colour bar
 				}
+			});
+		}
+
+		// The edit room's faces are placed by their own matrices, whatever world the effect held before (the axis sets one).
+		[Fact]
+		public void RoomDrawsTheSameWhateverWorldTheEffectHeldBefore()
+		{
+			StageEditModel stage = Enter();
+			host.Do(() =>
+			{
+				VoxelRoom room = (VoxelRoom)Screen.Field(stage, "room");
+				GraphicsDevice dev = Game1.instance.GraphicsDevice;
+				RenderTarget2D target = new RenderTarget2D(dev, 64, 64, false, SurfaceFormat.Color, DepthFormat.Depth24);
+				Func<Matrix, Color[]> draw = before =>
+				{
+					typeof(VoxelRoom).GetField("count", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(room, 0);
+					dev.SetRenderTarget(target);
+					dev.Clear(Color.Black);
+					Game1.instance.noLightningEffect.World = before;
+					room.PreDraw();
+					room.Draw(Matrix.Identity, null, null);
+					dev.SetRenderTarget(null);
+					Color[] pixels = new Color[64 * 64];
+					target.GetData(pixels);
+					return pixels;
+				};
+				RasterizerState cull = dev.RasterizerState;
+				dev.RasterizerState = RasterizerState.CullNone;	// every face counts, seen from either side
+				Color[] none = draw(Matrix.CreateScale(0)), large = draw(Matrix.CreateScale(5));
+				dev.RasterizerState = cull;
+				Assert.Equal(none, large);
 			});
 		}
 	}

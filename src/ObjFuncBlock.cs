@@ -765,6 +765,7 @@ namespace VelroRa
 			this.singleBlock.Initialize(23, false);
 			this.blockNo = no;
 			this.paletteNo = palno;
+			this.InitAttrParams();
 			if (this.blockNo == 0)
 			{
 				this.attrib_ = EnumObjectAttibute.Empty;
@@ -782,7 +783,6 @@ namespace VelroRa
 					this.attrib_ = EnumObjectAttibute.None;
 				}
 			}
-			this.InitAttrParams();
 		}
 
 		public void ChangeColor(int palno)

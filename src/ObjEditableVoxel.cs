@@ -65,7 +65,7 @@ namespace VelroRa {
 		}
 
 		//パレットが変更されたときには再度取り出して下さい
-		public void refresh(byte[] userPal){
+		public byte[] refresh(byte[] userPal){
 			byte[] tempBlockData = new byte[blockData.Length];
 			for (int i = 0; i < tempBlockData.Length; i++) {
 				if ( blockData[i] > 127 ) {
@@ -75,6 +75,7 @@ namespace VelroRa {
 					tempBlockData [i] = blockData [i];
 				}
 			}
+			return tempBlockData;
 		}
 
 		public override void Update(float dt){

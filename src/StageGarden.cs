@@ -475,7 +475,7 @@ namespace VelroRa {
                 string ss = saveData.fileno.Count > 0 ? JsonClass.ZipAndBase64 (System.Text.Encoding.UTF8.GetString (JsonClass.ToJson<GardenServerData> (pd))) : "";
                 string salt = "SAVE_SALT_PLACEHOLDER";
                 string _cc = Utils.MD5 (salt + Game1.instance.userData.userID.ToString () + ss);
-                httpPost.Post ("http://www.garden-server.example/api/garden_save.php", new Dictionary<string, string> {
+                httpPost.Post ("https://www.garden-server.example/api/garden_save.php", new Dictionary<string, string> {
                     { "uid", Game1.instance.userData.userID.ToString() },
                     { "sid", Game1.instance.userData.sessionID },
                     { "dat_ver", "1" },
